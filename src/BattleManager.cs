@@ -1,0 +1,800 @@
+using DataUtils;
+using Newtonsoft.Json;
+using ShipBuilding;
+using ShipBuilding.Modules;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using UI.Popup;
+using UnityEngine;
+using Utils.GamesService;
+
+public class BattleManager : BehaviourSingleton<BattleManager>
+{
+	public class RatingChangedEvent : EventManager.IEvent
+	{
+		public int rating;
+	}
+
+	public class BattleWonEvent : EventManager.IEvent
+	{
+		public int shipDiff;
+
+		public float duration;
+
+		public int enemyCount;
+	}
+
+	public class BattleLostEvent : EventManager.IEvent
+	{
+		public int shipDiff;
+	}
+
+	public class ShipLostEvent : EventManager.IEvent
+	{
+	}
+
+	public class ShipDestroyedEvent : EventManager.IEvent
+	{
+	}
+
+	public class StartBattleEvent : EventManager.IEvent
+	{
+		public Shipyard.SlotData playerData;
+
+		public Shipyard.SlotData enemyData;
+
+		public int rerolls;
+	}
+
+	public const int FRIEND_SIDE = 9;
+
+	public const int ENEMY_SIDE = 8;
+
+	[SerializeField]
+	private Ship m_shipPrefab;
+
+	private int m_losingSide = -1;
+
+	private bool m_isGameOver;
+
+	private int m_battleSlot;
+
+	private List<Ship> m_enemies;
+
+	private List<Ship> m_allies;
+
+	private List<Ship> m_enemiesStartup;
+
+	private List<Ship> m_alliesStartup;
+
+	private List<Ship> m_allShips;
+
+	private Shipyard.SlotData m_playerData;
+
+	private Shipyard.SlotData m_enemyData;
+
+	private BattleRecorder m_recorder;
+
+	private int m_gunnedEnemyShips;
+
+	private int m_gunnedPlayerShips;
+
+	private bool m_destructionReasonLocked;
+
+	private string m_playerShipName;
+
+	private string m_enemyName = "default";
+
+	private string m_killingBlowName = "None";
+
+	private ModuleCategories m_killingModuleCategory = ModuleCategories.Engine;
+
+	private bool m_isPracticeMatch;
+
+	private bool m_canSellLastShip;
+
+	private int m_lastShipSellHardReward;
+
+	private int m_canSellSlot;
+
+	private bool m_newCanSellSlot;
+
+	private int m_rerolls;
+
+	private int m_levelDiff;
+
+	private string m_originalPlayerData;
+
+	private string m_originalSupportData;
+
+	[NonSerialized]
+	public float m_battleDuration;
+
+	[NonSerialized]
+	public int m_originalEnemyCount;
+
+	[SerializeField]
+	private float m_battleStartDistanceMultiplier = 10f;
+
+	[SerializeField]
+	private float m_battleStartSidewayOffset = 25f;
+
+	private string m_playerShipDisplayName;
+
+	private string m_enemyShipDisplayName;
+
+	private float m_thumbnailTimer = 1f;
+
+	private bool m_calculateVideoTimer;
+
+	private float m_videoTimer;
+
+	private int m_shipEmptySlot;
+
+	public bool shipEmptied;
+
+	private int m_shipEmptyHard;
+
+	private float m_dmgMultiplier;
+
+	private bool m_forfeitPopupOn;
+
+	public string originalData
+	{
+		get
+		{
+			return m_originalPlayerData;
+		}
+	}
+
+	public string originalSupportData
+	{
+		get
+		{
+			return m_originalSupportData;
+		}
+	}
+
+	public string enemyName
+	{
+		get
+		{
+			return m_enemyName;
+		}
+	}
+
+	public int battleSlot
+	{
+		get
+		{
+			return m_battleSlot;
+		}
+	}
+
+	public bool isPracticeMatch
+	{
+		get
+		{
+			return m_isPracticeMatch;
+		}
+	}
+
+	public bool canSellLastShip
+	{
+		get
+		{
+			return m_canSellLastShip;
+		}
+		set
+		{
+			m_canSellLastShip = value;
+
+		}
+	}
+
+	public int lastShipSellHardReward
+	{
+		get
+		{
+			return m_lastShipSellHardReward;
+		}
+	}
+
+	public int canSellSlot
+	{
+		get
+		{
+			return m_canSellSlot;
+		}
+	}
+
+	public bool newCanSellShip
+	{
+		get
+		{
+			return m_newCanSellSlot;
+		}
+		set
+		{
+			m_newCanSellSlot = value;
+		}
+	}
+
+	private void OnEnable()
+	{
+		EventManager.Attach<StartBattleEvent>(OnStartBattle);
+		EventManager.Attach<ServerManager.BattleRewardEvent>(OnBattleReward);
+	}
+
+	private void OnDisable()
+	{
+		EventManager.Detach<StartBattleEvent>(OnStartBattle);
+		EventManager.Detach<ServerManager.BattleRewardEvent>(OnBattleReward);
+	}
+
+	private void OnStartBattle(StartBattleEvent e)
+	{
+		m_forfeitPopupOn = false;
+		m_dmgMultiplier = 1f;
+		m_destructionReasonLocked = false;
+		m_playerData = e.playerData;
+		m_enemyData = e.enemyData;
+		m_rerolls = e.rerolls;
+		m_recorder = new BattleRecorder(JsonConvert.SerializeObject(m_playerData), JsonConvert.SerializeObject(m_enemyData));
+		EventManager.Attach<UI.Doors.SceneChangedEvent>(OnSceneLoaded);
+		BehaviourSingleton<UI.Doors>.Instance.CloseAndChangeScene("BattleScene");
+	}
+
+	private void OnSceneLoaded(UI.Doors.SceneChangedEvent e)
+	{
+		EventManager.Detach<UI.Doors.SceneChangedEvent>(OnSceneLoaded);
+		if (e.scene.Equals("BattleScene"))
+		{
+			DebugWrapper.Log("Start battle versus coroutine");
+			StartCoroutine(VersusRoutine());
+			m_calculateVideoTimer = true;
+			m_videoTimer = 1f;
+		}
+	}
+
+	private IEnumerator VersusRoutine()
+	{
+		FirstTimeFlow.FlowData fd = BehaviourSingleton<FirstTimeFlow>.Instance.data;
+		if (fd.OnBattleStart != null)
+		{
+			fd.OnBattleStart();
+		}
+		string playerName = (!PlayerData.nickname.Equals("default")) ? PlayerData.nickname : "You";
+		m_enemyName = m_enemyData.playerName;
+		PlayerData.InsertEnemyName(m_enemyName);
+		CreateVersusIntro(m_enemyData.main, m_playerData.main, m_enemyName, playerName);
+		yield return new WaitForSeconds(4f);
+		GameObject.Find("UI").GetComponent<Animator>().Play("ShowBattleMeters");
+		InitBattle();
+	}
+
+	private void InitBattle()
+	{
+		m_battleDuration = 0f;
+		m_isGameOver = false;
+		m_allShips = new List<Ship>();
+		m_allies = new List<Ship>();
+		m_enemies = new List<Ship>();
+		m_enemiesStartup = new List<Ship>();
+		m_alliesStartup = new List<Ship>();
+		InstantiateShips(true, m_enemyData);
+		InstantiateShips(false, m_playerData);
+		List<Ship> list = new List<Ship>();
+		list.Add(m_allies[0]);
+		list.Add(m_enemies[0]);
+		NonPersistentSingleton<BattleCameraController>.Instance.SetShips(list.ToArray());
+		m_allies[0].transform.position = Vector3.right * 100f;
+		Ship obj = m_allies[0];
+		Ship ship = m_enemies[0];
+		m_playerShipDisplayName = obj.GetName();
+		m_enemyShipDisplayName = ship.GetName();
+		m_levelDiff = obj.requiredLevel - ship.requiredLevel;
+		m_originalEnemyCount = m_enemies.Count;
+		obj.isMainPlayer = true;
+		float num = (float)obj.gridSize.y * m_battleStartDistanceMultiplier;
+		float num2 = (float)ship.gridSize.y * m_battleStartDistanceMultiplier;
+		Vector3 entry = new Vector3(UnityEngine.Random.Range(0f - m_battleStartSidewayOffset, m_battleStartSidewayOffset), 0f - num, -1f);
+		Vector3 entry2 = new Vector3(UnityEngine.Random.Range(0f - m_battleStartSidewayOffset, m_battleStartSidewayOffset), num2, 1f);
+		obj.transform.position = entry;
+		ship.transform.position = entry2;
+		ship.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+		PlaceSupports(obj, m_allies);
+		PlaceSupports(ship, m_enemies);
+		m_gunnedEnemyShips = 0;
+		m_gunnedPlayerShips = 0;
+		float enemyDPS = 0f;
+		float playerDPS = 0f;
+		float enemySpeed = 0f;
+		float playerSpeed = 0f;
+		long playerMass = 0L;
+		long enemyMass = 0L;
+		long playerHp = 0L;
+		long enemyHp = 0L;
+		for (int i = 0; i < m_allies.Count; i++)
+		{
+			Ship ship2 = m_allies[i];
+			ship2.SetEnemies(m_enemies);
+			ship2.StartBattle(9);
+			playerDPS += ship2.GetDPS();
+			playerSpeed += ship2.GetSpeed();
+			playerMass += ship2.GetMass();
+			playerHp += ship2.GetHP();
+			if (ship2.HasGuns())
+			{
+				m_gunnedPlayerShips++;
+			}
+		}
+		int tp = 0;
+		for (int j = 0; j < m_enemies.Count; j++)
+		{
+			Ship ship3 = m_enemies[j];
+			ship3.SetEnemies(m_allies);
+			ship3.StartBattle(8);
+			enemyDPS += ship3.GetDPS();
+			enemySpeed += ship3.GetSpeed();
+			enemyMass += ship3.GetMass();
+			enemyHp += ship3.GetHP();
+			tp += ship3.GetRealCellCount;
+			if (ship3.HasGuns())
+			{
+				m_gunnedEnemyShips++;
+			}
+		}
+		m_playerShipName = m_allies[0].blueprintId;
+		m_recorder.SetStartValues(playerDPS, enemyDPS, playerSpeed, enemySpeed, playerMass, enemyMass, playerHp, enemyHp, tp);
+	}
+
+	private void PlaceSupports(Ship mothership, List<Ship> supports)
+	{
+		int num = 0;
+		float num2 = 5f;
+		for (int i = 1; i < supports.Count; i++)
+		{
+			Ship ship = supports[i];
+			float num3 = (num % 2 == 0) ? (-1f) : 1f;
+			ship.transform.position = mothership.transform.position + new Vector3((float)num * num2 * num3, 0f, 0f);
+			ship.transform.rotation = mothership.transform.rotation;
+			num++;
+		}
+	}
+
+	private void CreateVersusIntro(string enemyData, string playerData, string enemyName, string playerName)
+	{
+		Dictionary<string, object> dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(playerData, new JsonSerializerSettings
+		{
+			TypeNameHandling = TypeNameHandling.None
+		});
+		Dictionary<string, object> dictionary2 = JsonConvert.DeserializeObject<Dictionary<string, object>>(enemyData, new JsonSerializerSettings
+		{
+			TypeNameHandling = TypeNameHandling.None
+		});
+		Data.Blueprint blueprint = BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint((string)dictionary["blueprint"]);
+		Data.Blueprint blueprint2 = BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint((string)dictionary2["blueprint"]);
+		NonPersistentSingleton<BattleIntro>.Instance.Init(blueprint2.name, blueprint2.name, blueprint.name, blueprint.name, enemyName, playerName);
+	}
+
+	private void InstantiateShips(bool enemySide, Shipyard.SlotData data)
+	{
+		Dictionary<string, object> dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(data.main, new JsonSerializerSettings
+		{
+			TypeNameHandling = TypeNameHandling.None
+		});
+		int supportShipCount = BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint((string)dictionary["blueprint"]).supportShipCount;
+		InstantiateShip(data.main, enemySide, false, data.mods);
+		if (data.support != string.Empty)
+		{
+			for (int i = 0; i < supportShipCount; i++)
+			{
+				InstantiateShip(data.support, enemySide, true, 0);
+			}
+		}
+	}
+
+	private void InstantiateShip(string dataString, bool enemySide, bool isSupport, int mods)
+	{
+		Ship ship = UnityEngine.Object.Instantiate(m_shipPrefab);
+		ship.isSupport = isSupport;
+		ship.side = ((!enemySide) ? 9 : 8);
+		ship.mods = mods;
+		ship.LoadData(dataString, true, false);
+		m_allShips.Add(ship);
+		if (enemySide)
+		{
+			m_enemies.Add(ship);
+			m_enemiesStartup.Add(ship);
+		}
+		else
+		{
+			m_allies.Add(ship);
+			m_alliesStartup.Add(ship);
+		}
+	}
+
+	public void CancelForfeit()
+	{
+		m_forfeitPopupOn = false;
+	}
+
+	public void Forfeit()
+	{
+		m_killingBlowName = "Forfeit";
+		m_killingModuleCategory = ModuleCategories.Engine;
+		GameOver(9);
+	}
+
+	private ModuleCategories GetFavoriteWeapon(Ship ship)
+	{
+		Dictionary<ModuleCategories, int> moduleDistributionData = ship.GetModuleDistributionData();
+		int num = moduleDistributionData[ModuleCategories.Energy];
+		int num2 = moduleDistributionData[ModuleCategories.Missile];
+		int num3 = moduleDistributionData[ModuleCategories.Ballistic];
+		ModuleCategories result = ModuleCategories.All;
+		result = ((num > num2) ? ((num > num3) ? ModuleCategories.Energy : ModuleCategories.Ballistic) : ((num2 > num3) ? ModuleCategories.Missile : ModuleCategories.Ballistic));
+		return result;
+	}
+
+	public void GameOver(int losingSide, string reason = null)
+	{
+		m_thumbnailTimer = 2f;
+		if (!m_isPracticeMatch)
+		{
+			BehaviourSingleton<TrackerManager>.Instance.PrepareEvent(TrackEventName.TE_BattleArena);
+			Ship ship = m_alliesStartup[0];
+			ModuleCategories favoriteWeapon = GetFavoriteWeapon(ship);
+			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("WeaponsMy", favoriteWeapon.ToString());
+			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("ShipMy", ship.blueprintId);
+			Ship ship2 = m_enemiesStartup[0];
+			favoriteWeapon = GetFavoriteWeapon(ship2);
+			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("WeaponsEnemy", favoriteWeapon.ToString());
+			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("ShipEnemy", ship2.blueprintId);
+			string eventParam = (losingSide != 8) ? "Lose" : "Win";
+			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("Result", eventParam);
+			BehaviourSingleton<TrackerManager>.Instance.FlushPreparedEvent();
+			BehaviourSingleton<AnalyticsManager>.Instance.TrackBattleEnd(m_playerShipName, losingSide == 8, m_rerolls);
+		}
+		GameObject.Find("UI").GetComponent<Animator>().Play("HideBattleMeters");
+		if (reason != null)
+		{
+			m_killingBlowName = reason;
+			m_destructionReasonLocked = true;
+		}
+		m_isGameOver = true;
+		m_losingSide = losingSide;
+		if (losingSide == 8)
+		{
+			EventManager.Send(new BattleWonEvent
+			{
+				shipDiff = m_levelDiff,
+				duration = m_battleDuration,
+				enemyCount = m_originalEnemyCount
+			});
+		}
+		else
+		{
+			EventManager.Send(new BattleLostEvent
+			{
+				shipDiff = m_levelDiff
+			});
+		}
+		if (losingSide == 8)
+		{
+			Utils.GamesService.GamesServiceManager.Instance.ReportScore("rating", PlayerData.rating, delegate (bool result)
+			{
+				UnityEngine.Debug.Log("Games Service Score Reported With Result : " + result);
+			});
+		}
+		m_recorder.DetachEventListeners();
+		m_recorder.GameEnd(losingSide != 9);
+		string replay = m_recorder.GetReplay();
+		if (!BehaviourSingleton<ServerManager>.Instance.UseLocalEnemies && !BehaviourSingleton<FirstTimeFlow>.Instance.fakeStatistics)
+		{
+			if (!m_isPracticeMatch)
+			{
+				BehaviourSingleton<ServerManager>.Instance.CashRewardForBattle(replay);
+			}
+			else
+			{
+				ExitPractice();
+			}
+		}
+		else
+		{
+			EventManager.Send(new ServerManager.BattleRewardEvent
+			{
+				softGain = 0,
+				hardGain = 0,
+				experienceGain = 0L,
+				rating = PlayerData.rating
+			});
+		}
+		foreach (Ship allShip in m_allShips)
+		{
+			allShip.isGameOver = true;
+		}
+	}
+
+	private void Update()
+	{
+		if (!m_isGameOver)
+		{
+			m_battleDuration += Time.deltaTime;
+			if (m_battleDuration >= BehaviourSingleton<Settings>.Instance.suddenStartTimer)
+			{
+				m_dmgMultiplier += BehaviourSingleton<Settings>.Instance.suddenDpsIncrease * Time.deltaTime;
+			}
+			if (Input.GetKeyDown(KeyCode.Escape) && !m_forfeitPopupOn && Application.loadedLevelName == "BattleScene")
+			{
+				m_forfeitPopupOn = true;
+				BehaviourSingleton<PopupManager>.Instance.ShowYesNoPopup("%FORFEIT%", "%FORFEIT_REALLY%", "%YES%", "%NO%", Forfeit, CancelForfeit, true);
+			}
+		}
+	}
+
+	private void OnBattleReward(ServerManager.BattleRewardEvent e)
+	{
+		BehaviourSingleton<PopupManager>.Instance.CloseAllClosable();
+		string result = m_killingBlowName;
+		if (e.error)
+		{
+			result = "Error";
+		}
+		if (e.cheater)
+		{
+			result = "Cheater";
+		}
+		string text = NonPersistentSingleton<TipManager>.Instance.GetTip(m_killingModuleCategory);
+		if (m_losingSide != 9)
+		{
+			text = string.Empty;
+		}
+		FirstTimeFlow.FlowData data = BehaviourSingleton<FirstTimeFlow>.Instance.data;
+		if (data.fakeBattleResults)
+		{
+			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != 9, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, data.battleExpGain, PlayerData.softCurrency, PlayerData.hardCurrency, data.battleSoftGain, data.battleHardGain, PlayerData.rating, e.rating, e.enemyRating, text);
+			BehaviourSingleton<FirstTimeFlow>.Instance.fakeHard += data.battleHardGain;
+			BehaviourSingleton<FirstTimeFlow>.Instance.fakeSoft += data.battleSoftGain;
+		}
+		else
+		{
+			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != 9, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, e.experienceGain, PlayerData.softCurrency, PlayerData.hardCurrency, e.softGain, e.hardGain, PlayerData.rating, e.rating, e.enemyRating, text);
+		}
+		if (e.rating != PlayerData.rating)
+		{
+			EventManager.Send(new RatingChangedEvent
+			{
+				rating = e.rating
+			});
+			PlayerData.rating = e.rating;
+		}
+		PlayerData.softCurrency += e.softGain;
+		PlayerData.hardCurrency += e.hardGain;
+		long num = PlayerData.playerExperience + e.experienceGain;
+		if (data.fakeBattleResults)
+		{
+			num = PlayerData.playerExperience + data.battleExpGain;
+		}
+		long xPRequirementForLevel = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(PlayerData.playerLevel + 1);
+		if (num >= xPRequirementForLevel)
+		{
+			if (data.fakeBattleResults)
+			{
+				BehaviourSingleton<FirstTimeFlow>.Instance.fakeLevel++;
+				BehaviourSingleton<FirstTimeFlow>.Instance.fakeExperience = 0L;
+			}
+			else
+			{
+				PlayerData.playerLevel++;
+				PlayerData.playerExperience = num - xPRequirementForLevel;
+				BehaviourSingleton<AnalyticsManager>.Instance.TrackLevelUp();
+				if (PlayerData.playerLevel == 9)
+				{
+					BehaviourSingleton<TrackerManager>.Instance.SendEvent(TrackEventName.TE_LevelUp_9);
+				}
+				else if (PlayerData.playerLevel == 16)
+				{
+					BehaviourSingleton<TrackerManager>.Instance.SendEvent(TrackEventName.TE_LevelUp_16);
+				}
+				Utils.GamesService.GamesServiceManager.Instance.ReportScore("level", PlayerData.playerLevel, delegate (bool result2)
+				{
+					UnityEngine.Debug.Log("Games Service Score Reported With Result : " + result2);
+				});
+			}
+			NonPersistentSingleton<BattleResultPopup>.Instance.DisableOkButton();
+		}
+		else if (data.fakeBattleResults)
+		{
+			BehaviourSingleton<FirstTimeFlow>.Instance.fakeExperience += data.battleExpGain;
+		}
+		else
+		{
+			PlayerData.playerExperience += e.experienceGain;
+		}
+		m_canSellSlot = m_battleSlot;
+		m_canSellLastShip = e.canSellShip;
+		m_newCanSellSlot = e.sellOk;
+		if (m_newCanSellSlot)
+		{
+			BehaviourSingleton<Shipyard>.Instance.SetSlotSell(true, m_battleSlot);
+		}
+		m_lastShipSellHardReward = e.shipSellHardReward;
+		m_shipEmptySlot = m_battleSlot;
+		shipEmptied = e.shipEmptied;
+		m_shipEmptyHard = e.hardFromEmptying;
+	}
+
+	public void ExitPractice()
+	{
+		DestroyShips();
+		EventManager.Attach<ServerManager.TimersLoadedEvent>(TimersAfterPractice);
+		BehaviourSingleton<ServerManager>.Instance.FetchTimers();
+	}
+
+	public void ExitBattle(bool loadTimers = true)
+	{
+		DestroyShips();
+		if (loadTimers)
+		{
+			EventManager.Attach<ServerManager.TimersLoadedEvent>(OnTimersLoaded);
+			BehaviourSingleton<ServerManager>.Instance.FetchTimers();
+		}
+	}
+
+	public void TimersAfterPractice(ServerManager.TimersLoadedEvent e)
+	{
+		EventManager.Detach<ServerManager.TimersLoadedEvent>(TimersAfterPractice);
+		BehaviourSingleton<UI.Doors>.Instance.CloseChangeAndOpenSlot("PlayerMenu", m_battleSlot);
+	}
+
+	private void OnTimersLoaded(ServerManager.TimersLoadedEvent e)
+	{
+		EventManager.Detach<ServerManager.TimersLoadedEvent>(OnTimersLoaded);
+		BehaviourSingleton<UI.Doors>.Instance.CloseAndChangeScene("PlayerMenu");
+	}
+
+	private void DestroyShips()
+	{
+		foreach (Ship allShip in m_allShips)
+		{
+			if (allShip != null)
+			{
+				UnityEngine.Object.Destroy(allShip.gameObject);
+			}
+		}
+	}
+
+	public void ShipDestroyed(Ship ship)
+	{
+		if (ship.side == 8)
+		{
+			EventManager.Send(new ShipDestroyedEvent());
+		}
+		else if (ship.side == 9)
+		{
+			EventManager.Send(new ShipLostEvent());
+		}
+		m_enemies.Remove(ship);
+		m_allies.Remove(ship);
+		foreach (Ship enemy in m_enemies)
+		{
+			enemy.SetEnemies(m_allies);
+		}
+		foreach (Ship allly in m_allies)
+		{
+			allly.SetEnemies(m_enemies);
+		}
+		if (!ship.isSupport && !m_isGameOver)
+		{
+			GameOver(ship.side, m_killingBlowName);
+		}
+	}
+
+	public void GunsDestroyed(Ship ship)
+	{
+		if (!m_isGameOver)
+		{
+			if (ship.side == 8)
+			{
+				m_gunnedEnemyShips--;
+				if (m_gunnedEnemyShips == 0)
+				{
+					GameOver(8, "Guns destroyed");
+					for (int i = 0; i < m_enemies.Count; i++)
+					{
+						m_enemies[i].ImminentExplode();
+					}
+				}
+			}
+			else
+			{
+				m_gunnedPlayerShips--;
+				if (m_gunnedPlayerShips == 0)
+				{
+					GameOver(9, "Guns destroyed");
+					for (int j = 0; j < m_allies.Count; j++)
+					{
+						m_allies[j].ImminentExplode();
+					}
+				}
+			}
+		}
+	}
+
+	public void GoToBattle(int slot, bool isPractice = false)
+	{
+		m_isPracticeMatch = isPractice;
+		m_battleSlot = slot;
+		m_originalPlayerData = NonPersistentSingleton<UI.ShipyardUI>.Instance.GetShip(slot).GetOriginalData();
+		Ship support = NonPersistentSingleton<UI.ShipyardUI>.Instance.GetSupport(slot);
+		if (support != null)
+		{
+			m_originalSupportData = BehaviourSingleton<Shipyard>.Instance.GetSupportShipData(slot);
+		}
+		BehaviourSingleton<UI.Doors>.Instance.CloseAndChangeScene("RerollScene");
+	}
+
+	internal void LastDamageDone(Module module)
+	{
+		if (!m_destructionReasonLocked)
+		{
+			m_killingModuleCategory = module.category;
+			m_killingBlowName = module.moduleName;
+		}
+	}
+
+	public void PauseBattle()
+	{
+		for (int i = 0; i < m_allShips.Count; i++)
+		{
+			m_allShips[i].StopShip();
+			m_allShips[i].enabled = false;
+		}
+	}
+
+	public void ContinueBattle()
+	{
+		for (int i = 0; i < m_allShips.Count; i++)
+		{
+			m_allShips[i].enabled = true;
+			m_allShips[i].RestartShip();
+		}
+	}
+
+	public bool PlayerWonLastMatch
+	{
+		get
+		{
+			return m_losingSide == 8;
+		}
+	}
+
+	public int shipEmptySlot
+	{
+		get
+		{
+			return m_shipEmptySlot;
+		}
+	}
+
+	public int shipEmptyHard
+	{
+		get
+		{
+			return m_shipEmptyHard;
+		}
+	}
+
+	public float dmgMultiplier
+	{
+		get
+		{
+			return m_dmgMultiplier;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DestryoableObject : MonoBehaviour
+{
+    public virtual void TakeDamage(float dmg, bool armorFromDPS = false, float dps = 0, bool isLaser = false, bool isExplosive = false)
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EnumFlagsAttribute : PropertyAttribute 
+{
+	public EnumFlagsAttribute() 
+	{
+
+	}
+}

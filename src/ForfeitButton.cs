@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ForfeitButton : MonoBehaviour
+{
+	private void Awake()
+	{
+		// Hidden through tutorial battle 5, inclusive.
+		if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() <= FTFState.BATTLE_5)
+		{	
+			gameObject.SetActive(false);
+		}
+	}
+
+	public void Forfeit()
+	{
+		BehaviourSingleton<BattleManager>.Instance.Forfeit();
+		// Disabled after one press so forfeit is sent only once.
+		GetComponent<Button>().interactable = false;
+    }
+}

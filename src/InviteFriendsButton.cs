@@ -1,0 +1,14 @@
+using UnityEngine;
+using Utils;
+using EventManager;
+
+public class InviteFriendsButton : MonoBehaviour 
+{
+	/// <summary>
+	/// Only forwards the invite request to ServerManager.
+	/// </summary>
+	public void InviteFBFriends()
+	{
+		ServerManager.Instance.InviteFacebookFriends();
+	}
+}

@@ -1,0 +1,51 @@
+using System;
+using UnityEngine;
+using Utils.Localization;
+
+public class LocalNotificationWrapper : Singleton<LocalNotificationWrapper>
+{
+    private const int COME_BACK_ID_START = 100;
+    private const int FLEET_ARENA_ID = 200;
+
+    public LocalNotificationWrapper()
+    {
+        if (UTNotifications.Manager.Instance.NotificationsEnabled() == false)
+        {
+            UTNotifications.Manager.Instance.SetNotificationsEnabled(true);
+        }
+    }
+
+    public void CreateLocalNotification(int timeToNotificationInSeconds, string message, int id)
+    {
+        UTNotifications.Manager.Instance.ScheduleNotification(timeToNotificationInSeconds, "Starside Arena", message, id, null, "starside");
+    }
+
+    public void ClearNotifications()
+    {
+        UTNotifications.Manager.Instance.CancelAllNotifications();
+    }
+
+    public void ClearNotification(int id)
+    {
+        UTNotifications.Manager.Instance.CancelNotification(id);
+    }
+
+    public void CreateComebackNotifications()
+    {
+        int timeSeconds = 1 * 24 * 60 * 60;
+        int timeSeconds2 = timeSeconds * 2;
+        int timeSeconds3 = timeSeconds * 7;
+        int timeSeconds4 = timeSeconds * 14;
+        UTNotifications.Manager.Instance.ScheduleNotification(timeSeconds2, Application.productName, Localizer.Instance.Convert("%COMEBACK_NOTIFICATION_1%"), COME_BACK_ID_START, null, "starside");
+        UTNotifications.Manager.Instance.ScheduleNotification(timeSeconds3, Application.productName, Localizer.Instance.Convert("%COMEBACK_NOTIFICATION_2%"), COME_BACK_ID_START + 1, null, "starside");
+        UTNotifications.Manager.Instance.ScheduleNotification(timeSeconds4, Application.productName, Localizer.Instance.Convert("%COMEBACK_NOTIFICATION_3%"), COME_BACK_ID_START + 2, null, "starside");
+    }
+
+    public void CreateFFANotification()
+    {
+        if (PlayerData.playerLevel >= 5 && PlayerData.FFATimer > 30f)
+        {
+            UTNotifications.Manager.Instance.ScheduleNotification((int) PlayerData.FFATimer, "Starside Arena", Localizer.Instance.Convert("%FFA_READY_NOTIFICATION%"), FLEET_ARENA_ID, null, "starside");
+        }
+    }
+}

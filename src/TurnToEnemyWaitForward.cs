@@ -1,0 +1,32 @@
+using System;
+using UnityEngine;
+
+public class TurnToEnemyWaitForward : ShipMovementState
+{
+    bool m_breaking;
+
+    public TurnToEnemyWaitForward(bool breaking, ShipMovementState nextState, Func<CompletionEvalData, bool> completionDelegate)
+        : base(nextState, completionDelegate)
+    {
+        m_breaking = breaking;
+    }
+
+    public override void Update(Ship owner, Ship target, float relativeAngleToEnemy, float distanceToEnemy)
+    {
+        if (Mathf.Abs(relativeAngle) < 5)
+        {
+            m_relativeDirection = Vector3.up;
+        }
+        else
+        {
+            if (m_breaking)
+            {
+                m_relativeDirection = InverseVelocityVector(owner);
+            }
+        }
+
+        m_relativeAngle = CalculateRelativeAngleToTargetLeading(owner, target);
+
+        base.Update(owner, target, relativeAngleToEnemy, distanceToEnemy);
+    }
+}
