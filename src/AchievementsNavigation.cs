@@ -4,7 +4,6 @@ using Data;
 using EventManager;
 using UI.Popup;
 using UnityEngine.UI;
-using Chartboost;
 using Rewards;
 using Utils;
 using Utils.GamesService;
