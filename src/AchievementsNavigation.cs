@@ -1,10 +1,8 @@
 using UnityEngine;
 using UI;
 using Data;
-using EventManager;
 using UI.Popup;
 using UnityEngine.UI;
-using Rewards;
 using Utils;
 using Utils.GamesService;
 

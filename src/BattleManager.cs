@@ -1,4 +1,3 @@
-using DataUtils;
 using Newtonsoft.Json;
 using ShipBuilding;
 using ShipBuilding.Modules;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using Data;
-using EventManager;
 using UI;
 using UI.Popup;
 using Utils.Localization;

@@ -6,7 +6,7 @@ public class ForfeitButton : MonoBehaviour
 	private void Awake()
 	{
 		// Hidden through tutorial battle 5, inclusive.
-		if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() <= FTFState.BATTLE_5)
+		if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() <= FirstTimeFlow.FlowState.Battle5)
 		{	
 			gameObject.SetActive(false);
 		}

@@ -2,7 +2,6 @@ using UnityEngine;
 using Utils;
 using System.Collections.Generic;
 using System.Linq;
-using EventManager;
 
 /// <summary>
 /// Ranking of Facebook friends and the player by rating, or a connect entry when there is no friend

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using EventManager;
 using UI;
 using UI.Popup;
 using Utils.Localization;

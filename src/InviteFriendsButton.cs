@@ -1,6 +1,5 @@
 using UnityEngine;
 using Utils;
-using EventManager;
 
 public class InviteFriendsButton : MonoBehaviour 
 {

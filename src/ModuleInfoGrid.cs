@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,7 +12,13 @@ public class ModuleInfoGrid : MonoBehaviour {
     [SerializeField]
     RectTransform m_transform;
 
+    List<Image> m_cells = new List<Image>();
+
     public void SetSize(int x, int y) {
+        foreach(Image cell in m_cells) {
+            Destroy(cell.gameObject);
+        }
+        m_cells.Clear();
         int w = 0;
         // 250 is my width that i want the fit big images into.
         if(x < y) {
@@ -33,6 +40,7 @@ public class ModuleInfoGrid : MonoBehaviour {
             image.rectTransform.SetParent(m_transform);
             image.rectTransform.localScale = new Vector3(1, 1, 1);
             image.rectTransform.sizeDelta = new Vector2(w, w);
+            m_cells.Add(image);
         }
 	}
 }

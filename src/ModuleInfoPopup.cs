@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using System.Text;
 using Data;
-using Login;
 using ShipBuilding.Modules;
-using UI.Menu;
 using UI.Popup;
-using UI.Profile;
-using UI.Slot;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils.Localization;
@@ -353,7 +349,7 @@ public class ModuleInfoPopup : UI.Popup.Popup
             infoString.Append(string.Format(weaponDefaultStringFormat,
             BehaviourSingleton<Localizer>.Instance.Convert(locales.weaponLaserDurationId), laser.duration));
         }
-        else            // Missile unique stat that has damage
+        else if (missile != null)   // Missile unique stat that has damage
         {
             infoString.Append(string.Format(weaponDefaultStringFormat,
             BehaviourSingleton<Localizer>.Instance.Convert(locales.weaponMissileExplosionRadiusId), missile.missileExplosionRadius));

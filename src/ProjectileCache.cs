@@ -7,7 +7,7 @@ public class ProjectileCache : NonPersistentSingleton<ProjectileCache> {
 
     [SerializeField] private List<Projectile> m_poolList;
 
-    public Projectile Spawn(Projectile projectile, Transform parent)
+    public Projectile Spawn(Projectile projectile, Transform parent = null)
     {
         int id = m_poolList.IndexOf(projectile);
         AssertPool(projectile);

@@ -117,7 +117,7 @@ public class ShipInfoPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     bool m_canShow = false;
     private void Update()
     {
-        m_canShow = FirstTimeFlow.Instance.GetCurrentState() >= FirstTimeFlow.FirstTimeFlowState.DONE;
+        m_canShow = FirstTimeFlow.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.AllDone;
         m_content.SetActive(m_canShow);
     }
 

@@ -26,6 +26,8 @@ public class TipManager : NonPersistentSingleton<TipManager>
 
     public string GetTip(ModuleCategories category)
     {
+        if (!m_tipDatabase.ContainsKey(category))
+            category = ModuleCategories.Engine;
         return Localizer.Instance.Convert(m_tipDatabase[category][Random.Range(0, m_tipDatabase[category].Count)]);
     }
 

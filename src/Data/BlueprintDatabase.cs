@@ -53,6 +53,11 @@ namespace Data
 			get { return m_values; }
 		}
 
+		public List<Blueprint> GetAllBlueprints()
+		{
+			return m_values;
+		}
+
 		internal string LocalizedCategoryName(Blueprint.ShipCategory shipCategory) 
 		{
 			return Localizer.Instance.Convert(string.Format(categoryIdFormat,

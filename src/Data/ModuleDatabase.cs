@@ -79,7 +79,7 @@ namespace Data
 		{
 			var list = new List<Module>();
 			foreach(var mod in m_values){
-				if((mod.gategory & category)>0)
+				if((mod.category & category)>0)
 					list.Add(mod);
 			}
 			return list;

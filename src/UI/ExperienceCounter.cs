@@ -104,6 +104,7 @@ namespace UI
                         {
                             Popup.BlueprintUnlockPopup levelupPopup = Instantiate(m_blueprintUnlockPopupPrefab);
                             m_popupQueue.Add(levelupPopup);
+                            levelupPopup.blueprint = blueprint;
                             levelupPopup.IconImage.sprite = blueprint.icon;
                             levelupPopup.TitleText.text = UI.Popup.BlueprintUnlockPopup.UNLOCKED_MESSAGE + blueprint.name;
                         }

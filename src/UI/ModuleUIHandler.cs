@@ -3,7 +3,6 @@ using ShipBuilding.Modules;
 using System;
 using UnityEngine.UI;
 using System.Linq;
-using EZExtensions;
 namespace UI {
 public class ModuleUIHandler : NonPersistentSingleton<ModuleUIHandler> {
     Ship m_ship;

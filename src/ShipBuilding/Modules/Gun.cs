@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Audio;
-using ShipBuilding.Companions;
 
 namespace ShipBuilding.Modules
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Audio;
-using BTHelper;
 using ShipBuilding;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ParticleSystemHelper;
 using UnityEngine;
 
 namespace ShipBuilding.Modules

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using BTHelper;
-using Stores;
 using UnityEngine;
 
 namespace ShipBuilding.Modules

@@ -1,5 +1,4 @@
 using ShipBuilding.Projectiles;
-using Stores;
 using UnityEngine;
 
 namespace ShipBuilding.Modules

@@ -117,6 +117,7 @@ namespace ShipBuilding.Projectiles
             set
             {
                 m_speed = value;
+                m_rigidbody.velocity = transform.up * value;
             }
         }
 

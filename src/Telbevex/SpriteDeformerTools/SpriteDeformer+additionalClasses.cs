@@ -1,4 +1,9 @@
 using UnityEngine;
 namespace Telbevex.SpriteDeformerTools
 {
+    [System.Serializable]
+    public class SpritePoint
+    {
+        public Vector2 spritePosition;
+    }
 }

@@ -11,6 +11,12 @@ namespace UI.Popup {
 
 		public Data.Blueprint blueprint;
 
+		public const string UNLOCKED_MESSAGE = "Unlocked: ";
+
+		public Image IconImage { get { return m_shipimage; } }
+
+		public Text TitleText { get { return m_shipnameText; } }
+
 		void Start(){
 			m_shipimage.sprite = ShipSpriteCache.Load("ShipGraphics/"+blueprint.name, null, m_shipimage);
 

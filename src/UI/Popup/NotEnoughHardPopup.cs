@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI.Menu;
 using UI.Popup;
 using UnityEngine.UI;
 

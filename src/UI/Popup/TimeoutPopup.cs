@@ -11,6 +11,11 @@ namespace UI.Popup
 
 
 
+		public void	Show()
+		{
+			gameObject.SetActive(true);
+		}
+
 		#region MonoBehaviour functions
 		private void	Update()
 		{

@@ -1,0 +1,105 @@
+// The start: the game server's stand-in, the settings, the scene builders and the frame loop, as Unity would run them.
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+	public sealed class GameHost : IDisposable
+	{
+		public GameServer.Server Server { get; private set; }
+		public string DataPath { get; }
+
+		// dataPath: the player's folder (PlayerPrefs, settings); a new temporary one when null.
+		public GameHost(string dataPath = null)
+		{
+			DataPath = Path.GetFullPath(dataPath ?? Directory.CreateTempSubdirectory("game-data-").FullName);
+		}
+
+		// Starts the server on GAME_SERVER_PORT (default a free loopback port), points the game at it and loads the first scene.
+		public void Boot()
+		{
+			EngineLoop.Reset();
+			Directory.CreateDirectory(DataPath);
+			Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
+			string port = Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
+			Server = new GameServer.Server(Path.Combine(AppContext.BaseDirectory, "Resources", "GameData.json"));
+			Server.Start(string.IsNullOrEmpty(port) ? FreePort() : int.Parse(port));
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.Url);
+			Scenes.Register();
+			SceneManager.LoadScene(Scenes.First);
+			EngineLoop.Step();
+		}
+
+		public void Step(int frames = 1)
+		{
+			for (int i = 0; i < frames; i++)
+			{
+				EngineLoop.Step();
+			}
+		}
+
+		// Steps frames until the condition holds (true) or the game time runs out (false).
+		public bool RunUntil(Func<bool> done, float seconds = 60f)
+		{
+			for (float t = 0f; t < seconds; t += EngineLoop.DeltaTime)
+			{
+				if (done())
+				{
+					return true;
+				}
+				EngineLoop.Step();
+			}
+			return done();
+		}
+
+		public static string Scene => EngineLoop.CurrentScene;
+
+		public static T Find<T>() where T : Object
+		{
+			return Object.FindObjectOfType<T>();
+		}
+
+		public static GameObject Find(string name)
+		{
+			return GameObject.Find(name);
+		}
+
+		// A tap on the button: its onClick runs when it is shown and interactable.
+		public static bool Press(Button button)
+		{
+			if (button == null || !button.gameObject.activeInHierarchy || !button.interactable)
+			{
+				return false;
+			}
+			button.onClick.Invoke();
+			return true;
+		}
+
+		public static bool Press(string name)
+		{
+			return Press(Find(name)?.GetComponent<Button>());
+		}
+
+		public void Dispose()
+		{
+			Server?.Stop();
+			Server = null;
+			EngineLoop.Reset();
+		}
+
+		static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+	}
+}

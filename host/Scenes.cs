@@ -1,0 +1,365 @@
+// The objects each scene holds, as its scene file would: made here, their empty references filled by Build;
+// only the values a job needs are set by hand.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Audio;
+using Data;
+using Newtonsoft.Json.Linq;
+using ShipBuilding.Modules;
+using UI;
+using UI.Popup;
+using UnityEngine;
+using UnityEngine.UI;
+using Utils.GamesService;
+using Utils.Localization;
+using Unibill.Demo;
+using Utils.ReplayRecord;
+
+namespace Host
+{
+	public static class Scenes
+	{
+		public const string First = "Splash";
+
+		public static void Register()
+		{
+			Add("Splash", Splash);
+			Add("Intro", Intro);
+			Add("PlayerMenu", PlayerMenu);
+			Add("RerollScene", Reroll);
+			Add("BattleScene", Battle);
+		}
+
+		static void Add(string name, Action build)
+		{
+			EngineLoop.SceneBuilders[name] = () =>
+			{
+				build();
+				Build.Fill();
+			};
+		}
+
+		// The first scene: the persistent singletons, then the intro.
+		static void Splash()
+		{
+			Build.Set(Build.Add<SingletonSpawner>(), "m_singletons", Singletons().ConvertAll(c => c.gameObject));
+			Build.Set(Build.Add<SceneLoader>(), "sceneName", "Intro");
+		}
+
+		static void Intro()
+		{
+			Cameras();
+			IntroAnimator intro = Build.Add<IntroAnimator>();
+			Wire(intro.transform, "GuestButton", intro.LoginGuest);
+			Wire(intro.transform, "FacebookButton", intro.LoginFB);
+			Build.Set(Build.Add<MusicStarter>(), "m_musicType", AudioManager.Music.Menu);
+		}
+
+		static List<Component> Singletons()
+		{
+			JObject data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "GameData.json")));
+			var list = new List<Component>();
+
+			Settings settings = Build.Prefab<Settings>();
+			settings.applicationVersionHACK = "1.0.0";
+			settings.bundleVersionCode = "1";
+			settings.buildNumber = "1";
+			list.Add(settings);
+
+			Localizer localizer = Build.Prefab<Localizer>();
+			Build.Set(localizer, "localizationsPath", "Localization");
+			Build.Set(localizer, "localeIdAssociationsPath", "LocaleIdAssociations");
+			Build.Set(localizer, "availableLocaleNames", new[] { "en", "ru" });
+			list.Add(localizer);
+
+			BlueprintDatabase blueprints = Build.Prefab<BlueprintDatabase>();
+			blueprints.values.AddRange(Blueprints(data));
+			list.Add(blueprints);
+			ModuleDatabase modules = Build.Prefab<ModuleDatabase>();
+			modules.values.AddRange(Modules(data));
+			list.Add(modules);
+
+			PopupManager popups = Build.Prefab<PopupManager>();
+			Popup loading = Build.Child<Popup>(popups.transform, "Loading");
+			loading.gameObject.SetActive(false);
+			Build.Set(popups, "m_loadingPopup", loading);
+			ShopPopup shop = Build.Prefab<ShopPopup>("ShopPopup");
+			Build.Set(popups, "m_shopPopupPrefab", shop);
+			var bundles = (List<ShopPopup.BandlePicPair>)Build.Get(shop, "m_bundlePicPair") ?? new List<ShopPopup.BandlePicPair>();
+			foreach (JProperty iap in ((JObject)data["iaps"]).Properties())
+			{
+				Build.Child<ShopButton>(shop.transform, iap.Name);
+				bundles.Add(new ShopPopup.BandlePicPair { bundle = iap.Name, picture = new Sprite() });
+			}
+			Build.Set(shop, "m_bundlePicPair", bundles);
+			list.Add(popups);
+
+			Doors doors = Build.Prefab<Doors>();
+			Build.Set(doors, "m_tips", new List<string> { "%TIP_1%", "%TIP_2%", "%TIP_3%", "%TIP_4%" });
+			Build.Set(doors, "m_animator", Clips(doors.gameObject, 0.5f, "DoorsClose", "OnClose", "DoorsOpen", "OnOpen"));
+			list.Add(doors);
+
+			AudioManager audio = Build.Prefab<AudioManager>();
+			var channels = Enum.GetValues(typeof(AudioManager.Channel)).Cast<AudioManager.Channel>().ToList();
+			Build.Set(audio, "m_mixerChannels", channels);
+			Build.Set(audio, "m_mixerGroups", channels.ConvertAll(c => new UnityEngine.Audio.AudioMixerGroup { name = c.ToString() }));
+			foreach (string music in new[] { "m_musicMenu", "m_musicBattle", "m_musicVictory", "m_musicDefeat" })
+			{
+				Build.Set(audio, music, new List<AudioClip> { new AudioClip { name = music.Substring(2) } });
+			}
+			list.Add(audio);
+			list.Add(Build.Prefab<UIAudio>());
+
+			list.Add(Build.Prefab<TrackPermissions>());
+			TrackerManager trackers = Build.Prefab<TrackerManager>();
+			foreach (Type tracker in new[] { typeof(FBTracker), typeof(AmplitudeTracker), typeof(AppsFlyerTracker), typeof(MATTracker), typeof(TuneScript) })
+			{
+				Build.Attach(Build.New(tracker.Name, trackers.transform), tracker);
+			}
+			list.Add(trackers);
+			list.Add(Build.Prefab<AnalyticsManager>());
+
+			list.Add(Build.Prefab<FirstTimeFlow>());
+			list.Add(Build.Prefab<Achievements>());
+			AchievementPopupper popupper = Build.Prefab<AchievementPopupper>();
+			AchievementPopup achievement = Build.Prefab<AchievementPopup>();
+			Clips(achievement.gameObject, 3f, "", "DestroyThis");
+			Build.Set(popupper, "m_popupPrefab", achievement);
+			list.Add(popupper);
+			list.Add(Build.Prefab<ShipSpriteCache>());
+			ServerManager server = Build.Prefab<ServerManager>();
+			Build.Set(server, "m_nicknamePrompt", NamePrompt());
+			list.Add(server);
+			list.Add(Build.Prefab<Shipyard>());
+			list.Add(Build.Prefab<BattleManager>());
+			list.Add(Build.Prefab<Biller>());
+			list.Add(Build.Prefab<GamesServiceController>());
+			list.Add(Build.Prefab<ReplayRecordController>());
+			return list;
+		}
+
+		// The name prompt ServerManager shows a new player: the name field, the confirm button and the two gender buttons.
+		static NicknamePrompt NamePrompt()
+		{
+			NicknamePrompt prompt = Build.Prefab<NicknamePrompt>();
+			Build.Set(prompt, "m_promptWindow", Build.Child<InputField>(prompt.transform, "PromptWindow").gameObject);
+			Build.Set(prompt, "m_confirmButton", Wire(prompt.transform, "ConfirmButton", prompt.TryName).gameObject);
+			PortraitSelector portrait = Build.Child<PortraitSelector>(prompt.transform, "Portrait");
+			var genders = new[] { PlayerData.Genders.Male, PlayerData.Genders.Female }.Select(g =>
+			{
+				NamePromptGenderButton button = Build.Child<NamePromptGenderButton>(prompt.transform, g + "Button");
+				Build.Set(button, "m_gender", g);
+				Build.Set(button, "m_namePromprt", prompt);
+				Build.Set(button, "m_portraitSelector", portrait);
+				Wire(button.gameObject, button.Choose);
+				return button;
+			}).ToArray();
+			Build.Set(genders[0], "m_pair", genders[1]);
+			Build.Set(genders[1], "m_pair", genders[0]);
+			return prompt;
+		}
+
+		// The blueprint assets, one per key of the data file's "blueprints", with the fields of the same names it gives.
+		static List<Blueprint> Blueprints(JObject data)
+		{
+			var list = new List<Blueprint>();
+			foreach (JProperty p in data["blueprints"])
+			{
+				var bp = ScriptableObject.CreateInstance<Blueprint>();
+				bp.name = p.Name;
+				bp.width = (int)p.Value["w"];
+				bp.height = (int)p.Value["h"];
+				bp.grid = p.Value["g"].ToObject<ModuleTypes[]>();
+				bp.modGrid = new int[bp.grid.Length];
+				bp.icon = new Sprite { name = p.Name };
+				Copy(p.Value, bp);
+				list.Add(bp);
+			}
+			foreach (JProperty p in data["blueprints"].Where(p => p.First["sname"] != null))
+			{
+				list.Find(b => b.name == p.Name).supportShip = list.Find(b => b.name == (string)p.Value["sname"]);
+			}
+			return list;
+		}
+
+		// The module prefabs: the class named by "kind", named after the key, with the kind of cell ("t") and category ("cat") the data gives.
+		static List<Module> Modules(JObject data)
+		{
+			var list = new List<Module>();
+			foreach (JProperty p in data["modules"])
+			{
+				Type kind = typeof(Module).Assembly.GetType("ShipBuilding.Modules." + (string)p.Value["kind"]);
+				var module = (Module)Build.Prefab(kind, p.Name);
+				Build.Set(module, "m_type", p.Value["t"].ToObject<ModuleTypes>());
+				Build.Set(module, "m_category", p.Value["cat"].ToObject<ModuleCategories>());
+				Build.Set(module, "m_icon", new Sprite { name = p.Name });
+				foreach (JProperty field in p.Value["fields"] ?? new JObject())
+				{
+					Build.Set(module, field.Name, ((JValue)field.Value).Value);
+				}
+				list.Add(module);
+			}
+			return list;
+		}
+
+		static void Copy(JToken values, object target)
+		{
+			foreach (JProperty p in values.Children<JProperty>())
+			{
+				var f = target.GetType().GetField(p.Name);
+				f?.SetValue(target, p.Value.ToObject(f.FieldType));
+			}
+		}
+
+		// An Animator on the object whose states run the given methods (state, method, ...) as the clips' events would.
+		static Animator Clips(GameObject go, float length, params string[] events)
+		{
+			Animator animator = go.GetComponent<Animator>() ?? go.AddComponent<Animator>();
+			AnimationEvents clips = go.AddComponent<AnimationEvents>();
+			clips.length = length;
+			for (int i = 0; i < events.Length; i += 2)
+			{
+				clips.events[events[i]] = events[i + 1];
+			}
+			return animator;
+		}
+
+		// The main camera first (Camera.main is the first one), then the UI's.
+		static Camera Cameras()
+		{
+			Camera main = Build.Add<Camera>("Main Camera");
+			Build.Add<Camera>("UI Camera");
+			return main;
+		}
+
+		static void PlayerMenu()
+		{
+			Camera camera = Cameras();
+			Build.Attach(camera.gameObject, typeof(BuildCamera));
+			Build.Attach(camera.gameObject, typeof(BuildCameraController));
+			UI.PlayerMenu menu = Build.Add<UI.PlayerMenu>();
+			Build.Set(menu, "m_shipyard", Build.Add<ShipyardUI>("Shipyard"));
+			ShipPurchaseCategorySelector categories = Build.Add<ShipPurchaseCategorySelector>();
+			Build.Set(categories, "m_categoryContainer", Build.Child<VerticalLayoutGroup>(categories.transform, "Container").transform);
+			foreach (Type t in new[] { typeof(ModulePicker), typeof(ModuleUIHandler), typeof(PowerMeter), typeof(HelpModuleDrag), typeof(FTFHighlighter), typeof(MouseOverFix), typeof(DurabilityBar), typeof(DailyQuest), typeof(BuildHelper) })
+			{
+				Build.Attach(Build.New(t.Name, null), t);
+			}
+
+			Build.Set(menu, "m_techTree", Panel<UI.TechTree.TechTree>());
+			GameObject social = Panel<SocialNavigation>();
+			FriendsList friends = Build.Child<FriendsList>(social.transform, "Friends");
+			Build.Set(friends, "m_friendTemplate", Row(friends.transform, "FriendTemplate", "Rating", "Name"));
+			Build.Set(friends, "m_youTemplate", Row(friends.transform, "YouTemplate", "Rating", "Name"));
+			Leaderboard leaderboard = Build.Child<Leaderboard>(social.transform, "Leaderboard");
+			Build.Set(leaderboard, "m_rowTemplate", Row(leaderboard.transform, "RowTemplate", "Rating", "Name"));
+			Build.Set(menu, "m_social", social);
+			Build.Set(menu, "m_leaderboards", Panel<AchievementsNavigation>());
+			Build.Set(menu, "m_profile", Panel<ProfileFormExt>());
+			GameObject options = Panel<Options>();
+			Build.Set(options.GetComponent<Options>(), "m_gamesServiceLogos", Enum.GetNames(typeof(GamesServicePlatform)).Select(n => new Sprite { name = n }).ToArray());
+			Build.Set(menu, "m_options", options);
+
+			GameObject ffa = Panel<FFASetup>();
+			Build.Set(ffa.GetComponent<FFASetup>(), "m_fleetView", Fleet(ffa.transform, "Fleet"));
+			GameObject ship = Row(ffa.transform, "ShipTemplate", "ShipName", "CreditsArea/Soft");
+			Build.Child<Image>(ship.transform, "ShipIcon");
+			Build.Child<Button>(ship.transform, "PlusIcon");
+			Build.Set(ffa.GetComponent<FFASetup>(), "m_shipTemplate", ship);
+			Build.Set(menu, "m_ffa", ffa);
+			GameObject arena = Panel<FFABattle>();
+			FFABattle battle = arena.GetComponent<FFABattle>();
+			var fleets = Enumerable.Range(0, 5).ToArray();
+			Build.Set(battle, "m_teamColors", new[] { Color.green, Color.red, Color.blue, Color.yellow, new Color(1f, 0f, 1f) });
+			Build.Set(battle, "m_fleetViews", fleets.Select(i => Fleet(arena.transform, "Fleet" + i)).ToArray());
+			Build.Set(battle, "m_fleetNames", fleets.Select(i => Build.Child<Text>(arena.transform, "FleetName" + i)).ToArray());
+			Build.Set(battle, "m_fleetIconContainers", fleets.Select(i => (RectTransform)Build.Child<Image>(arena.transform, "FleetIcon" + i + "/Flag").transform.parent).ToArray());
+			Build.Set(battle, "m_slotTemplate", Build.Child<Image>(arena.transform, "SlotTemplate/Icon").transform.parent.gameObject);
+			Build.Set(menu, "m_ffaBattle", arena);
+
+			Button bar(string name, UnityEngine.Events.UnityAction click) => Wire(menu.transform, name, click);
+			Build.Set(menu, "m_profileButton", bar("ProfileButton", menu.GoToProfile));
+			Build.Set(menu, "m_shipyardButton", bar("ShipyardButton", menu.GoToShipyard));
+			Build.Set(menu, "m_socialButton", bar("SocialButton", menu.GoToSocial));
+			Build.Set(menu, "m_leaderboardButton", bar("LeaderboardButton", menu.GoToLeaderboards));
+			Build.Set(menu, "m_teachTreeButton", bar("TechTreeButton", menu.GoToTechTree));
+			Build.Set(menu, "m_optionsButton", bar("OptionsButton", menu.GoToOptions));
+			Build.Set(menu, "m_ffaButton", bar("FFAButton", menu.GoToFFA));
+			bar("ShopButton", menu.GoToShop);
+			Build.Set(Build.Add<MusicStarter>(), "m_musicType", AudioManager.Music.Menu);
+		}
+
+		static void Reroll()
+		{
+			Cameras();
+			RerollManager reroll = Build.Add<RerollManager>();
+			RerollButton buttons = reroll.gameObject.AddComponent<RerollButton>();
+			Build.Set(reroll, "m_rerollButton", Wire(reroll.transform, "RerollButton", buttons.Reroll));
+			Build.Set(reroll, "m_fightButton", Wire(reroll.transform, "FightButton", buttons.Fight));
+		}
+
+		static void Battle()
+		{
+			Camera camera = Cameras();
+			Build.Attach(camera.gameObject, typeof(BattleCameraController));
+			Build.Add<BattleIntro>();
+			BattleResultPopup result = Build.Add<BattleResultPopup>();
+			GameObject content = Build.New("Content", result.transform);
+			content.SetActive(false);
+			Build.Set(result, "m_content", content);
+			Clips(Build.New("UI", null), 0.5f);
+			ForfeitButton forfeit = Build.Add<ForfeitButton>();
+			Wire(forfeit.gameObject, forfeit.Forfeit);
+			HealthToggle health = Build.Add<HealthToggle>();
+			Wire(health.gameObject, health.Toggle);
+			foreach (Type t in new[] { typeof(HelpModuleDrag), typeof(DurabilityBar), typeof(PowerMeter), typeof(TipManager), typeof(EffectManager), typeof(ProjectileCache) })
+			{
+				Build.Attach(Build.New(t.Name, null), t);
+			}
+			Build.Set(Build.Add<MusicStarter>(), "m_musicType", AudioManager.Music.Battle);
+		}
+
+		// A screen of the menu: shown by its bar button, hidden at the start.
+		static GameObject Panel<T>() where T : Component
+		{
+			GameObject go = Build.Add<T>().gameObject;
+			go.SetActive(false);
+			return go;
+		}
+
+		// A row template with Text children at the given paths.
+		static GameObject Row(Transform parent, string name, params string[] texts)
+		{
+			GameObject row = Build.New(name, parent);
+			Array.ForEach(texts, t => Build.Child<Text>(row.transform, t));
+			return row;
+		}
+
+		// A fleet of nine slots, each an "Icon" beside its "Flag".
+		static FFAFleetView Fleet(Transform parent, string name)
+		{
+			FFAFleetView fleet = Build.Child<FFAFleetView>(parent, name);
+			Build.Set(fleet, "m_slotIcons", Enumerable.Range(0, 9).Select(i =>
+			{
+				Build.Child<Image>(fleet.transform, "Slot" + i + "/Flag");
+				return Build.Child<Image>(fleet.transform, "Slot" + i + "/Icon");
+			}).ToList());
+			return fleet;
+		}
+
+		// A button that runs the handler its scene wires to it.
+		static Button Wire(Transform parent, string name, UnityEngine.Events.UnityAction click)
+		{
+			return Wire(Build.Child<Button>(parent, name).gameObject, click);
+		}
+
+		static Button Wire(GameObject go, UnityEngine.Events.UnityAction click)
+		{
+			Button button = go.GetComponent<Button>() ?? (Button)Build.Attach(go, typeof(Button));
+			button.onClick.AddListener(click);
+			return button;
+		}
+	}
+}

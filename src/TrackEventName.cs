@@ -1,0 +1,22 @@
+public enum TrackEventName
+{
+	TE_AchievementUnlock,
+	TE_LevelUp,
+	TE_BuyCelestium,
+	TE_LeagueUp,
+	TE_BuyShip,
+	TE_BuyTech,
+	TE_FacebookConnect,
+	TE_BattleFleetArena,
+	TE_BattleArena,
+	TE_BuySlot,
+	TE_BuyShipUpgrade,
+	TE_NextPurchaseAfterBuyCelestium,
+	TE_GameStart,
+	TE_TutorialFinish,
+	TE_LevelUp_9,
+	TE_LevelUp_16,
+	TE_ShopOpen,
+	TE_ShopTryBuy,
+	TE_TERMINATOR
+}

@@ -1,0 +1,13 @@
+public partial class UnitTests
+{
+	partial class EventTests
+	{
+		private class A : EventManager.IEvent
+		{
+		}
+
+		private class B : EventManager.IEvent
+		{
+		}
+	}
+}
