@@ -1,8 +1,10 @@
 // The start: the game server's stand-in, the settings, the scene builders and the frame loop, as Unity would run them.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -14,6 +16,9 @@ namespace Host
 	{
 		public GameServer.Server Server { get; private set; }
 		public string DataPath { get; }
+		// Game seconds per real second at most (1 = real time): the server's answers take real time to arrive.
+		public float Speed { get; set; } = 20f;
+		readonly Stopwatch m_clock = new Stopwatch();
 
 		// dataPath: the player's folder (PlayerPrefs, settings); a new temporary one when null.
 		public GameHost(string dataPath = null)
@@ -28,12 +33,13 @@ namespace Host
 			Directory.CreateDirectory(DataPath);
 			Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
 			string port = Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
-			Server = new GameServer.Server(Path.Combine(AppContext.BaseDirectory, "Resources", "GameData.json"));
+			Server = new GameServer.Server(Path.Combine(AppContext.BaseDirectory, "Resources", "GameData.json"), Path.Combine(DataPath, "ServerState.json"));
 			Server.Start(string.IsNullOrEmpty(port) ? FreePort() : int.Parse(port));
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", Server.Url);
 			Scenes.Register();
 			SceneManager.LoadScene(Scenes.First);
-			EngineLoop.Step();
+			m_clock.Restart();
+			Step();
 		}
 
 		public void Step(int frames = 1)
@@ -41,7 +47,13 @@ namespace Host
 			for (int i = 0; i < frames; i++)
 			{
 				EngineLoop.Step();
+				Thread.Sleep(Math.Max(0, (int)(Time.time * 1000f / Speed - m_clock.ElapsedMilliseconds)));
 			}
+		}
+
+		public void Run(float seconds)
+		{
+			RunUntil(() => false, seconds);
 		}
 
 		// Steps frames until the condition holds (true) or the game time runs out (false).
@@ -53,7 +65,7 @@ namespace Host
 				{
 					return true;
 				}
-				EngineLoop.Step();
+				Step();
 			}
 			return done();
 		}
@@ -86,8 +98,17 @@ namespace Host
 			return Press(Find(name)?.GetComponent<Button>());
 		}
 
+		// As the app quits: every object is destroyed (OnDisable, OnDestroy: settings and prefs saved), then all is forgotten.
 		public void Dispose()
 		{
+			foreach (Transform t in Object.FindObjectsOfType<Transform>())
+			{
+				if (t.parent == null)
+				{
+					Object.Destroy(t.gameObject);
+				}
+			}
+			EngineLoop.Step();
 			Server?.Stop();
 			Server = null;
 			EngineLoop.Reset();

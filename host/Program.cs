@@ -1,9 +1,7 @@
 // The host program: boots the game and runs its frames in real time until it quits or the given seconds pass.
 // Like a player at the start, it taps "guest" on the intro and names a new pilot ("--name", default "Pilot").
 using System;
-using System.Diagnostics;
 using System.Globalization;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -35,14 +33,15 @@ namespace Host
 			{
 				try
 				{
+					host.Speed = 1f;
 					host.Boot();
-					Stopwatch clock = Stopwatch.StartNew();
 					host.RunUntil(() =>
 					{
-						Thread.Sleep(Math.Max(0, (int)(Time.time * 1000f - clock.ElapsedMilliseconds)));
 						Play(name);
 						return EngineLoop.QuitRequested;
 					}, seconds);
+					Debug.Log("Host: " + GameHost.Scene + " after " + Time.time.ToString("0") + " s: pilot " + PlayerData.nickname + ", level " + PlayerData.playerLevel
+						+ ", credits " + PlayerData.softCurrency + ", celestium " + PlayerData.hardCurrency + ", rating " + PlayerData.rating);
 				}
 				catch (Exception e)
 				{
@@ -54,12 +53,15 @@ namespace Host
 		}
 
 		static bool ms_tapped;
+		static NicknamePrompt ms_prompt;
 
+		// A tap waits a frame after its screen shows (its Start has run by then).
 		static void Play(string name)
 		{
 			ms_tapped = ms_tapped || GameHost.Press("GuestButton");
-			NicknamePrompt prompt = GameHost.Find<NicknamePrompt>();
-			if (prompt != null && prompt.GetComponentInChildren<InputField>().text == "")
+			NicknamePrompt prompt = ms_prompt;
+			ms_prompt = GameHost.Find<NicknamePrompt>();
+			if (prompt != null && prompt == ms_prompt && prompt.GetComponentInChildren<InputField>().text == "")
 			{
 				GameHost.Press("MaleButton");
 				prompt.GetComponentInChildren<InputField>().text = name;

@@ -36,6 +36,7 @@ namespace Host
 		{
 			EngineLoop.SceneBuilders[name] = () =>
 			{
+				Debug.Log("Host: scene " + name);
 				build();
 				Build.Fill();
 			};
@@ -52,8 +53,8 @@ namespace Host
 		{
 			Cameras();
 			IntroAnimator intro = Build.Add<IntroAnimator>();
-			Wire(intro.transform, "GuestButton", intro.LoginGuest);
-			Wire(intro.transform, "FacebookButton", intro.LoginFB);
+			Wire(intro.transform, "GuestButton", intro, "LoginGuest");
+			Wire(intro.transform, "FacebookButton", intro, "LoginFB");
 			Build.Set(Build.Add<MusicStarter>(), "m_musicType", AudioManager.Music.Menu);
 		}
 
@@ -66,6 +67,9 @@ namespace Host
 			settings.applicationVersionHACK = "1.0.0";
 			settings.bundleVersionCode = "1";
 			settings.buildNumber = "1";
+			int leagues = data["leagues"].Count();
+			settings.leagueLogos = Enumerable.Range(1, leagues).Select(i => "League" + i).ToArray();
+			settings.leagueIcons = settings.leagueLogos.Select(n => new Sprite { name = n }).ToArray();
 			list.Add(settings);
 
 			Localizer localizer = Build.Prefab<Localizer>();
@@ -87,10 +91,13 @@ namespace Host
 			Build.Set(popups, "m_loadingPopup", loading);
 			ShopPopup shop = Build.Prefab<ShopPopup>("ShopPopup");
 			Build.Set(popups, "m_shopPopupPrefab", shop);
-			var bundles = (List<ShopPopup.BandlePicPair>)Build.Get(shop, "m_bundlePicPair") ?? new List<ShopPopup.BandlePicPair>();
+			var bundles = new List<ShopPopup.BandlePicPair>();
 			foreach (JProperty iap in ((JObject)data["iaps"]).Properties())
 			{
-				Build.Child<ShopButton>(shop.transform, iap.Name);
+				ShopButton button = Build.Child<ShopButton>(shop.transform, iap.Name);
+				Build.Wire(button.gameObject, button, "OnButton");
+				Build.Set(button, "m_bonusTextFormat", "+{0}% {1}");
+				Build.Set(button, "m_bonusTextLocaleId", "%BONUS%");
 				bundles.Add(new ShopPopup.BandlePicPair { bundle = iap.Name, picture = new Sprite() });
 			}
 			Build.Set(shop, "m_bundlePicPair", bundles);
@@ -121,7 +128,11 @@ namespace Host
 			list.Add(trackers);
 			list.Add(Build.Prefab<AnalyticsManager>());
 
-			list.Add(Build.Prefab<FirstTimeFlow>());
+			FirstTimeFlow flow = Build.Prefab<FirstTimeFlow>();
+			TutorialPopup dialog = Build.Prefab<TutorialPopup>("Dialog");
+			Build.Set(dialog, "m_animator", Clips(dialog.gameObject, 0.3f, "Show", "AnimateText"));
+			Build.Set(flow, "m_dialogPrefab", dialog);
+			list.Add(flow);
 			list.Add(Build.Prefab<Achievements>());
 			AchievementPopupper popupper = Build.Prefab<AchievementPopupper>();
 			AchievementPopup achievement = Build.Prefab<AchievementPopup>();
@@ -145,7 +156,7 @@ namespace Host
 		{
 			NicknamePrompt prompt = Build.Prefab<NicknamePrompt>();
 			Build.Set(prompt, "m_promptWindow", Build.Child<InputField>(prompt.transform, "PromptWindow").gameObject);
-			Build.Set(prompt, "m_confirmButton", Wire(prompt.transform, "ConfirmButton", prompt.TryName).gameObject);
+			Build.Set(prompt, "m_confirmButton", Wire(prompt.transform, "ConfirmButton", prompt, "TryName").gameObject);
 			PortraitSelector portrait = Build.Child<PortraitSelector>(prompt.transform, "Portrait");
 			var genders = new[] { PlayerData.Genders.Male, PlayerData.Genders.Female }.Select(g =>
 			{
@@ -153,7 +164,7 @@ namespace Host
 				Build.Set(button, "m_gender", g);
 				Build.Set(button, "m_namePromprt", prompt);
 				Build.Set(button, "m_portraitSelector", portrait);
-				Wire(button.gameObject, button.Choose);
+				Build.Wire(button.gameObject, button, "Choose");
 				return button;
 			}).ToArray();
 			Build.Set(genders[0], "m_pair", genders[1]);
@@ -195,6 +206,10 @@ namespace Host
 				Build.Set(module, "m_type", p.Value["t"].ToObject<ModuleTypes>());
 				Build.Set(module, "m_category", p.Value["cat"].ToObject<ModuleCategories>());
 				Build.Set(module, "m_icon", new Sprite { name = p.Name });
+				if (module is EMPLauncher)
+				{
+					Build.Set(module, "m_torpedoPrefab", Build.Prefab<ShipBuilding.Projectiles.EMPTorpedo>("EMPTorpedo"));
+				}
 				foreach (JProperty field in p.Value["fields"] ?? new JObject())
 				{
 					Build.Set(module, field.Name, ((JValue)field.Value).Value);
@@ -240,26 +255,53 @@ namespace Host
 			Build.Attach(camera.gameObject, typeof(BuildCamera));
 			Build.Attach(camera.gameObject, typeof(BuildCameraController));
 			UI.PlayerMenu menu = Build.Add<UI.PlayerMenu>();
-			Build.Set(menu, "m_shipyard", Build.Add<ShipyardUI>("Shipyard"));
+			ShipyardUI yard = Build.Add<ShipyardUI>("Shipyard");
+			Build.Set(menu, "m_shipyard", yard);
 			ShipPurchaseCategorySelector categories = Build.Add<ShipPurchaseCategorySelector>();
 			Build.Set(categories, "m_categoryContainer", Build.Child<VerticalLayoutGroup>(categories.transform, "Container").transform);
+			ShipCategory category = Build.Prefab<ShipCategory>("CategoryTemplate");
+			Wires(category, "m_button", "OnClick");
+			Build.Set(categories, "m_categoryTemplate", category);
 			foreach (Type t in new[] { typeof(ModulePicker), typeof(ModuleUIHandler), typeof(PowerMeter), typeof(HelpModuleDrag), typeof(FTFHighlighter), typeof(MouseOverFix), typeof(DurabilityBar), typeof(DailyQuest), typeof(BuildHelper) })
 			{
 				Build.Attach(Build.New(t.Name, null), t);
 			}
 
-			Build.Set(menu, "m_techTree", Panel<UI.TechTree.TechTree>());
+			GameObject tech = Panel<UI.TechTree.TechTree>();
+			UI.TechTree.TechTreeButton techButton = Build.Prefab<UI.TechTree.TechTreeButton>("TechTemplate");
+			Wires(techButton, "m_button", "ShowInfo");
+			Build.Set(tech.GetComponent<UI.TechTree.TechTree>(), "m_techTemplate", techButton);
+			Build.Set(menu, "m_techTree", tech);
 			GameObject social = Panel<SocialNavigation>();
 			FriendsList friends = Build.Child<FriendsList>(social.transform, "Friends");
 			Build.Set(friends, "m_friendTemplate", Row(friends.transform, "FriendTemplate", "Rating", "Name"));
 			Build.Set(friends, "m_youTemplate", Row(friends.transform, "YouTemplate", "Rating", "Name"));
 			Leaderboard leaderboard = Build.Child<Leaderboard>(social.transform, "Leaderboard");
 			Build.Set(leaderboard, "m_rowTemplate", Row(leaderboard.transform, "RowTemplate", "Rating", "Name"));
+			Wire(social.transform, "GoToLeaderboard", social.GetComponent<SocialNavigation>(), "GoToLeaderboard");
+			Wire(social.transform, "GoToFriends", social.GetComponent<SocialNavigation>(), "GoToFriends");
+			Build.Set(friends, "m_fbConnect", Wire(friends.transform, "FBConnect", friends, "ConnectToFB").gameObject);
+			InviteFriendsButton invite = Build.Child<InviteFriendsButton>(friends.transform, "InviteMore");
+			Build.Set(friends, "m_inviteMore", Build.Wire(invite.gameObject, invite, "InviteFBFriends").gameObject);
 			Build.Set(menu, "m_social", social);
-			Build.Set(menu, "m_leaderboards", Panel<AchievementsNavigation>());
+			GameObject achievements = Panel<AchievementsNavigation>();
+			Wire(achievements.transform, "GoToAchievements", achievements.GetComponent<AchievementsNavigation>(), "GoToAchievements");
+			Build.Set(menu, "m_leaderboards", achievements);
 			Build.Set(menu, "m_profile", Panel<ProfileFormExt>());
 			GameObject options = Panel<Options>();
-			Build.Set(options.GetComponent<Options>(), "m_gamesServiceLogos", Enum.GetNames(typeof(GamesServicePlatform)).Select(n => new Sprite { name = n }).ToArray());
+			Options settings = options.GetComponent<Options>();
+			Build.Set(settings, "m_gamesServiceLogos", Enum.GetNames(typeof(GamesServicePlatform)).Select(n => new Sprite { name = n }).ToArray());
+			foreach (string toggle in new[] { "m_soundToggle:ToggleSound", "m_expertToggle:ToggleExpertModuleView", "m_recordingToggle:ToggleRecordingEnabled" })
+			{
+				string[] pair = toggle.Split(':');
+				Toggle t = Build.Child<Toggle>(options.transform, pair[0].Substring(2));
+				Build.Wire(t.gameObject, settings, pair[1]);
+				Build.Set(settings, pair[0], t);
+			}
+			foreach (string handler in new[] { "ShowCredits", "ConnectToFB", "ConnectToGamesService", "SwitchLanguage" })
+			{
+				Wire(options.transform, handler, settings, handler);
+			}
 			Build.Set(menu, "m_options", options);
 
 			GameObject ffa = Panel<FFASetup>();
@@ -268,6 +310,7 @@ namespace Host
 			Build.Child<Image>(ship.transform, "ShipIcon");
 			Build.Child<Button>(ship.transform, "PlusIcon");
 			Build.Set(ffa.GetComponent<FFASetup>(), "m_shipTemplate", ship);
+			Wires(ffa.GetComponent<FFASetup>(), "m_ffaButton", "GoToBattle");
 			Build.Set(menu, "m_ffa", ffa);
 			GameObject arena = Panel<FFABattle>();
 			FFABattle battle = arena.GetComponent<FFABattle>();
@@ -277,17 +320,25 @@ namespace Host
 			Build.Set(battle, "m_fleetNames", fleets.Select(i => Build.Child<Text>(arena.transform, "FleetName" + i)).ToArray());
 			Build.Set(battle, "m_fleetIconContainers", fleets.Select(i => (RectTransform)Build.Child<Image>(arena.transform, "FleetIcon" + i + "/Flag").transform.parent).ToArray());
 			Build.Set(battle, "m_slotTemplate", Build.Child<Image>(arena.transform, "SlotTemplate/Icon").transform.parent.gameObject);
+			Wires(battle, "m_rewardsButton", "ShowRewards");
+			Build.Set(battle, "m_seenRewardsButton", Wire(arena.transform, "seenRewardsButton", menu, "GoToFFA"));
 			Build.Set(menu, "m_ffaBattle", arena);
 
-			Button bar(string name, UnityEngine.Events.UnityAction click) => Wire(menu.transform, name, click);
-			Build.Set(menu, "m_profileButton", bar("ProfileButton", menu.GoToProfile));
-			Build.Set(menu, "m_shipyardButton", bar("ShipyardButton", menu.GoToShipyard));
-			Build.Set(menu, "m_socialButton", bar("SocialButton", menu.GoToSocial));
-			Build.Set(menu, "m_leaderboardButton", bar("LeaderboardButton", menu.GoToLeaderboards));
-			Build.Set(menu, "m_teachTreeButton", bar("TechTreeButton", menu.GoToTechTree));
-			Build.Set(menu, "m_optionsButton", bar("OptionsButton", menu.GoToOptions));
-			Build.Set(menu, "m_ffaButton", bar("FFAButton", menu.GoToFFA));
-			bar("ShopButton", menu.GoToShop);
+			Wires(menu, "m_profileButton", "GoToProfile", "m_shipyardButton", "GoToShipyard", "m_socialButton", "GoToSocial", "m_leaderboardButton", "GoToLeaderboards",
+				"m_teachTreeButton", "GoToTechTree", "m_optionsButton", "GoToOptions", "m_ffaButton", "GoToFFA");
+			Wire(menu.transform, "ShopButton", menu, "GoToShop");
+			Wires(yard, "m_editButton", "EditShip", "m_acceptButton", "AcceptModificationButton", "m_cancelButton", "CancelModifications", "m_undoButton", "Undo",
+				"m_battleButton", "BattleShip", "m_practiceButton", "BattleShipPractice", "m_sellButton", "SellShip", "m_buyButton", "BuyShip", "m_unlockSlotButton", "BuyShipyardSlot",
+				"m_yardLeftButton", "PreviousShip", "m_yardRightButton", "NextShip", "m_buyLeftButton", "PreviousShip", "m_buyRightButton", "NextShip", "m_modButton", "ShowModUI");
+			ReplacePopup replace = Build.Prefab<ReplacePopup>();
+			Text question = Build.Child<Text>(replace.transform, "Text");
+			question.text = "%REPLACE_SHIP%";
+			Build.Set(replace, "m_text", question);
+			Build.Set(yard, "m_replacePopup", replace);
+			foreach (string handler in new[] { "RepairShip", "ShowTradeShipPopup", "BuyLocked", "GoBackToYardButton", "ShowSupportShip", "ShowMainShip" })
+			{
+				Wire(yard.transform, handler, yard, handler);
+			}
 			Build.Set(Build.Add<MusicStarter>(), "m_musicType", AudioManager.Music.Menu);
 		}
 
@@ -296,8 +347,8 @@ namespace Host
 			Cameras();
 			RerollManager reroll = Build.Add<RerollManager>();
 			RerollButton buttons = reroll.gameObject.AddComponent<RerollButton>();
-			Build.Set(reroll, "m_rerollButton", Wire(reroll.transform, "RerollButton", buttons.Reroll));
-			Build.Set(reroll, "m_fightButton", Wire(reroll.transform, "FightButton", buttons.Fight));
+			Build.Set(reroll, "m_rerollButton", Wire(reroll.transform, "RerollButton", buttons, "Reroll"));
+			Build.Set(reroll, "m_fightButton", Wire(reroll.transform, "FightButton", buttons, "Fight"));
 		}
 
 		static void Battle()
@@ -309,14 +360,23 @@ namespace Host
 			GameObject content = Build.New("Content", result.transform);
 			content.SetActive(false);
 			Build.Set(result, "m_content", content);
-			Clips(Build.New("UI", null), 0.5f);
+			Build.Set(result, "m_okButton", Wire(content.transform, "okButton", result, "OK"));
+			Build.Attach(Build.New("UI", null), typeof(Animator));
 			ForfeitButton forfeit = Build.Add<ForfeitButton>();
-			Wire(forfeit.gameObject, forfeit.Forfeit);
+			Build.Wire(forfeit.gameObject, forfeit, "Forfeit");
 			HealthToggle health = Build.Add<HealthToggle>();
-			Wire(health.gameObject, health.Toggle);
-			foreach (Type t in new[] { typeof(HelpModuleDrag), typeof(DurabilityBar), typeof(PowerMeter), typeof(TipManager), typeof(EffectManager), typeof(ProjectileCache) })
+			Build.Wire(health.gameObject, health, "Toggle");
+			foreach (Type t in new[] { typeof(HelpModuleDrag), typeof(DurabilityBar), typeof(PowerMeter), typeof(EffectManager) })
 			{
 				Build.Attach(Build.New(t.Name, null), t);
+			}
+			// The pool lists every projectile prefab the modules fire.
+			Build.Set(Build.Add<ProjectileCache>(), "m_poolList", ModuleDatabase.Instance.values.SelectMany(m => m.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.Select(f => f.GetValue(m)).OfType<ShipBuilding.Projectiles.Projectile>()).Distinct().ToList());
+			TipManager tips = Build.Add<TipManager>();
+			foreach (string kind in new[] { "Ballistic", "Missile", "Laser", "Misc" })
+			{
+				Build.Set(tips, "m_" + kind.ToLower() + "Tips", new List<string> { "%TIP_" + kind.ToUpper() + "_1%", "%TIP_" + kind.ToUpper() + "_2%" });
 			}
 			Build.Set(Build.Add<MusicStarter>(), "m_musicType", AudioManager.Music.Battle);
 		}
@@ -349,17 +409,19 @@ namespace Host
 			return fleet;
 		}
 
-		// A button that runs the handler its scene wires to it.
-		static Button Wire(Transform parent, string name, UnityEngine.Events.UnityAction click)
+		// Buttons for the target's Button fields, each running its handler: field, method, field, method, ...
+		static void Wires(Component target, params string[] pairs)
 		{
-			return Wire(Build.Child<Button>(parent, name).gameObject, click);
+			for (int i = 0; i < pairs.Length; i += 2)
+			{
+				Build.Set(target, pairs[i], Wire(target.transform, pairs[i].Substring(2), target, pairs[i + 1]));
+			}
 		}
 
-		static Button Wire(GameObject go, UnityEngine.Events.UnityAction click)
+		// A child button that runs target.method, as the scene wires it.
+		static Button Wire(Transform parent, string name, Component target, string method)
 		{
-			Button button = go.GetComponent<Button>() ?? (Button)Build.Attach(go, typeof(Button));
-			button.onClick.AddListener(click);
-			return button;
+			return Build.Wire(Build.Child<RectTransform>(parent, name).gameObject, target, method);
 		}
 	}
 }

@@ -256,7 +256,6 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
 				if (state == FlowState.Build3)
 				{
 					data.canUseModules.Add(TUTORIAL_TECH);
-					data.forceModuleInfoTap = true;
 					data.OnEnterYard += () => { PlayerMenu.Instance.DisableShipyardInteractable(); highlighter.HighlightBuildButton(); };
 				}
 				break;
@@ -269,7 +268,6 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
 			case FlowState.Buy2:
 				data.highlight = "buyship";
 				data.highlightSlotPurchase = true;
-				data.canBuySlots = new List<int> { 1 };
 				data.OnChangeSlot = slot => m_data.isBuyButtonInteractable = slot == 1;
 				data.OnSlotPurchase = () => m_data.highlightSlotPurchase = false;
 				data.OnEnterBuy = () => highlighter.HighlightBuyButton();
@@ -277,19 +275,16 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
 				break;
 			case FlowState.BuyOwn:
 				data.highlight = "buildbutton";
-				data.isBattleButtonInteractable = true;
-				data.OnShipBuilt = () => highlighter.HighlightBattleButton();
-				data.OnBattleStart = Next;
-				break;
-			case FlowState.EditOwn:
-				data.highlight = "buildbutton";
-				data.OnEnterYard += () => highlighter.HighlightBuildButton();
+				data.OnShipBuilt = Next;
 				break;
 			default:
 				data.highlight = "battlebutton";
 				data.isBattleButtonInteractable = true;
 				data.OnEnterYard += () => highlighter.HighlightBattleButton();
-				data.OnBattleStart = Next;
+				if (state != FlowState.EditOwn)
+				{
+					data.OnBattleStart = Next;
+				}
 				break;
 		}
 		return data;
