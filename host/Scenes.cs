@@ -254,6 +254,7 @@ namespace Host
 			Camera camera = Cameras();
 			Build.Attach(camera.gameObject, typeof(BuildCamera));
 			Build.Attach(camera.gameObject, typeof(BuildCameraController));
+			Build.Add<UnityEngine.EventSystems.EventSystem>();
 			UI.PlayerMenu menu = Build.Add<UI.PlayerMenu>();
 			ShipyardUI yard = Build.Add<ShipyardUI>("Shipyard");
 			Build.Set(menu, "m_shipyard", yard);

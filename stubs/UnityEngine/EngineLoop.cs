@@ -311,8 +311,11 @@ namespace UnityEngine
 			{
 				Debug.Log("Engine: no builder for scene " + name + "; it loads empty");
 			}
-			ms_sceneOps.ForEach(op => op.isDone = true);
+			// What waited for the load goes on before the new scene's Start, as a scene change's listeners expect.
+			var loaded = new List<AsyncOperation>(ms_sceneOps);
 			ms_sceneOps.Clear();
+			loaded.ForEach(op => op.isDone = true);
+			ms_coroutines.FindAll(c => loaded.Contains(c.m_wait as AsyncOperation)).ForEach(Advance);
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
