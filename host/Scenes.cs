@@ -89,6 +89,12 @@ namespace Host
 			Popup loading = Build.Child<Popup>(popups.transform, "Loading");
 			loading.gameObject.SetActive(false);
 			Build.Set(popups, "m_loadingPopup", loading);
+			ModuleInfoPopup info = Build.Prefab<ModuleInfoPopup>();
+			foreach (string dots in new[] { "m_durabilityDots", "m_damageDots", "m_powerDots", "m_powerGenDots" })
+			{
+				Build.Set(info, dots, Enumerable.Range(0, 5).Select(i => Build.Child<Image>(info.transform, dots.Substring(2) + i)).ToList());
+			}
+			Build.Set(popups, "m_moduleInfoPopup", info);
 			ShopPopup shop = Build.Prefab<ShopPopup>("ShopPopup");
 			Build.Set(popups, "m_shopPopupPrefab", shop);
 			var bundles = new List<ShopPopup.BandlePicPair>();

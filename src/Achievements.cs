@@ -433,6 +433,7 @@ public class Achievements : BehaviourSingleton<Achievements>
 		{
 			string achiev = achievement.title.Replace(" ", string.Empty);
 			BehaviourSingleton<AnalyticsManager>.Instance.TrackAchievement(achiev);
+			BehaviourSingleton<AchievementPopupper>.Instance.ShowPopup(achievement.title);
 		    UnityEngine.Debug.Log("Reporting Achievement Complete : " + achievementId);
 
             if (GamesServiceController.Instance != null)

@@ -61,7 +61,7 @@ public class ProfileFormExt : MonoBehaviour
 
     void OnDestroy()
     {
-        EventManager.Attach<Utils.Localization.Localizer.LocalizeTextsEvent>(OnLocaleChanged);
+        EventManager.Detach<Utils.Localization.Localizer.LocalizeTextsEvent>(OnLocaleChanged);
     }
 
     void OnLocaleChanged(Utils.Localization.Localizer.LocalizeTextsEvent e)

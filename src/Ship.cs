@@ -843,7 +843,7 @@ public class Ship : MonoBehaviour
 		ShipMovementManager movement = new ShipMovementManager();
 		float range = maxRange;
 		System.Func<ShipMovementState.CompletionEvalData, bool> timeout = d => d.time > MOVEMENT_STATE_TIME;
-		movement.AddState(0f, 180f, range, float.MaxValue, new ForwardTurnToEnemyUntilAtRange(null, d => d.distanceToTarget < range));
+		movement.AddState(0f, 180f, range, float.MaxValue, new ForwardTurnToEnemyUntilAtRange(null, timeout + (d => d.distanceToTarget < range)));
 		movement.AddState(0f, 180f, range, float.MaxValue, new ForwardTurnToEnemy(null, timeout));
 		movement.AddState(0f, 180f, range, float.MaxValue, new TurnToEnemyWaitForward(true, null, timeout));
 		movement.AddState(0f, 180f, 0f, range, new StopTurnToEnemy(null, timeout));

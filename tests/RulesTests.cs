@@ -53,7 +53,7 @@ namespace TestsB
 			Assert.False(ConfigLoader.UpdateNeeded("1.0.1", "1.0"));
 			using (Play.Boot())
 			{
-				JObject data = Play.Data;
+				JObject data = Play.Shipped;
 				string json = File.ReadAllText(Play.DataFile);
 				var gun = (Gun)ModuleDatabase.Instance.GetModulePrefab("Ballistic1x2");
 				Blueprint frigate = BlueprintDatabase.Instance.GetBlueprint("Frigate1");
@@ -162,7 +162,7 @@ namespace TestsB
 		[Fact]
 		public void League_of_a_rating_from_the_shipped_leagues()
 		{
-			PlayerData.leagueData = Play.Data["leagues"].ToObject<List<PlayerData.LeagueData>>();
+			PlayerData.leagueData = Play.Shipped["leagues"].ToObject<List<PlayerData.LeagueData>>();
 			Assert.Null(PlayerData.GetLeagueForRating(-1));
 			Assert.Equal("%ACHIEVEMENT_L1%", PlayerData.GetLeagueForRating(1099).name);
 			Assert.Equal("%ACHIEVEMENT_L2%", PlayerData.GetLeagueForRating(1100).name);

@@ -110,7 +110,7 @@ namespace UI
                         }
                     }
 
-                    while (levelUpPopup.gameObject.activeInHierarchy)
+                    while (levelUpPopup != null && levelUpPopup.gameObject.activeInHierarchy)
                     {
                         yield return null;
                     }

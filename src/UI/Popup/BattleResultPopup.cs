@@ -49,6 +49,9 @@ namespace UI.Popup
 		[SerializeField]
 		private GameObject m_content;
 
+		[SerializeField]
+		private LeagueUp m_leagueUpPrefab;
+
 		public void SetStats(bool playerWon, string enemyName, string result, int playerLevel, long playerExperience, long experienceGain, int softCurrency, int hardCurrency, int softGain, int hardGain, int oldRating, int newRating, int enemyRating, string tip)
 		{
 			m_content.SetActive(true);
@@ -66,6 +69,13 @@ namespace UI.Popup
 			m_tipText.text = tip;
 			m_experienceCounter.SetStats(experienceGain, playerExperience, playerLevel);
 			m_experienceCounter.Animate();
+			PlayerData.LeagueData league = PlayerData.GetLeagueForRating(newRating);
+			if (newRating > oldRating && league != PlayerData.GetLeagueForRating(oldRating))
+			{
+				LeagueUp leagueUp = Instantiate(m_leagueUpPrefab);
+				leagueUp.EnterLeague(Localizer.Instance.Convert(league.name), Settings.Instance.leagueIcons[PlayerData.leagueData.IndexOf(league)], league);
+				m_experienceCounter.popupQueue.Add(leagueUp);
+			}
 			StartCoroutine(WaitForCounter());
 		}
 
