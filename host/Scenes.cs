@@ -152,7 +152,10 @@ namespace Host
 			list.Add(Build.Prefab<Shipyard>());
 			list.Add(Build.Prefab<BattleManager>());
 			list.Add(Build.Prefab<Biller>());
-			list.Add(Build.Prefab<GamesServiceController>());
+			GamesServiceController games = Build.Prefab<GamesServiceController>();
+			Build.Set(games, "achievementsData", JToken.FromObject(Achievements.achievements.Select(a => new { internalId = a.id, platforms = new[] { new { platform = GamesServicePlatform.GooglePlayGames, externalId = "ach_" + a.id } } })));
+			Build.Set(games, "leaderboardsData", JToken.FromObject(new[] { new { platform = GamesServicePlatform.GooglePlayGames, pairs = new[] { "rating", "level" }.Select(k => new { key = k, value = "lb_" + k }) } }));
+			list.Add(games);
 			list.Add(Build.Prefab<ReplayRecordController>());
 			return list;
 		}
@@ -342,6 +345,14 @@ namespace Host
 			question.text = "%REPLACE_SHIP%";
 			Build.Set(replace, "m_text", question);
 			Build.Set(yard, "m_replacePopup", replace);
+			RetentionPopup retention = Build.Prefab<RetentionPopup>();
+			RetentionDetailPopup details = Build.Prefab<RetentionDetailPopup>();
+			GameObject element = Row(details.transform, "Element", "EnemyName", "EnemyShip", "PlayerName", "PlayerShip", "Win/SoftGain");
+			Build.Attach(element, typeof(Image));
+			Build.Attach(element, typeof(Animator));
+			Build.Set(details, "m_element", element);
+			Build.Set(retention, "m_retentionDetailPopupPrefab", details);
+			Build.Set(menu, "m_retentionPopupPrefab", retention);
 			foreach (string handler in new[] { "RepairShip", "ShowTradeShipPopup", "BuyLocked", "GoBackToYardButton", "ShowSupportShip", "ShowMainShip" })
 			{
 				Wire(yard.transform, handler, yard, handler);

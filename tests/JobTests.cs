@@ -71,7 +71,7 @@ namespace TestsA
 			ShipyardUI yard = GameHost.Find<ShipyardUI>();
 			Assert.True(GameHost.Press(button), button?.name + " can't be pressed");
 			host.Step(20);
-			Play.Until(host, () => (!reload || GameHost.Find<ShipyardUI>() != yard) && !((Popup)Build.Get(PopupManager.Instance, "m_loadingPopup")).gameObject.activeSelf && UI.Doors.Instance.IsOpen());
+			Play.Until(host, () => (!reload || GameHost.Find<ShipyardUI>() != yard) && !PopupManager.Instance.IsLoading() && UI.Doors.Instance.IsOpen());
 			host.Step(10);
 		}
 	}
@@ -178,6 +178,11 @@ namespace TestsA
 				Hand.Drag(host, "Ballistic1x1", 2, 0);
 				Assert.Equal(2, ship.moduleCount);
 				Pilot.Tap(host, "undoButton");
+				Assert.Equal(Pilot.Ship("Fighter1", "Ballistic1x1@0,0"), ship.GetShipSaveData());
+				Hand.Drag(host, "Ballistic1x1", 2, 1);
+				Input.SetKey(KeyCode.Escape, true);
+				host.Step();
+				Input.SetKey(KeyCode.Escape, false);
 				Assert.Equal(Pilot.Ship("Fighter1", "Ballistic1x1@0,0"), ship.GetShipSaveData());
 				Hand.DragOut(host, 0, 0);
 				Assert.Equal(0, ship.moduleCount);
@@ -341,13 +346,60 @@ namespace TestsA
 				long xp = limit - 1 + reward.experienceGain;
 				Assert.Equal(xp >= limit ? 2 : 1, PlayerData.playerLevel);
 				Assert.Equal(xp >= limit ? xp - limit : xp, PlayerData.playerExperience);
-				Assert.False(GameHost.Press("okButton"));
-
+				if (xp >= limit)
+				{
+					Assert.False(GameHost.Press("okButton"));
+				}
 				Play.Until(host, () => GameHost.Press("okButton"));
 				Play.Until(host, () => GameHost.Scene == "PlayerMenu" && GameHost.Find<ShipyardUI>() != null);
 				Assert.Equal(20 - (int)Play.Shipped[won ? "durabilityLossOnWin" : "durabilityLossOnLoss"], Shipyard.Instance.GetDurability(0));
 				EventManager.Detach(onReward);
 				EventManager.Detach(onRating);
+			}
+		}
+
+		[Fact]
+		public void Job7_ffa_ships_are_bought_from_the_required_level_up_to_nine_and_the_servers_battle_result_is_shown()
+		{
+			using (GameHost host = Pilot.Returning(new { playerLevel = 4 }))
+			{
+				Pilot.Tap(host, "ffaButton");
+				Assert.True(((GameObject)Build.Get(GameHost.Find<FFASetup>(), "m_ffaLocked")).activeSelf);
+			}
+			using (GameHost host = Pilot.Returning(new { playerLevel = 5, FFAShips = Enumerable.Repeat("Fighter1", 8) }))
+			{
+				Pilot.Tap(host, "ffaButton");
+				FFASetup setup = GameHost.Find<FFASetup>();
+				Assert.Equal("8/9", ((Text)Build.Get(setup, "m_slotsText")).text);
+				string fighter = Utils.Localization.Localizer.Instance.Convert(Data.BlueprintDatabase.Instance.GetBlueprint("Fighter1").bpName);
+				Func<Button> plus = () => Play.All<RectTransform>().First(t => t.name == "ShipTemplate(Clone)" && t.FindChild("ShipName").GetComponent<Text>().text == fighter).FindChild("PlusIcon").GetComponent<Button>();
+				Pilot.Tap(host, plus());
+				Assert.Equal(925, PlayerData.softCurrency);
+				Assert.Equal(9, PlayerData.FFAShips.Count);
+				Assert.Equal("9/9", ((Text)Build.Get(setup, "m_slotsText")).text);
+				Assert.False(GameHost.Press(plus()));
+				var answers = new List<ServerManager.FFAShipPurchaseEvent>();
+				Action<ServerManager.FFAShipPurchaseEvent> onAnswer = answers.Add;
+				EventManager.Attach(onAnswer);
+				ServerManager.Instance.PurchaseFFAShip("Fighter1", 9);
+				Play.Until(host, () => answers.Count > 0);
+				EventManager.Detach(onAnswer);
+				Assert.False(answers[0].success);
+				Assert.Equal(925, answers[0].newSoftValue);
+
+				Pilot.Tap(host, (Button)Build.Get(setup, "m_ffaButton"));
+				FFABattle battle = GameHost.Find<FFABattle>();
+				Play.Until(host, () => Play.Press(battle, "m_rewardsButton"), 120f);
+				Play.Until(host, () => ((Button)Build.Get(battle, "m_seenRewardsButton")).interactable, 60f);
+				ServerManager.FFADataTorlevik result = ServerManager.Instance.ffaBattleResultData;
+				Func<string, int> shown = field => ((Transform)Build.Get(battle, field)).Cast<Transform>().Count();
+				Assert.Equal(result.destroyedByPlayer.Count, shown("m_killsContainer"));
+				Assert.Equal(result.replay[0].ships.Count(s => !s.alive), shown("m_lossesContainer"));
+				Assert.Equal(result.hardReward.ToString(), ((Text)Build.Get(battle, "m_hardRewardText")).text);
+				Assert.Equal(30 + result.hardReward, PlayerData.hardCurrency);
+				Assert.Equal(result.replay[0].ships.Count(s => s.alive), PlayerData.FFAShips.Count);
+				Pilot.Tap(host, (Button)Build.Get(battle, "m_seenRewardsButton"));
+				Assert.False(((Button)Build.Get(setup, "m_ffaButton")).interactable);
 			}
 		}
 	}

@@ -98,6 +98,7 @@ namespace TestsB
 				Assert.Equal(full, Health(target));
 				host.Step(Mathf.RoundToInt(0.6f / EngineLoop.DeltaTime));
 				float hit = Health(target);
+				Assert.Equal(full - (6f - 3f), hit);
 				foreach (Vector3 away in new[] { new Vector3(10f, -1f, 0f), new Vector3(-10f, -1f, 0f), new Vector3(0f, 16f, 0f) })
 				{
 					target.transform.position = away;

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Data;
-using Host;
 using Newtonsoft.Json.Linq;
 using ShipBuilding.Modules;
 using UI.Popup;
@@ -60,7 +60,7 @@ namespace TestsB
 				Settings.Instance.applicationVersionHACK = "0.9";
 				ConfigLoader.ApplyConfig(json);
 				Assert.Equal(0f, gun.damage);
-				Assert.Equal("Update needed", Play.All<GenericPopup>()[0].title);
+				Assert.Equal(Localizer.Instance.Convert("%UPDATE_CLIENT%"), Play.All<GenericPopup>().Single().title);
 				Settings.Instance.applicationVersionHACK = "1.0.0";
 				ConfigLoader.ApplyConfig(json);
 				Assert.Equal((float)data["modules"]["Ballistic1x2"]["dmg"], gun.damage);

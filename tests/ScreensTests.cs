@@ -31,7 +31,7 @@ namespace TestsB
 				Assert.Equal(FlowState.Build1, flow.GetCurrentState());
 				Assert.True(Play.Press(yard, "m_editButton"));
 				Assert.True(Play.Press(yard, "m_acceptButton"));
-				Assert.True(((GameObject)Build.Get(BuildHelper.Instance, "m_panel")).activeSelf);
+				Assert.NotEmpty(((Text)Build.Get(BuildHelper.Instance, "m_text")).text);
 				Assert.Equal(FlowState.Build1, flow.GetCurrentState());
 				Play.Place(yard.GetCurrentShip(), Play.FullFighter);
 				Assert.True(Play.Press(yard, "m_acceptButton"));
@@ -40,6 +40,7 @@ namespace TestsB
 				Play.Until(host, () => Play.Press(yard, "m_battleButton"));
 				Play.Until(host, () => flow.GetCurrentState() == FlowState.Tech1);
 				Assert.Equal("BattleScene", GameHost.Scene);
+				// The battle screen is up but its forfeit button hid itself (hidden objects are not found).
 				Assert.NotEmpty(Play.All<HealthToggle>());
 				Assert.Empty(Play.All<ForfeitButton>());
 			}

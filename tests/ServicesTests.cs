@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Audio;
-using Data;
 using GooglePlayGames;
 using Host;
 using Newtonsoft.Json.Linq;
@@ -52,6 +50,7 @@ namespace TestsB
 		public void Facebook_login_lists_the_friends_who_play_ranked_with_the_player_and_invites_more()
 		{
 			var friend = new { pal = new { id = "pal", nickname = "Pal", rating = 1200, fbId = Facebook.Unity.FB.Friends.Keys.First() } };
+			Facebook.Unity.FB.LogOut();
 			using (GameHost host = Play.Menu("Nova", done: true, players: friend))
 			{
 				try

@@ -16,6 +16,7 @@ public static class Everyplay
 	{
 		CallLog.Add("Everyplay", "Initialize");
 		s_ready = true;
+		s_recording = false;
 		ReadyForRecording?.Invoke(true);
 	}
 

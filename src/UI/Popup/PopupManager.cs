@@ -158,7 +158,7 @@ namespace UI.Popup
 
         public bool IsLoading()
         {
-            return m_loadingPopup != null;
+            return m_loadingPopup.gameObject.activeSelf;
         }
 
         /// <summary>
