@@ -219,6 +219,10 @@ namespace Host
 				{
 					Build.Set(module, "m_torpedoPrefab", Build.Prefab<ShipBuilding.Projectiles.EMPTorpedo>("EMPTorpedo"));
 				}
+				if (module is ScrapLauncher)
+				{
+					Build.Set(module, "m_scrapSpriteList", new List<Sprite> { new Sprite { name = "Scrap" } });
+				}
 				foreach (JProperty field in p.Value["fields"] ?? new JObject())
 				{
 					Build.Set(module, field.Name, ((JValue)field.Value).Value);
