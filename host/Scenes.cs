@@ -392,15 +392,20 @@ namespace Host
 			{
 				Build.Attach(Build.New(t.Name, null), t);
 			}
-			// The pool lists every projectile prefab the modules fire.
-			Build.Set(Build.Add<ProjectileCache>(), "m_poolList", ModuleDatabase.Instance.values.SelectMany(m => m.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-				.Select(f => f.GetValue(m)).OfType<ShipBuilding.Projectiles.Projectile>()).Distinct().ToList());
+			Build.Set(Build.Add<ProjectileCache>(), "m_poolList", Projectiles());
 			TipManager tips = Build.Add<TipManager>();
 			foreach (string kind in new[] { "Ballistic", "Missile", "Laser", "Misc" })
 			{
 				Build.Set(tips, "m_" + kind.ToLower() + "Tips", new List<string> { "%TIP_" + kind.ToUpper() + "_1%", "%TIP_" + kind.ToUpper() + "_2%" });
 			}
 			Build.Set(Build.Add<MusicStarter>(), "m_musicType", AudioManager.Music.Battle);
+		}
+
+		// The projectile cache's pool: every projectile prefab the modules fire.
+		public static List<ShipBuilding.Projectiles.Projectile> Projectiles()
+		{
+			return ModuleDatabase.Instance.values.SelectMany(m => m.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.Select(f => f.GetValue(m)).OfType<ShipBuilding.Projectiles.Projectile>()).Distinct().ToList();
 		}
 
 		// A screen of the menu: shown by its bar button, hidden at the start.

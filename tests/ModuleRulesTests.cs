@@ -20,6 +20,7 @@ namespace TestsB
 			ConfigLoader.ApplyConfig(File.ReadAllText(Play.DataFile));
 			Build.Set(BattleManager.Instance, "m_dmgMultiplier", 1f);
 			Build.Add<EffectManager>();
+			Build.Set(Build.Add<ProjectileCache>(), "m_poolList", Scenes.Projectiles());
 			Build.Fill();
 			return host;
 		}
@@ -108,6 +109,87 @@ namespace TestsB
 				target.transform.position = new Vector3(0f, 10f, 0f);
 				host.Step(2);
 				Assert.Equal(hit - 3f, Health(target));
+			}
+		}
+	
+		// Each pair: an armoured target, 8 units in front of a fighter with the weapon and a reactor, for 7 s.
+		[Fact]
+		public void Each_weapon_kind_harms_or_disables_a_target_in_reach()
+		{
+			using (GameHost host = Arena())
+			{
+				string[] weapons = { "Laser1x1", "Shotgun1x1", "Missile1x1", "Torpedo1x2", "Piercing1x2", "EMP1x1", "ScrapLauncher1x1" };
+				var targets = new List<Ship>();
+				var shooters = new List<Ship>();
+				for (int i = 0; i < weapons.Length; i++)
+				{
+					var mine = new List<Ship>();
+					Ship target = Fighter(8, new Vector3(60f * i, 8f, 0f), mine, "Armor1x1@0,0", "Armor1x1@2,0", "Armor1x1@0,1", "Armor1x1@1,1", "Armor1x1@2,1", "Armor1x1@0,2", "Armor1x1@2,2");
+					targets.Add(target);
+					shooters.Add(Fighter(9, new Vector3(60f * i, 0f, 0f), new List<Ship> { target }, weapons[i] + "@0,0", "Reactor1x1@1,1"));
+					mine.Add(shooters[i]);
+				}
+				bool disabled = false;
+				for (int frame = 0; frame < Mathf.RoundToInt(7f / EngineLoop.DeltaTime); frame++)
+				{
+					host.Step();
+					disabled |= targets[5].GetComponentsInChildren<Module>().Any(m => !(bool)Build.Get(m, "m_isEnabled"));
+				}
+				for (int i = 0; i < weapons.Length; i++)
+				{
+					if (weapons[i] == "EMP1x1")
+					{
+						Assert.True(disabled);
+					}
+					else if (weapons[i] == "ScrapLauncher1x1")
+					{
+						Assert.Contains(Play.All<Scrap>(), scrap => scrap.gameObject.activeSelf && Vector3.Distance(scrap.transform.position, shooters[i].transform.position) < 12f);
+					}
+					else
+					{
+						Assert.True(Health(targets[i]) < 7 * 80f, weapons[i] + " did no harm");
+					}
+				}
+			}
+		}
+
+		// A shield takes a gun's hits for its ship, point defence shoots down missiles, a repair bay heals, an afterburner boosts.
+		[Fact]
+		public void Defences_and_the_afterburner_act_in_battle()
+		{
+			using (GameHost host = Arena())
+			{
+				string[] defences = { "Shield1x1@0,2", "PointDefense1x1@0,2", "RepairBay1x1@0,2" };
+				string[] guns = { "Ballistic1x2@0,0", "Missile1x1@0,0", "Ballistic1x2@0,0" };
+				var targets = new List<Ship>();
+				for (int i = 0; i < defences.Length; i++)
+				{
+					var mine = new List<Ship>();
+					Ship target = Fighter(8, new Vector3(60f * i, 10f, 0f), mine, "Armor1x1@0,0", "Armor1x1@2,0", "Armor1x1@2,2", "Reactor1x1@1,1", defences[i]);
+					target.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+					targets.Add(target);
+					mine.Add(Fighter(9, new Vector3(60f * i, 0f, 0f), new List<Ship> { target }, guns[i], "Reactor1x1@1,1"));
+				}
+				targets[1].GetComponentInChildren<PointDefense>().ShootDownChanceMissile = 1f;
+				var far = new List<Ship>();
+				Ship burner = Fighter(9, new Vector3(-100f, 0f, 0f), far, "Ballistic1x1@0,0", "Reactor1x1@1,1", "Engine1x1@1,2", "AfterBurner1x1@2,2");
+				far.Add(Fighter(8, new Vector3(-140f, 30f, 0f), new List<Ship> { burner }, "Armor1x1@0,0"));
+				float full = Health(targets[0]);
+				float last = Health(targets[2]);
+				bool healed = false, beamed = false, boosted = false;
+				for (int frame = 0; frame < Mathf.RoundToInt(8f / EngineLoop.DeltaTime); frame++)
+				{
+					host.Step();
+					healed |= Health(targets[2]) > last;
+					last = Health(targets[2]);
+					beamed |= Play.All<LaserEffect>().Any(beam => beam.gameObject.activeSelf);
+					boosted |= (float)Build.Get(burner, "m_boostTime") > 0f;
+				}
+				Assert.Equal(full, Health(targets[0]));
+				Assert.True(targets[0].GetComponentInChildren<EnergyShield>().health < 60f);
+				Assert.True(beamed);
+				Assert.True(healed);
+				Assert.True(boosted);
 			}
 		}
 	}
