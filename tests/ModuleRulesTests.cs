@@ -111,7 +111,7 @@ namespace TestsB
 				Assert.Equal(hit - 3f, Health(target));
 			}
 		}
-	
+
 		// Each pair: an armoured target, 8 units in front of a fighter with the weapon and a reactor, for 7 s.
 		[Fact]
 		public void Each_weapon_kind_harms_or_disables_a_target_in_reach()
