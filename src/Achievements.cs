@@ -229,11 +229,16 @@ public class Achievements : BehaviourSingleton<Achievements>
 
 	private static Action<bool> s_reportCallback;
 
+	// The time of the stats file as the game started, before this run saves it.
+	private long m_fileTime;
+
 	protected override void Awake()
 	{
 		base.Awake();
 		if (!m_isDestroyed)
 		{
+			LoadFile();
+			m_fileTime = m_data.time;
 			EventManager.Attach<Shipyard.ShipBuiltEvent>(OnShipBuilt);
 			EventManager.Attach<Shipyard.ShipSoldEvent>(OnShipSold);
 			EventManager.Attach<BattleManager.BattleWonEvent>(OnBattleWon);
@@ -523,8 +528,16 @@ public class Achievements : BehaviourSingleton<Achievements>
 
 	internal void DeserializeData(string data)
 	{
-		LoadFile();
-		m_data = JsonConvert.DeserializeObject<AchievementData>(data);
+		AchievementData server = JsonConvert.DeserializeObject<AchievementData>(data);
+		if (server.time > m_fileTime)
+		{
+			m_data = server;
+			SaveFile();
+		}
+		else
+		{
+			UploadFile();
+		}
 		PlayerData.gender = (PlayerData.Genders)Get("gender");
 		EventManager.Send(new AchievementsLoadedEvent());
 	}

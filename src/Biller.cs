@@ -45,7 +45,8 @@ public class Biller : BehaviourSingleton<Biller>
 		}
 		else
 		{
-			EventManager.Send(new ServerManager.BundlePurchaseEvent { success = false, bundle = sku });
+			// The store's own refusal (or the player's cancel), which the store has shown: nothing more to tell.
+			EventManager.Send(new ServerManager.BundlePurchaseEvent { success = false, bundle = sku, playerCancel = true });
 		}
 	}
 }

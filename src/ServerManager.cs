@@ -51,6 +51,16 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 		public int hardFromEmptying;
 	}
 
+	public class DailyRewardEvent : EventManager.IEvent
+	{
+		public bool success;
+		public int softGain;
+		public int hardGain;
+		public long experienceGain;
+		public int newSoftValue;
+		public int newHardValue;
+	}
+
 	public class TimersLoadedEvent : EventManager.IEvent
 	{
 	}
@@ -222,11 +232,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 		PlayerData.FFAShips = player["FFAShips"].ToObject<List<string>>();
 		PlayerData.FFATimer = (float)player["FFATimer"];
 		retentionBattles = a["retention"].ToObject<List<RetentionBattleData>>();
-		string achievements = (string)a["achievements"];
-		if (achievements != null)
-		{
-			Achievements.Instance.DeserializeData(achievements);
-		}
+		Achievements.Instance.DeserializeData((string)a["achievements"] ?? "{}");
 		EventManager.Send(new UnlockedTechsLoaded { unlockList = PlayerData.techUnlocks });
 		if (PlayerData.nickname == "default")
 		{
@@ -346,6 +352,12 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 	public void CashRewardForBattle(string replay)
 	{
 		Post("reward", new { replay }, Raise<BattleRewardEvent>);
+	}
+
+	// The day's reward of the daily quest; the server gives it once a day.
+	public void CashDailyReward()
+	{
+		Post("daily", null, Raise<DailyRewardEvent>);
 	}
 
 	public void PurchaseFFAShip(string blueprintName, int fleetCount)

@@ -142,7 +142,7 @@ namespace TestsA
 				Assert.Equal("Name must not contain " + black, Play.Name("X" + black + "X"));
 				host.Step(5);
 				Assert.Equal("default", PlayerData.nickname);
-				Play.Name("Maverick");
+				Play.Name("Maverick", "Female");
 				Play.Until(host, () => GameHost.Scene == "PlayerMenu" && GameHost.Find<ShipyardUI>() != null);
 				host.Step(30);
 				Assert.Equal("Maverick", PlayerData.nickname);
@@ -151,9 +151,11 @@ namespace TestsA
 				Assert.Equal((int)data["freeSlots"], Shipyard.Instance.slotsOpen);
 				Assert.Null(GameHost.Find<ShipyardUI>().GetShip(0));
 			}
+			PlayerData.gender = PlayerData.Genders.Nothing;
 			using (Play.Menu("Goose", dataPath: dir))
 			{
 				Assert.Equal("Maverick", PlayerData.nickname);
+				Assert.Equal(PlayerData.Genders.Female, PlayerData.gender);
 			}
 		}
 

@@ -68,7 +68,7 @@ namespace TestsB
 		}
 
 		[Fact]
-		public void Shop_lists_the_configured_bundles_and_shows_the_stores_refusal_without_credit()
+		public void Shop_lists_the_configured_bundles_and_an_unpaid_purchase_gets_no_thanks_nor_credit()
 		{
 			using (GameHost host = Play.Menu(done: true))
 			{
@@ -83,7 +83,7 @@ namespace TestsB
 				bundle.OnButton();
 				host.Step(2);
 				Assert.Contains("Unibill.Purchase(" + sku + ", not paid)", Play.Calls(mark));
-				Assert.Equal(Localizer.Instance.Convert("%NOTICE%"), Play.All<GenericPopup>().Single().title);
+				Assert.Empty(Play.All<GenericPopup>());
 				Assert.Equal(hard, PlayerData.hardCurrency);
 				Assert.False(((Popup)Build.Get(PopupManager.Instance, "m_loadingPopup")).gameObject.activeSelf);
 			}

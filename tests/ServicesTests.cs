@@ -28,9 +28,22 @@ namespace TestsB
 		}
 
 		[Fact]
-		public void Achievement_reached_by_a_game_event_pops_up_and_goes_to_the_server_and_the_games_service()
+		public void Achievement_reached_by_a_game_event_pops_up_and_goes_to_the_server_and_the_games_service_and_later_stats_stay()
 		{
-			using (GameHost host = Play.Menu(done: true, id: "ace", players: Play.Ace(null, new { })))
+			string dir = null;
+			// The server's copy of the stats, as its state file has it once written.
+			Func<string> saved = () =>
+			{
+				try
+				{
+					return JObject.Parse(File.ReadAllText(Path.Combine(dir, "ServerState.json")))["ace"]["achievements"].ToString();
+				}
+				catch (Exception)
+				{
+					return "";
+				}
+			};
+			using (GameHost host = Play.Menu(done: true, id: "ace", players: Play.Ace(new { playerLevel = 5 }, new { })))
 			{
 				int mark = Plugins.CallLog.Lines.Count;
 				ShipyardUI yard = GameHost.Find<ShipyardUI>();
@@ -41,8 +54,40 @@ namespace TestsB
 				Assert.True(Achievements.Instance.IsUnlocked("fsb"));
 				Assert.Equal(Localizer.Instance.Convert("%ACHIEVEMENT_FSB%"), Text(Play.All<AchievementPopup>().Single(), "m_text"));
 				Assert.Contains(Play.Calls(mark), c => c.StartsWith("PlayGamesPlatform.ReportProgress("));
-				JObject saved = JObject.Parse(File.ReadAllText(Path.Combine(host.DataPath, "ServerState.json")));
-				Assert.Contains("fsb", JObject.Parse((string)saved["ace"]["achievements"])["achievements"].ToObject<List<string>>());
+				dir = host.DataPath;
+				Play.Until(host, () => saved().Contains("fsb"));
+				Assert.True(Play.Press(PlayerMenu.Instance, "m_ffaButton"));
+				Assert.Equal(1, Achievements.Instance.Get("FFA_Setup"));
+			}
+			// The stats changed since the server's copy stay at the next login and go to the server.
+			using (GameHost host = Play.Menu(dataPath: dir))
+			{
+				Assert.Equal(1, Achievements.Instance.Get("FFA_Setup"));
+				Assert.Equal(1, Achievements.Instance.Get("ShipsBuilt"));
+				Play.Until(host, () => saved().Contains("FFA_Setup"));
+			}
+		}
+
+		[Fact]
+		public void Daily_quest_done_today_brings_the_servers_reward_once_in_its_popup()
+		{
+			JToken reward = Play.Shipped["dailyReward"];
+			var stats = new { time = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, stats = new { DailyDay = DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400, DailyStart = 0, BattlesWon = 3 } };
+			using (GameHost host = Play.Menu(done: true, id: "ace", players: Play.Ace(new { achievements = JObject.FromObject(stats).ToString() })))
+			{
+				Assert.Equal("3/3", Text(DailyQuest.Instance, "m_progressText"));
+				Play.Until(host, () => Play.All<DailyCompletePopup>().Count > 0);
+				DailyCompletePopup popup = Play.All<DailyCompletePopup>().Single();
+				Assert.Equal(new[] { reward["softGain"].ToString(), reward["hardGain"].ToString() }, new[] { Text(popup, "m_softCount"), Text(popup, "m_hardCount") });
+				Assert.Equal(new[] { 1000 + (int)reward["softGain"], 30 + (int)reward["hardGain"], (int)reward["experienceGain"] }, new[] { PlayerData.softCurrency, PlayerData.hardCurrency, (int)PlayerData.playerExperience });
+				var answers = new List<ServerManager.DailyRewardEvent>();
+				Action<ServerManager.DailyRewardEvent> onAnswer = answers.Add;
+				EventManager.Attach(onAnswer);
+				ServerManager.Instance.CashDailyReward();
+				Play.Until(host, () => answers.Count > 0);
+				EventManager.Detach(onAnswer);
+				Assert.False(answers[0].success);
+				Assert.Equal(1000 + (int)reward["softGain"], answers[0].newSoftValue);
 			}
 		}
 

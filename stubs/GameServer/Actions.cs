@@ -67,6 +67,18 @@ namespace GameServer
 					return Add(Result(p), new { p.id, friends = m_players.Values.Where(o => p.friends.Contains(o.fbId)).Select(o => new { o.nickname, o.rating }) });
 				case "leaderboard":
 					return Add(Result(p), new { leaderboard = m_players.Values.Where(o => o.nickname != "default").OrderByDescending(o => o.rating).Take(50).Select(o => new { o.nickname, o.rating }) });
+				case "daily":
+					// The day's reward of the daily quest (dailyReward of the game data), once a day.
+					JToken daily = m_config["dailyReward"];
+					string dailyRefusal = p.dailyDay == Now / 86400 ? "Already rewarded today" : null;
+					if (dailyRefusal == null)
+					{
+						p.dailyDay = Now / 86400;
+						p.softCurrency += (int)daily["softGain"];
+						p.hardCurrency += (int)daily["hardGain"];
+						AddExperience(p, (long)daily["experienceGain"]);
+					}
+					return Add(Result(p, dailyRefusal), daily);
 				case "achievements":
 					p.achievements = (string)q["data"];
 					return Result(p);

@@ -102,6 +102,7 @@ namespace GameServer
 			public int hardCurrency;
 			public int rating;
 			public long ffaEnd;
+			public long dailyDay;
 			public List<string> techUnlocks;
 			public List<string> FFAShips = new List<string>();
 			public List<string> friends = new List<string>();
