@@ -82,15 +82,24 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
 	private FlowData m_data;
 	private TutorialPopup m_dialog;
 	private bool m_dialogShown;
+	// The data of the state the battle under way started in (its start moves the state on): it decides the results.
+	private FlowData m_battleData;
 
 	public FlowData data
 	{
-		get { return m_data; }
+		get
+		{
+			if (Application.loadedLevelName != "BattleScene")
+			{
+				m_battleData = null;
+			}
+			return m_battleData ?? m_data;
+		}
 	}
 
 	public bool fakeStatistics
 	{
-		get { return m_state < FlowState.Battle5; }
+		get { return data.fakeBattleResults; }
 	}
 
 	// Faked results change the local copy of the player's state only; the server never hears of them.
@@ -204,6 +213,33 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
 		}
 	}
 
+	// Every battle step but EditOwn (left by the health toggle) moves on when its battle starts.
+	private void StartBattle()
+	{
+		FlowData battle = m_data;
+		if (m_state != FlowState.EditOwn)
+		{
+			Next();
+		}
+		m_battleData = battle;
+	}
+
+	// The hand over the build screen: it drags the step's module from the picker to the first cell; while the
+	// info tap is asked for, it beats on that module's button instead.
+	private void ShowHand()
+	{
+		string module = m_state == FlowState.Build3 ? TUTORIAL_TECH : m_starterModules[0];
+		ModuleButton button = Array.Find(FindObjectsOfType<ModuleButton>(), b => b.GetModulePrefab().name == module);
+		if (ForcedTap)
+		{
+			NonPersistentSingleton<HelpModuleDrag>.Instance.ScaleAtPosition(button.transform.position, false);
+		}
+		else
+		{
+			NonPersistentSingleton<HelpModuleDrag>.Instance.DragPoints(button.transform, NonPersistentSingleton<ShipyardUI>.Instance.GetShipModuleSlotTransform(0, 0));
+		}
+	}
+
 	private void ShowDialogOnce()
 	{
 		if (!m_dialogShown)
@@ -253,9 +289,11 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
 				data.isModuleCategoryForced = true;
 				data.canUseModules = new List<string>(m_starterModules);
 				data.OnShipBuilt = Next;
+				data.OnEnterBuild += ShowHand;
 				if (state == FlowState.Build3)
 				{
 					data.canUseModules.Add(TUTORIAL_TECH);
+					data.forceModuleInfoTap = true;
 					data.OnEnterYard += () => { PlayerMenu.Instance.DisableShipyardInteractable(); highlighter.HighlightBuildButton(); };
 				}
 				break;
@@ -281,10 +319,7 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
 				data.highlight = "battlebutton";
 				data.isBattleButtonInteractable = true;
 				data.OnEnterYard += () => highlighter.HighlightBattleButton();
-				if (state != FlowState.EditOwn)
-				{
-					data.OnBattleStart = Next;
-				}
+				data.OnBattleStart = StartBattle;
 				break;
 		}
 		return data;

@@ -63,7 +63,7 @@ public class RerollManager : NonPersistentSingleton<RerollManager>
         m_battleSlot = BattleManager.Instance.battleSlot;
         m_isPracticeMatch = BattleManager.Instance.isPracticeMatch;
 
-        if (FirstTimeFlow.Instance.GetCurrentState() < FirstTimeFlow.FlowState.AllDone)
+        if (FirstTimeFlow.Instance.fakeStatistics)
         {
             EventManager.Send<BattleManager.StartBattleEvent>(new BattleManager.StartBattleEvent {
                 playerData = Shipyard.Instance.GetSlotData(m_battleSlot),

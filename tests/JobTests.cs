@@ -88,7 +88,7 @@ namespace TestsA
 			return Camera.main.WorldToScreenPoint(cell + new Vector3(Mathf.Max(0f, size.x - 1f), Mathf.Max(0f, size.y - 1f)) / 2f);
 		}
 
-		// Opens the module's group in the picker, presses its button and lets go with the module over the cells from (x, y).
+		// Opens the module's group in the picker, holds its button until the module comes loose and lets go with it over the cells from (x, y).
 		public static void Drag(GameHost host, string module, int x, int y)
 		{
 			ModuleButton button = null;
@@ -102,9 +102,11 @@ namespace TestsA
 					break;
 				}
 			}
-			Input.SetMousePosition(At(x, y, button.GetModulePrefab().GetSizeVector()));
+			Input.SetMousePosition(Vector3.zero);
 			Input.SetMouseButton(0, true);
 			button.OnPointerDown(null);
+			Play.Until(host, () => ModuleUIHandler.Instance.IsDraggingModule, 2f);
+			Input.SetMousePosition(At(x, y, button.GetModulePrefab().GetSizeVector()));
 			host.Step();
 			Input.SetMouseButton(0, false);
 			host.Step();

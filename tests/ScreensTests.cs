@@ -30,6 +30,7 @@ namespace TestsB
 				ShipyardUI yard = Play.BuyFighter(host);
 				Assert.Equal(FlowState.Build1, flow.GetCurrentState());
 				Assert.True(Play.Press(yard, "m_editButton"));
+				Assert.True(HelpModuleDrag.Instance.IsPlaying());
 				Assert.True(Play.Press(yard, "m_acceptButton"));
 				Assert.NotEmpty(((Text)Build.Get(BuildHelper.Instance, "m_text")).text);
 				Assert.Equal(FlowState.Build1, flow.GetCurrentState());
@@ -37,26 +38,65 @@ namespace TestsB
 				Assert.True(Play.Press(yard, "m_acceptButton"));
 				Assert.Equal(FlowState.Battle1, flow.GetCurrentState());
 
-				Play.Until(host, () => Play.Press(yard, "m_battleButton"));
-				Play.Until(host, () => flow.GetCurrentState() == FlowState.Tech1);
-				Assert.Equal("BattleScene", GameHost.Scene);
-				// The battle screen is up but its forfeit button hid itself (hidden objects are not found).
-				Assert.NotEmpty(Play.All<HealthToggle>());
-				Assert.Empty(Play.All<ForfeitButton>());
+				Fight(host, false, () =>
+				{
+					// The battle screen is up but its forfeit button hid itself (hidden objects are not found).
+					Assert.Equal(FlowState.Tech1, flow.GetCurrentState());
+					Assert.NotEmpty(Play.All<HealthToggle>());
+					Assert.Empty(Play.All<ForfeitButton>());
+					return true;
+				});
 			}
 			using (GameHost host = Play.Menu(dataPath: data))
 			{
 				FirstTimeFlow flow = FirstTimeFlow.Instance;
 				Assert.Equal(FlowState.Tech1, flow.GetCurrentState());
-				Assert.True(Play.Press(PlayerMenu.Instance, "m_teachTreeButton"));
 				Assert.False(Play.Press(PlayerMenu.Instance, "m_profileButton"));
-				int mark = Plugins.CallLog.Lines.Count;
-				for (int steps = 0; flow.GetCurrentState() != FlowState.AllDone; steps++)
+				TestsA.Pilot.Tap(host, "teachTreeButton");
+				TestsA.Pilot.Tap(host, Play.All<UI.TechTree.TechTreeButton>().First(b => b.module?.name == "Ballistic1x2").button);
+				TestsA.Pilot.Tap(host, TestsA.Pilot.Popup<ModuleInfoPopup>().techYes);
+				Assert.Equal(FlowState.Build3, flow.GetCurrentState());
+				TestsA.Pilot.Tap(host, "shipyardButton");
+				TestsA.Pilot.Tap(host, "editButton");
+				HelpModuleDrag hand = HelpModuleDrag.Instance;
+				Assert.True(((GameObject)Build.Get(hand, "m_gameObject")).activeSelf);
+				Assert.False(hand.IsPlaying());
+				ModuleButton gun = Play.All<ModuleButton>().Single(b => b.GetModulePrefab().name == "Ballistic1x2");
+				// A hold is refused while the tap is asked for; a short tap shows the module's info.
+				foreach (int frames in new[] { 30, 2 })
 				{
-					FirstTimeFlow.FlowData step = flow.data;
-					(step.OnTechUnlock ?? step.OnShipBought ?? step.OnShipBuilt ?? step.OnBattleStart ?? flow.TryExitHGTutorial)();
-					Assert.True(steps < 10);
+					Input.SetMouseButton(0, true);
+					gun.OnPointerDown(null);
+					host.Step(frames);
+					Assert.False(ModuleUIHandler.Instance.IsDraggingModule);
+					Input.SetMouseButton(0, false);
+					host.Step(2);
 				}
+				Assert.Equal(gun.GetModulePrefab(), Build.Get(TestsA.Pilot.Popup<ModuleInfoPopup>(), "m_module"));
+				Assert.False(flow.ForcedTap);
+				Assert.False(((GameObject)Build.Get(hand, "m_gameObject")).activeSelf);
+				TestsA.Pilot.Answer<ModuleInfoPopup>(host, "Close");
+				TestsA.Hand.Drag(host, "Ballistic1x2", 0, 0);
+				TestsA.Pilot.Tap(host, "acceptButton");
+				Assert.Equal(FlowState.Battle2, flow.GetCurrentState());
+				Fight(host, false);
+				Assert.Equal(FlowState.Buy2, flow.GetCurrentState());
+				TestsA.Pilot.ToSlot(host, 1);
+				TestsA.Pilot.Tap(host, "unlockSlotButton", true);
+				TestsA.Pilot.Shop(host, "Fighter1");
+				TestsA.Pilot.Tap(host, "buyButton", true);
+				Assert.Equal(FlowState.BuyOwn, flow.GetCurrentState());
+				TestsA.Pilot.Tap(host, "editButton");
+				Play.Place(GameHost.Find<ShipyardUI>().GetCurrentShip(), Play.FullFighter);
+				TestsA.Pilot.Tap(host, "acceptButton");
+				Assert.Equal(FlowState.EditOwn, flow.GetCurrentState());
+				Fight(host, false, () => GameHost.Press(GameHost.Find<HealthToggle>()?.GetComponent<Button>()));
+				Assert.Equal(FlowState.Mods0, flow.GetCurrentState());
+				Fight(host, false);
+				Assert.Equal(FlowState.Battle5, flow.GetCurrentState());
+				int mark = Plugins.CallLog.Lines.Count;
+				Fight(host, true);
+				Assert.Equal(FlowState.AllDone, flow.GetCurrentState());
 				Assert.Contains("AppsFlyer.trackRichEvent(tutorial_finish", string.Join("\n", Play.Calls(mark)));
 			}
 			using (GameHost host = Play.Menu(dataPath: data))
@@ -65,6 +105,27 @@ namespace TestsB
 				Assert.Empty(Play.All<TutorialPopup>());
 				Assert.True(Play.Press(PlayerMenu.Instance, "m_profileButton"));
 			}
+		}
+
+		// The yard's battle button to the battle's result (the scripted one, or the server's against a fetched enemy)
+		// and back to the yard; during: a tap made in the battle.
+		static void Fight(GameHost host, bool real, Func<bool> during = null)
+		{
+			var rewards = new System.Collections.Generic.List<ServerManager.BattleRewardEvent>();
+			Action<ServerManager.BattleRewardEvent> onReward = rewards.Add;
+			EventManager.Attach(onReward);
+			Play.Until(host, () => GameHost.Press("battleButton"));
+			Play.Until(host, () => GameHost.Scene == "BattleScene");
+			Play.Until(host, () => Play.All<Ship>().Count == 2 && (during == null || during()));
+			Play.Until(host, () => rewards.Count > 0, 300f);
+			EventManager.Detach(onReward);
+			BattleResultPopup popup = GameHost.Find<BattleResultPopup>();
+			Assert.False(rewards[0].error);
+			Assert.NotEqual(Localizer.Instance.Convert("Error"), ((Text)Build.Get(popup, "m_reasonText")).text);
+			Assert.Equal("+" + (real ? rewards[0].softGain : 250), ((Text)Build.Get(popup, "m_softGainText")).text);
+			Play.Until(host, () => GameHost.Press("okButton"));
+			Play.Until(host, () => GameHost.Scene == "PlayerMenu" && GameHost.Find<ShipyardUI>() != null && UI.Doors.Instance.IsOpen());
+			host.Step(30);
 		}
 
 		[Fact]
