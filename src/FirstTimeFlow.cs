@@ -83,6 +83,7 @@ public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
 	private TutorialPopup m_dialog;
 	private bool m_dialogShown;
 	// The data of the state the battle under way started in (its start moves the state on): it decides the results.
+	// Forgotten once the battle scene is left.
 	private FlowData m_battleData;
 
 	public FlowData data

@@ -90,6 +90,8 @@ namespace TestsB
 				Play.Place(GameHost.Find<ShipyardUI>().GetCurrentShip(), Play.FullFighter);
 				TestsA.Pilot.Tap(host, "acceptButton");
 				Assert.Equal(FlowState.EditOwn, flow.GetCurrentState());
+				// The first ship fights on (the yard's shown slot outlives a session, as statics do).
+				TestsA.Pilot.ToSlot(host, 0);
 				Fight(host, false, () => GameHost.Press(GameHost.Find<HealthToggle>()?.GetComponent<Button>()));
 				Assert.Equal(FlowState.Mods0, flow.GetCurrentState());
 				Fight(host, false);
