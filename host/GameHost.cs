@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -82,15 +83,24 @@ namespace Host
 			return GameObject.Find(name);
 		}
 
-		// A tap on the button: its onClick runs when it is shown and interactable.
+		// A tap on the shown button: the event system's pointer click goes to each of its object's click handlers (the
+		// button, which runs onClick when interactable; a sound trigger); true when onClick ran.
 		public static bool Press(Button button)
 		{
-			if (button == null || !button.gameObject.activeInHierarchy || !button.interactable)
+			if (button == null || !button.gameObject.activeInHierarchy)
 			{
 				return false;
 			}
-			button.onClick.Invoke();
-			return true;
+			bool live = button.enabled && button.interactable;
+			var click = new PointerEventData(EventSystem.current);
+			foreach (IPointerClickHandler handler in button.GetComponents<IPointerClickHandler>())
+			{
+				if (!(handler is Behaviour b) || b.enabled)
+				{
+					handler.OnPointerClick(click);
+				}
+			}
+			return live;
 		}
 
 		public static bool Press(string name)

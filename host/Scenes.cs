@@ -45,7 +45,15 @@ namespace Host
 		// The first scene: the persistent singletons, then the intro.
 		static void Splash()
 		{
-			Build.Set(Build.Add<SingletonSpawner>(), "m_singletons", Singletons().ConvertAll(c => c.gameObject));
+			List<Component> singletons = Singletons();
+			Build.Set(Build.Add<SingletonSpawner>(), "m_singletons", singletons.ConvertAll(c => c.gameObject));
+			Settings settings = (Settings)singletons[0];
+			System.Reflection.Assembly game = typeof(Settings).Assembly;
+			VersionLogController log = Build.Add<VersionLogController>();
+			log.ProjectName = Application.productName;
+			log.Version = settings.applicationVersionHACK + " (" + settings.bundleVersionCode + ")";
+			log.BuildDate = File.GetLastWriteTimeUtc(game.Location).ToString("yyyy-MM-dd HH:mm") + " UTC";
+			log.BuildType = ((System.Reflection.AssemblyConfigurationAttribute)Attribute.GetCustomAttribute(game, typeof(System.Reflection.AssemblyConfigurationAttribute)))?.Configuration;
 			Build.Set(Build.Add<SceneLoader>(), "sceneName", "Intro");
 		}
 
@@ -223,6 +231,10 @@ namespace Host
 				{
 					Build.Set(module, "m_scrapSpriteList", new List<Sprite> { new Sprite { name = "Scrap" } });
 				}
+				if (module is Gun)
+				{
+					Build.Set(module, "m_shootSounds", new List<AudioClip> { new AudioClip { name = p.Name + "Shoot" } });
+				}
 				foreach (JProperty field in p.Value["fields"] ?? new JObject())
 				{
 					Build.Set(module, field.Name, ((JValue)field.Value).Value);
@@ -276,7 +288,12 @@ namespace Host
 			ShipCategory category = Build.Prefab<ShipCategory>("CategoryTemplate");
 			Wires(category, "m_button", "OnClick");
 			Build.Set(categories, "m_categoryTemplate", category);
-			foreach (Type t in new[] { typeof(ModulePicker), typeof(ModuleUIHandler), typeof(PowerMeter), typeof(HelpModuleDrag), typeof(FTFHighlighter), typeof(MouseOverFix), typeof(DurabilityBar), typeof(DailyQuest), typeof(BuildHelper) })
+			ModuleCategoryButton group = Build.Prefab<ModuleCategoryButton>("CategoryButton");
+			Build.Wire(group.gameObject, group, "MouseDown");
+			ModuleCategory groups = Build.Prefab<ModuleCategory>();
+			Build.Set(groups, "m_categoryButtonPrefab", group);
+			Build.Set(Build.Add<ModulePicker>(), "m_moduleCategoryPrefab", groups);
+			foreach (Type t in new[] { typeof(ModuleUIHandler), typeof(PowerMeter), typeof(HelpModuleDrag), typeof(FTFHighlighter), typeof(MouseOverFix), typeof(DurabilityBar), typeof(DailyQuest), typeof(BuildHelper) })
 			{
 				Build.Attach(Build.New(t.Name, null), t);
 			}
@@ -294,9 +311,13 @@ namespace Host
 			Build.Set(leaderboard, "m_rowTemplate", Row(leaderboard.transform, "RowTemplate", "Rating", "Name"));
 			Wire(social.transform, "GoToLeaderboard", social.GetComponent<SocialNavigation>(), "GoToLeaderboard");
 			Wire(social.transform, "GoToFriends", social.GetComponent<SocialNavigation>(), "GoToFriends");
-			Build.Set(friends, "m_fbConnect", Wire(friends.transform, "FBConnect", friends, "ConnectToFB").gameObject);
+			GameObject connect = Wire(friends.transform, "FBConnect", friends, "ConnectToFB").gameObject;
+			Build.Set(friends, "m_fbConnect", connect);
 			InviteFriendsButton invite = Build.Child<InviteFriendsButton>(friends.transform, "InviteMore");
 			Build.Set(friends, "m_inviteMore", Build.Wire(invite.gameObject, invite, "InviteFBFriends").gameObject);
+			// Templates start hidden: their clones are shown.
+			connect.SetActive(false);
+			invite.gameObject.SetActive(false);
 			Build.Set(menu, "m_social", social);
 			GameObject achievements = Panel<AchievementsNavigation>();
 			Wire(achievements.transform, "GoToAchievements", achievements.GetComponent<AchievementsNavigation>(), "GoToAchievements");
@@ -316,6 +337,10 @@ namespace Host
 			{
 				Wire(options.transform, handler, settings, handler);
 			}
+			Captions(options.transform, "soundToggle", "%OPTIONS_SOUND%", "expertToggle", "%OPTIONS_EXPERT%", "recordingToggle", "%OPTIONS_RECORDING%",
+				"ShowCredits", "%OPTIONS_CREDITS%", "SwitchLanguage", "%OPTIONS_LANGUAGE%", "Version", "%VERSION%");
+			Text version = options.transform.FindChild("Version/Label").GetComponent<Text>();
+			Build.Set(Build.Attach(version.gameObject, typeof(VersionNumberText)), "m_text", version);
 			Build.Set(menu, "m_options", options);
 
 			GameObject ffa = Panel<FFASetup>();
@@ -340,6 +365,8 @@ namespace Host
 
 			Wires(menu, "m_profileButton", "GoToProfile", "m_shipyardButton", "GoToShipyard", "m_socialButton", "GoToSocial", "m_leaderboardButton", "GoToLeaderboards",
 				"m_teachTreeButton", "GoToTechTree", "m_optionsButton", "GoToOptions", "m_ffaButton", "GoToFFA");
+			Captions(menu.transform, "profileButton", "%MENU_PROFILE%", "shipyardButton", "%MENU_SHIPYARD%", "socialButton", "%MENU_SOCIAL%", "leaderboardButton", "%MENU_LEADERBOARDS%",
+				"teachTreeButton", "%MENU_TECH_TREE%", "optionsButton", "%MENU_OPTIONS%", "ffaButton", "%MENU_FFA%");
 			Wire(menu.transform, "ShopButton", menu, "GoToShop");
 			Wires(yard, "m_editButton", "EditShip", "m_acceptButton", "AcceptModificationButton", "m_cancelButton", "CancelModifications", "m_undoButton", "Undo",
 				"m_battleButton", "BattleShip", "m_practiceButton", "BattleShipPractice", "m_sellButton", "SellShip", "m_buyButton", "BuyShip", "m_unlockSlotButton", "BuyShipyardSlot",
@@ -349,6 +376,9 @@ namespace Host
 			question.text = "%REPLACE_SHIP%";
 			Build.Set(replace, "m_text", question);
 			Build.Set(yard, "m_replacePopup", replace);
+			TimeoutPopup repaired = Build.Prefab<TimeoutPopup>("RepairPopup");
+			Build.Set(repaired, "m_timer", 2f);
+			Build.Set(yard, "m_repairPopup", repaired);
 			RetentionPopup retention = Build.Prefab<RetentionPopup>();
 			RetentionDetailPopup details = Build.Prefab<RetentionDetailPopup>();
 			GameObject element = Row(details.transform, "Element", "EnemyName", "EnemyShip", "PlayerName", "PlayerShip", "Win/SoftGain");
@@ -369,8 +399,13 @@ namespace Host
 			Cameras();
 			RerollManager reroll = Build.Add<RerollManager>();
 			RerollButton buttons = reroll.gameObject.AddComponent<RerollButton>();
-			Build.Set(reroll, "m_rerollButton", Wire(reroll.transform, "RerollButton", buttons, "Reroll"));
-			Build.Set(reroll, "m_fightButton", Wire(reroll.transform, "FightButton", buttons, "Fight"));
+			// Not interactable until the enemy has come.
+			foreach (string name in new[] { "Reroll", "Fight" })
+			{
+				Button button = Wire(reroll.transform, name + "Button", buttons, name);
+				button.interactable = false;
+				Build.Set(reroll, "m_" + name.ToLower() + "Button", button);
+			}
 		}
 
 		static void Battle()
@@ -383,8 +418,25 @@ namespace Host
 			content.SetActive(false);
 			Build.Set(result, "m_content", content);
 			Build.Set(result, "m_okButton", Wire(content.transform, "okButton", result, "OK"));
-			Build.Attach(Build.New("UI", null), typeof(Animator));
-			ForfeitButton forfeit = Build.Add<ForfeitButton>();
+			LeagueUp league = Build.Prefab<LeagueUp>();
+			Build.Set(league, "m_shareButton", league.transform.FindChild("ShareInFB").GetComponent<Button>());
+			Build.Set(result, "m_leagueUpPrefab", league);
+			ExperienceCounter counter = Build.Child<ExperienceCounter>(result.transform, "experienceCounter");
+			TimeoutPopup levelUp = Build.Child<TimeoutPopup>(counter.transform, "levelUpPopup");
+			levelUp.gameObject.SetActive(false);
+			Build.Set(levelUp, "m_timer", 2f);
+			Build.Set(counter, "m_levelUpPopup", levelUp);
+			Build.Set(result, "m_experienceCounter", counter);
+			// The battle meters with the forfeit button, shown and hidden by the states the battle plays on the UI's Animator.
+			GameObject ui = Build.New("UI", null);
+			Build.Attach(ui, typeof(Animator));
+			GameObject meters = Build.New("BattleMeters", ui.transform);
+			meters.SetActive(false);
+			AnimationShows shows = ui.AddComponent<AnimationShows>();
+			shows.states["ShowBattleMeters"] = true;
+			shows.states["HideBattleMeters"] = false;
+			shows.objects.Add(meters);
+			ForfeitButton forfeit = Build.Add<ForfeitButton>(null, meters.transform);
 			Build.Wire(forfeit.gameObject, forfeit, "Forfeit");
 			HealthToggle health = Build.Add<HealthToggle>();
 			Build.Wire(health.gameObject, health, "Toggle");
@@ -442,6 +494,17 @@ namespace Host
 			for (int i = 0; i < pairs.Length; i += 2)
 			{
 				Build.Set(target, pairs[i], Wire(target.transform, pairs[i].Substring(2), target, pairs[i + 1]));
+			}
+		}
+
+		// Captions of the children (child, string id, ...): a "Label" whose text is the id, localized by its TextLocalizer.
+		static void Captions(Transform parent, params string[] pairs)
+		{
+			for (int i = 0; i < pairs.Length; i += 2)
+			{
+				Text label = Build.Child<Text>(parent, pairs[i] + "/Label");
+				label.text = pairs[i + 1];
+				Build.Attach(label.gameObject, typeof(TextLocalizer));
 			}
 		}
 

@@ -9,13 +9,13 @@ public class VersionNumberText : MonoBehaviour
     private Text m_text;
 
     
-	void Start () 
+	void OnEnable () 
     {        
         SetVersion();
         EventManager.Attach<Localizer.LocalizeTextsEvent>(OnLocaleChanged);
 	}
 
-    void OnDestroy()
+    void OnDisable()
     {
         EventManager.Detach<Localizer.LocalizeTextsEvent>(OnLocaleChanged);
     }

@@ -94,7 +94,7 @@ namespace TestsA
 			ModuleButton button = null;
 			foreach (ModuleCategoryButton group in Play.All<ModuleCategoryButton>())
 			{
-				group.MouseDown();
+				Assert.True(GameHost.Press(group.GetComponent<Button>()));
 				host.Step();
 				button = Play.All<ModuleButton>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.GetModulePrefab().name == module);
 				if (button != null)
@@ -215,7 +215,10 @@ namespace TestsA
 			{
 				ShipyardUI yard = GameHost.Find<ShipyardUI>();
 				Assert.False(GameHost.Find("battleButton").GetComponent<Button>().interactable);
-				Pilot.Tap(host, "RepairShip");
+				Assert.True(GameHost.Press("RepairShip"));
+				Play.Until(host, () => Pilot.Popup<TimeoutPopup>() != null);
+				host.Step(30);
+				Assert.NotNull(Pilot.Popup<TimeoutPopup>());
 				Assert.Equal(28, PlayerData.hardCurrency);
 				Assert.Equal((int)Play.Shipped["blueprints"]["Fighter1"]["d"], Shipyard.Instance.GetDurability(0));
 				Assert.True(GameHost.Find("battleButton").GetComponent<Button>().interactable);
@@ -289,9 +292,12 @@ namespace TestsA
 			int price = (int)Play.Shipped["blueprints"]["Fighter1"]["rrc"];
 			using (GameHost host = Pilot.Returning(new { hardCurrency = price }, new { modules = Play.FullFighter }))
 			{
-				Pilot.Tap(host, "battleButton");
+				Assert.True(GameHost.Press("battleButton"));
+				Play.Until(host, () => GameHost.Find("FightButton") != null);
+				Assert.False(GameHost.Press("FightButton") || GameHost.Press("RerollButton"));
 				Assert.Equal("RerollScene", GameHost.Scene);
 				RerollManager reroll = GameHost.Find<RerollManager>();
+				Func<string, bool> sounds = clip => Play.All<AudioSource>().Any(a => a.isPlaying && a.clip == (AudioClip)Build.Get(Audio.UIAudio.Instance, clip));
 				Func<string, string> text = field => ((Text)Build.Get(reroll, field)).text;
 				Play.Until(host, () => GameHost.Find("FightButton").GetComponent<Button>().interactable);
 				Assert.Contains(text("m_enemyNameText"), Play.Shipped["npcNames"].ToObject<List<string>>());
@@ -300,10 +306,12 @@ namespace TestsA
 				Ship first = (Ship)Build.Get(reroll, "m_ship");
 
 				Assert.True(GameHost.Press("RerollButton"));
+				Assert.True(sounds("m_buttonAudioClip"));
 				Play.Until(host, () => GameHost.Find("FightButton").GetComponent<Button>().interactable);
 				Assert.NotEqual(first, (Ship)Build.Get(reroll, "m_ship"));
 				Assert.Equal(0, PlayerData.hardCurrency);
 				Assert.False(GameHost.Press("RerollButton"));
+				Assert.True(sounds("m_buttonInvalidAudioClip"));
 				string refusal = null;
 				ServerManager.Instance.FetchBattle(0, false, true, reason => refusal = reason);
 				Play.Until(host, () => refusal != null);
@@ -328,8 +336,14 @@ namespace TestsA
 				EventManager.Attach(onRating);
 				Pilot.Tap(host, "battleButton");
 				Play.Until(host, () => GameHost.Press("FightButton"));
+				Play.Until(host, () => GameHost.Scene == "BattleScene");
+				Assert.Null(GameHost.Find<ForfeitButton>());
 				Play.Until(host, () => Play.All<Ship>().Count == 2 && Play.All<Ship>().All(s => s.isInBattle));
+				Assert.NotNull(GameHost.Find<ForfeitButton>());
+				var shot = (List<AudioClip>)Build.Get(Data.ModuleDatabase.Instance.GetModulePrefab("Ballistic1x2"), "m_shootSounds");
+				Play.Until(host, () => Play.All<AudioSource>().Any(a => shot.Contains(a.clip)));
 				Play.Until(host, () => rewards.Count > 0, 300f);
+				Assert.Null(GameHost.Find<ForfeitButton>());
 				ServerManager.BattleRewardEvent reward = rewards.Single();
 				Assert.False(reward.error);
 				bool won = BattleManager.Instance.PlayerWonLastMatch;
@@ -348,6 +362,7 @@ namespace TestsA
 				Assert.Equal(xp >= limit ? xp - limit : xp, PlayerData.playerExperience);
 				if (xp >= limit)
 				{
+					Play.Until(host, () => GameHost.Find<TimeoutPopup>() != null, 10f);
 					Assert.False(GameHost.Press("okButton"));
 				}
 				Play.Until(host, () => GameHost.Press("okButton"));

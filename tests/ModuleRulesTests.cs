@@ -153,7 +153,7 @@ namespace TestsB
 			}
 		}
 
-		// A shield takes a gun's hits for its ship, point defence shoots down missiles, a repair bay heals, an afterburner boosts.
+		// A shield behind its hull takes a gun's hits for its ship, point defence shoots down missiles, a repair bay heals, an afterburner boosts.
 		[Fact]
 		public void Defences_and_the_afterburner_act_in_battle()
 		{
@@ -166,7 +166,7 @@ namespace TestsB
 				{
 					var mine = new List<Ship>();
 					Ship target = Fighter(8, new Vector3(60f * i, 10f, 0f), mine, "Armor1x1@0,0", "Armor1x1@2,0", "Armor1x1@2,2", "Reactor1x1@1,1", defences[i]);
-					target.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+					target.transform.rotation = Quaternion.Euler(0f, 0f, i == 0 ? 0f : 180f);
 					targets.Add(target);
 					mine.Add(Fighter(9, new Vector3(60f * i, 0f, 0f), new List<Ship> { target }, guns[i], "Reactor1x1@1,1"));
 				}

@@ -63,6 +63,7 @@ namespace TestsB
 					Assert.True(GameHost.Press("GoToFriends"));
 					var rows = (RectTransform)Build.Get(Play.All<FriendsList>().Single(), "m_friendsContainer");
 					Play.Until(host, () => rows.Cast<Transform>().Count() == 3);
+					Assert.Null(GameHost.Find("FBConnect") ?? GameHost.Find("InviteMore"));
 					Assert.Equal(new[] { "Pal 1200", "Nova 1000" }, rows.Cast<Transform>().Take(2).Select(r => r.FindChild("Name").GetComponent<Text>().text + " " + r.FindChild("Rating").GetComponent<Text>().text));
 					int mark = Plugins.CallLog.Lines.Count;
 					Assert.True(GameHost.Press("InviteMore(Clone)"));
@@ -117,14 +118,13 @@ namespace TestsB
 				Assert.False(Utils.ReplayRecord.ReplayRecordManager.Instance.IsEnabled());
 				Assert.True(GameHost.Press("SwitchLanguage"));
 				Assert.Equal("RU", Text(options, "m_languagesIdLabel"));
+				Assert.Equal(Localizer.Instance.Convert("%MENU_OPTIONS%"), GameHost.Find("optionsButton").GetComponentInChildren<Text>().text);
 				Assert.True(GameHost.Press("ShowCredits"));
 				host.Step();
 				Assert.Equal(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "credits.txt")), Text(Play.All<Credits>().Single(), "m_text"));
-				Text version = new GameObject("Version").AddComponent<Text>();
-				version.text = "v";
-				Build.Set(version.gameObject.AddComponent<VersionNumberText>(), "m_text", version);
-				host.Step();
-				Assert.Equal("v " + Settings.Instance.applicationVersionHACK + " (" + Settings.Instance.bundleVersionCode + ")", version.text);
+				Assert.True(Play.Press(PlayerMenu.Instance, "m_shipyardButton"));
+				Assert.True(Play.Press(PlayerMenu.Instance, "m_optionsButton"));
+				Assert.Equal(Localizer.Instance.Convert("%VERSION%") + " " + Settings.Instance.applicationVersionHACK + " (" + Settings.Instance.bundleVersionCode + ")", GameHost.Find("Version").GetComponentInChildren<Text>().text);
 			}
 			JObject saved = JObject.Parse(File.ReadAllText(Path.Combine(data, "settings.json")));
 			Assert.True((bool)saved["expertModuleView"]);
@@ -285,9 +285,20 @@ namespace TestsB
 				UnityEngine.SceneManagement.SceneManager.LoadScene("BattleScene");
 				host.Step(2);
 				PlayerData.rating = 1090;
-				EventManager.Send(new ServerManager.BattleRewardEvent { rating = 1106, enemyRating = 1000 });
-				Play.Until(host, () => Play.All<LeagueUp>().Count == 1);
-				Assert.Equal(Localizer.Instance.Convert("%ACHIEVEMENT_L2%"), Text(Play.All<LeagueUp>().Single(), "m_leagueText"));
+				Facebook.Unity.FB.LogInWithReadPermissions();
+				try
+				{
+					EventManager.Send(new ServerManager.BattleRewardEvent { rating = 1106, enemyRating = 1000 });
+					Play.Until(host, () => Play.All<LeagueUp>().Count == 1);
+					Assert.Equal(Localizer.Instance.Convert("%ACHIEVEMENT_L2%"), Text(Play.All<LeagueUp>().Single(), "m_leagueText"));
+					int mark = Plugins.CallLog.Lines.Count;
+					Assert.True(Play.Press(Play.All<LeagueUp>().Single(), "m_shareButton"));
+					Assert.Contains(Play.Calls(mark), c => c.StartsWith("FB.ShareLink("));
+				}
+				finally
+				{
+					Facebook.Unity.FB.LogOut();
+				}
 			}
 		}
 	}

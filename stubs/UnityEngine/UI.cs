@@ -38,13 +38,22 @@ namespace UnityEngine.UI
 		public bool interactable { get; set; } = true;
 	}
 
-	public class Button : Selectable
+	// A click (the event system's pointer click) runs onClick while the button is shown and interactable.
+	public class Button : Selectable, EventSystems.IPointerClickHandler
 	{
 		public class ButtonClickedEvent : UnityEvent
 		{
 		}
 
 		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+
+		public void OnPointerClick(EventSystems.PointerEventData eventData)
+		{
+			if (gameObject.activeInHierarchy && enabled && interactable)
+			{
+				onClick.Invoke();
+			}
+		}
 	}
 
 	public class Toggle : Selectable
