@@ -383,6 +383,7 @@ namespace Host
 			content.SetActive(false);
 			Build.Set(result, "m_content", content);
 			Build.Set(result, "m_okButton", Wire(content.transform, "okButton", result, "OK"));
+			Build.Set(result, "m_shareButton", Wire(content.transform, "shareButton", result, "ShareReplay"));
 			Build.Attach(Build.New("UI", null), typeof(Animator));
 			ForfeitButton forfeit = Build.Add<ForfeitButton>();
 			Build.Wire(forfeit.gameObject, forfeit, "Forfeit");

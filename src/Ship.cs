@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using ShipBuilding.Modules;
 using UnityEngine;
 using Utils;
-using Utils.Localization;
 
 public class Ship : MonoBehaviour
 {
@@ -598,7 +597,7 @@ public class Ship : MonoBehaviour
 
 	public string GetName()
 	{
-		return Localizer.Instance.Convert(m_blueprint.bpName);
+		return m_blueprint.bpName;
 	}
 
 	public string GetRawName()

@@ -228,6 +228,7 @@ namespace TestsA
 				Pilot.ToSlot(host, 1);
 				Pilot.Tap(host, "unlockSlotButton", true);
 				Assert.Equal(2, Shipyard.Instance.slotsOpen);
+				Assert.Equal(0, GameHost.Find<ShipyardUI>().GetShip(0).moduleCount);
 				Assert.Equal(10, PlayerData.hardCurrency);
 
 				Assert.Equal(1, yard.CurrentSlot);
@@ -240,12 +241,14 @@ namespace TestsA
 				Pilot.Shop(host, "Frigate1");
 				Assert.Null(GameHost.Find("buyButton"));
 				Pilot.Tap(host, "BuyLocked");
+				Pilot.Answer<ReplacePopup>(host, "Accept");
 				Assert.Equal(10, PlayerData.hardCurrency);
 				Pilot.Answer<NotEnoughHardPopup>(host, "Close");
 				Pilot.Tap(host, "GoBackToYardButton");
 
 				Pilot.Shop(host, "Fighter1");
 				Pilot.Tap(host, "buyButton");
+				Pilot.Answer<ReplacePopup>(host, "Accept");
 				int topUp = int.Parse(((Text)Build.Get(Pilot.Popup<NotEnoughSoftPopup>(), "m_hardText")).text);
 				Assert.Equal(4, topUp);
 				Pilot.Answer<NotEnoughSoftPopup>(host, "AcceptAndUseHard", true);
@@ -355,6 +358,62 @@ namespace TestsA
 				Assert.Equal(20 - (int)Play.Shipped[won ? "durabilityLossOnWin" : "durabilityLossOnLoss"], Shipyard.Instance.GetDurability(0));
 				EventManager.Detach(onReward);
 				EventManager.Detach(onRating);
+			}
+		}
+
+		// A win over "Dummy" (rerolled for until met) takes the pilot from Iron into Bronze and wears the corvette out for the last time.
+		[Fact]
+		public void Job6_a_win_into_a_new_league_unlocks_it_plays_victory_shares_the_replay_and_the_yard_empties_the_worn_ship_keeping_its_hull()
+		{
+			JObject players = Play.Ace(new { rating = 1099 }, new { blueprint = "Corvette1", durability = 1, wornOut = (int)Play.Shipped["countToRecycle"] - 1 });
+			players["ace"]["slots"][0]["main"] = Pilot.Ship("Corvette1", "Ballistic1x1@1,0", "Ballistic1x1@2,0", "Armor1x1@0,1", "Armor1x1@1,1", "Armor1x1@2,1", "Armor1x1@3,1",
+				"Armor1x1@0,2", "Reactor1x1@1,2", "Reactor1x1@2,2", "Armor1x1@3,2", "Engine1x1@1,3", "AfterBurner1x1@2,3");
+			for (int i = 0; i < 5; i++)
+			{
+				players["dummy" + i] = Play.Ace(new { id = "dummy" + i, nickname = "Dummy", rating = 1099 }, new { modules = new[] { "Ballistic1x1@0,0" } })["ace"];
+			}
+			string dir;
+			using (GameHost host = Play.Menu(done: true, players: players, id: "ace"))
+			{
+				dir = host.DataPath;
+				int mark = Plugins.CallLog.Lines.Count;
+				Pilot.Tap(host, "battleButton");
+				Func<bool> fight = () => GameHost.Find("FightButton").GetComponent<Button>().interactable;
+				Play.Until(host, fight);
+				while (((Text)Build.Get(GameHost.Find<RerollManager>(), "m_enemyNameText")).text != "Dummy")
+				{
+					Assert.True(GameHost.Press("RerollButton"));
+					Play.Until(host, fight);
+				}
+				GameHost.Press("FightButton");
+				bool boosted = false;
+				Play.Until(host, () =>
+				{
+					boosted |= Play.All<Ship>().Any(s => s.side == 9 && (float)Build.Get(s, "m_boostTime") > 0f);
+					return GameHost.Press("shareButton");
+				}, 300f);
+				Assert.True(BattleManager.Instance.PlayerWonLastMatch);
+				Assert.True(boosted);
+				Assert.Contains("Everyplay.ShowSharingModal()", Play.Calls(mark));
+				var sources = (List<AudioSource>)Build.Get(Audio.AudioManager.Instance, "m_sources");
+				Play.Until(host, () => sources.Any(a => a.isPlaying && a.clip.name == "musicVictory"), 5f);
+				Assert.True(Achievements.Instance.IsUnlocked("leb"));
+				Assert.Contains(Play.Calls(mark), c => c.StartsWith("FB.LogAppEvent(LeagueUp,"));
+				Assert.Contains(Play.Calls(mark), c => c.StartsWith("Amplitude.logEvent(LeagueUp,"));
+				Play.Until(host, () => GameHost.Find("okButton").GetComponent<Button>().interactable && Pilot.Popup<LeagueUp>().gameObject.activeSelf);
+				Assert.True(GameHost.Press(Pilot.Popup<LeagueUp>().transform.FindChild("Close").GetComponent<Button>()));
+				GameHost.Press("okButton");
+				Play.Until(host, () => Pilot.Popup<ShipEmptiedPopup>() != null);
+				Assert.Equal(0, GameHost.Find<ShipyardUI>().GetShip(0).moduleCount);
+				while (Pilot.Popup<ShipEmptiedPopup>() != null)
+				{
+					Pilot.Answer<ShipEmptiedPopup>(host, "Close");
+				}
+				Assert.False(BattleManager.Instance.shipEmptied);
+			}
+			using (Play.Menu(dataPath: dir))
+			{
+				Assert.Equal(Pilot.Ship("Corvette1"), GameHost.Find<ShipyardUI>().GetShip(0).GetShipSaveData());
 			}
 		}
 

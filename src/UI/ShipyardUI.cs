@@ -879,7 +879,7 @@ namespace UI
 			m_buyIntoSlot = m_currentShownSlot;
 			if(m_ships[m_buyIntoSlot] != null)
 			{
-				m_buyShipName = m_ships[m_buyIntoSlot].GetName();
+				m_buyShipName = Localizer.Instance.Convert(m_ships[m_buyIntoSlot].GetName());
 			}
 			else
 			{
@@ -1413,6 +1413,17 @@ namespace UI
                 DebugWrapper.Log("go back to yard from frame hack");
 
                 GoBackToYard();
+                BattleManager battle = BehaviourSingleton<BattleManager>.Instance;
+                if(battle.canSellLastShip)
+                {
+                    SellShipAfterBattlePopup sellPopup = Instantiate<SellShipAfterBattlePopup>(m_sellShipPopupPrefab);
+                    sellPopup.SetValues(battle.lastShipSellHardReward, Localizer.Instance.Convert(m_ships[battle.canSellSlot].GetName()), m_ships[battle.canSellSlot].blueprintId);
+                    PopupManager.Instance.ShowCustomPopup(sellPopup, false);
+                }
+                if(battle.shipEmptied)
+                {
+                    PopupManager.Instance.ShowShipEmptiedPopup(battle.shipEmptyHard, battle.shipEmptySlot);
+                }
 
                 DebugWrapper.Log("yard frame done");
                 

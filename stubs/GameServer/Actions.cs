@@ -107,7 +107,7 @@ namespace GameServer
 			return Result(p, refusal);
 		}
 
-		// A trade: the ship goes for the blueprint's hard reward, once a battle has made it tradable.
+		// A trade: the ship's modules go for the blueprint's hard reward, once a battle has made it tradable.
 		JObject SellShip(Player p, int slot)
 		{
 			Slot s = p.slots[slot];
@@ -116,8 +116,16 @@ namespace GameServer
 				return Result(p, "This ship can't be traded now");
 			}
 			p.hardCurrency += m_data.blueprints[s.blueprint].hrm;
-			p.slots[slot] = new Slot();
+			Empty(s);
 			return Result(p);
+		}
+
+		// The slot keeps its hull: the blueprint's ships with no modules, not battle-ready and not for sale.
+		static void Empty(Slot s)
+		{
+			s.main = Ship(s.blueprint, new JArray());
+			s.support = s.support == "" ? "" : Ship(ShipBlueprint(s.support), new JArray());
+			s.ready = s.canSell = false;
 		}
 
 		// The repair cost falls with the time left of the blueprint's repair time.
@@ -224,7 +232,8 @@ namespace GameServer
 			{
 				refund = Chance(m_data.recycleRefundChance) ? own.hrm : 0;
 				p.hardCurrency += refund;
-				p.slots[b.slot] = new Slot();
+				Empty(s);
+				s.wornOut = 0;
 			}
 			return Add(Result(p), new { softGain = soft, hardGain = hard, experienceGain = xp, enemyRating, canSellShip = s.canSell && !emptied, sellOk, shipSellHardReward = own.hrm, shipEmptied = emptied, hardFromEmptying = refund });
 		}

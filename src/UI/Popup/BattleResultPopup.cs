@@ -1,7 +1,9 @@
 using System.Collections;
+using Audio;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils.Localization;
+using Utils.ReplayRecord;
 
 namespace UI.Popup
 {
@@ -47,6 +49,9 @@ namespace UI.Popup
 		private Button m_okButton;
 
 		[SerializeField]
+		private Button m_shareButton;
+
+		[SerializeField]
 		private GameObject m_content;
 
 		[SerializeField]
@@ -69,14 +74,23 @@ namespace UI.Popup
 			m_tipText.text = tip;
 			m_experienceCounter.SetStats(experienceGain, playerExperience, playerLevel);
 			m_experienceCounter.Animate();
+			m_shareButton.gameObject.SetActive(ReplayRecordManager.Instance.IsRecorded());
+			BehaviourSingleton<AudioManager>.Instance.PlayMusic(playerWon ? AudioManager.Music.BattleVictory : AudioManager.Music.BattleDefeat, false, false);
 			PlayerData.LeagueData league = PlayerData.GetLeagueForRating(newRating);
 			if (newRating > oldRating && league != PlayerData.GetLeagueForRating(oldRating))
 			{
 				LeagueUp leagueUp = Instantiate(m_leagueUpPrefab);
 				leagueUp.EnterLeague(Localizer.Instance.Convert(league.name), Settings.Instance.leagueIcons[PlayerData.leagueData.IndexOf(league)], league);
 				m_experienceCounter.popupQueue.Add(leagueUp);
+				BehaviourSingleton<Achievements>.Instance.UnlockLeagueAchi(Achievements.achievements.Find(a => a.title == league.name).id);
+				BehaviourSingleton<AnalyticsManager>.Instance.TrackLeagueIncrease(Localizer.Instance.ConvertLang(league.name, "English"));
 			}
 			StartCoroutine(WaitForCounter());
+		}
+
+		public void ShareReplay()
+		{
+			ReplayRecordManager.Instance.Share();
 		}
 
 		public void DisableOkButton()

@@ -23,8 +23,7 @@ namespace UI.Popup
 		public void		SetValues(int hardReward, string shipName, string blueprintName)
 		{
 			m_hardReward.text = hardReward.ToString();
-			string name = "%SELL_MODULES_A%" + shipName + "%SELL_MODULES_B%";
-			m_text.text = BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert(name);
+			m_text.text = BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert("%SELL_MODULES_A%") + " " + shipName + " " + BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert("%SELL_MODULES_B%");
 			m_hardCount = hardReward;
 			m_blueprintName = blueprintName;
 		}
