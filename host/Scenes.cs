@@ -120,7 +120,7 @@ namespace Host
 			Build.Set(audio, "m_mixerGroups", channels.ConvertAll(c => new UnityEngine.Audio.AudioMixerGroup { name = c.ToString() }));
 			foreach (string music in new[] { "m_musicMenu", "m_musicBattle", "m_musicVictory", "m_musicDefeat" })
 			{
-				Build.Set(audio, music, new List<AudioClip> { new AudioClip { name = music.Substring(2) } });
+				Build.Set(audio, music, new List<AudioClip> { new AudioClip { name = music.Substring(2), length = 60f } });
 			}
 			list.Add(audio);
 			list.Add(Build.Prefab<UIAudio>());

@@ -222,7 +222,7 @@ namespace TestsA
 
 				Pilot.Tap(host, "ShowTradeShipPopup");
 				Pilot.Answer<TradeShipPopup>(host, "Yes");
-				Assert.Equal(28 + (int)Play.Shipped["blueprints"]["Fighter1"]["hrm"], PlayerData.hardCurrency);
+				Play.Until(host, () => PlayerData.hardCurrency == 28 + (int)Play.Shipped["blueprints"]["Fighter1"]["hrm"]);
 				Assert.Equal(0, yard.GetShip(0).moduleCount);
 
 				Pilot.ToSlot(host, 1);
