@@ -128,7 +128,7 @@ namespace Host
 			Build.Set(audio, "m_mixerGroups", channels.ConvertAll(c => new UnityEngine.Audio.AudioMixerGroup { name = c.ToString() }));
 			foreach (string music in new[] { "m_musicMenu", "m_musicBattle", "m_musicVictory", "m_musicDefeat" })
 			{
-				Build.Set(audio, music, new List<AudioClip> { new AudioClip { name = music.Substring(2) } });
+				Build.Set(audio, music, new List<AudioClip> { new AudioClip { name = music.Substring(2), length = 60f } });
 			}
 			list.Add(audio);
 			list.Add(Build.Prefab<UIAudio>());
@@ -418,6 +418,7 @@ namespace Host
 			content.SetActive(false);
 			Build.Set(result, "m_content", content);
 			Build.Set(result, "m_okButton", Wire(content.transform, "okButton", result, "OK"));
+			Build.Set(result, "m_shareButton", Wire(content.transform, "shareButton", result, "ShareReplay"));
 			LeagueUp league = Build.Prefab<LeagueUp>();
 			Build.Set(league, "m_shareButton", league.transform.FindChild("ShareInFB").GetComponent<Button>());
 			Build.Set(result, "m_leagueUpPrefab", league);
