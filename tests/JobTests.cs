@@ -349,7 +349,7 @@ namespace TestsA
 				Assert.NotNull(GameHost.Find<ForfeitButton>());
 				var shot = (List<AudioClip>)Build.Get(Data.ModuleDatabase.Instance.GetModulePrefab("Ballistic1x2"), "m_shootSounds");
 				Play.Until(host, () => Play.All<AudioSource>().Any(a => shot.Contains(a.clip)));
-				Play.Until(host, () => rewards.Count > 0, 300f);
+				Play.Battle(host, () => rewards.Count > 0);
 				Assert.Null(GameHost.Find<ForfeitButton>());
 				ServerManager.BattleRewardEvent reward = rewards.Single();
 				Assert.False(reward.error);

@@ -99,6 +99,27 @@ namespace TestsB
 			}
 		}
 
+		// Runs the battle until done. Ships that have both lost every engine can no longer turn to each other, and
+		// nothing in the game ends that: a minute on, the player forfeits with the back key, as the game offers.
+		public static void Battle(GameHost host, Func<bool> done)
+		{
+			float stuck = float.MaxValue;
+			Until(host, () =>
+			{
+				List<Ship> ships = All<Ship>();
+				stuck = ships.Count > 1 && ships.All(s => s.isInBattle && s.GetSpeed() == 0f) ? Math.Min(stuck, Time.time) : float.MaxValue;
+				if (Time.time - stuck > 60f && !done())
+				{
+					stuck = float.MaxValue;
+					Input.SetKey(KeyCode.Escape, true);
+					host.Step();
+					Input.SetKey(KeyCode.Escape, false);
+					GameHost.Press(All<UI.Popup.YesNoPopup>().Single().transform.FindChild("OnYesButton").GetComponent<Button>());
+				}
+				return done();
+			}, 300f);
+		}
+
 		// A tap on the button a screen holds in the field.
 		public static bool Press(object screen, string field)
 		{

@@ -119,7 +119,7 @@ namespace TestsB
 			Play.Until(host, () => GameHost.Press("battleButton"));
 			Play.Until(host, () => GameHost.Scene == "BattleScene");
 			Play.Until(host, () => Play.All<Ship>().Count == 2 && (during == null || during()));
-			Play.Until(host, () => rewards.Count > 0, 300f);
+			Play.Battle(host, () => rewards.Count > 0);
 			EventManager.Detach(onReward);
 			BattleResultPopup popup = GameHost.Find<BattleResultPopup>();
 			Assert.False(rewards[0].error);

@@ -273,7 +273,7 @@ namespace TestsB
 				int mark = Plugins.CallLog.Lines.Count;
 				Play.Until(host, () => Play.Press(GameHost.Find<ShipyardUI>(), "m_battleButton"));
 				Play.Until(host, () => Play.Calls(mark).Contains("Everyplay.StartRecording()"));
-				Play.Until(host, () => Play.Calls(mark).Contains("Everyplay.StopRecording()"), 600);
+				Play.Battle(host, () => Play.Calls(mark).Contains("Everyplay.StopRecording()"));
 				Assert.Contains(Play.Calls(mark), c => c.StartsWith("Everyplay.SetMetadata({[Battle Result, "));
 			}
 		}
