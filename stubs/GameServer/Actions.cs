@@ -70,10 +70,11 @@ namespace GameServer
 				case "daily":
 					// The day's reward of the daily quest (dailyReward of the game data), once a day.
 					JToken daily = m_config["dailyReward"];
-					string dailyRefusal = p.dailyDay == Now / 86400 ? "Already rewarded today" : null;
+					long today = Now / 86400;
+					string dailyRefusal = p.dailyDay == today ? "Already rewarded today" : null;
 					if (dailyRefusal == null)
 					{
-						p.dailyDay = Now / 86400;
+						p.dailyDay = today;
 						p.softCurrency += (int)daily["softGain"];
 						p.hardCurrency += (int)daily["hardGain"];
 						AddExperience(p, (long)daily["experienceGain"]);
