@@ -203,7 +203,7 @@ public class AnalyticsManager : BehaviourSingleton<AnalyticsManager>
 				BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("currency", currency);
 				BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("CelestiumPack", sku);
 				BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("price", (float)price);
-				BehaviourSingleton<TrackerManager>.Instance.SendEvent(TrackEventName.TE_BuyCelestium, "CelestiumPack", sku);
+				BehaviourSingleton<TrackerManager>.Instance.FlushPreparedEvent();
 			}
 		}
 	}

@@ -10,7 +10,7 @@ public class ArrayUtil
             return -1;
         }
 
-        return (int)Mathf.Floor((x) + (y) * width);
+        return (int)Mathf.Floor((x) + Mathf.Floor(y) * width);
     }
 
     public static int GetIndex(int x, int y, int width, int height)
@@ -27,7 +27,9 @@ public class ArrayUtil
     {
         if (a.distance < b.distance)
             return -1;
-        else
+        else if (a.distance > b.distance)
             return 1;
+        else
+            return 0;
     }
 }

@@ -21,8 +21,7 @@ public class BehaviourSingleton<T> : MonoBehaviour where T : MonoBehaviour
 		if( BehaviourSingleton<T>.ms_instance == null )
 		{
 			GameObject.DontDestroyOnLoad( this.gameObject );
-			// Stores the object found by a scene search rather than this.
-			BehaviourSingleton<T>.ms_instance = GameObject.FindObjectOfType<T>();
+			BehaviourSingleton<T>.ms_instance = this as T;
 		}
 		else
 		{            

@@ -20,7 +20,7 @@ public class NonPersistentSingleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         if (NonPersistentSingleton<T>.ms_instance == null)
         {
-            NonPersistentSingleton<T>.ms_instance = GameObject.FindObjectOfType<T>();
+            NonPersistentSingleton<T>.ms_instance = this as T;
         }
         else
         {

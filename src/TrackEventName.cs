@@ -18,5 +18,6 @@ public enum TrackEventName
 	TE_LevelUp_16,
 	TE_ShopOpen,
 	TE_ShopTryBuy,
+	TE_ShopBuy,
 	TE_TERMINATOR
 }

@@ -42,7 +42,7 @@ public class TrackPermissions : BehaviourSingleton<TrackPermissions> {
 
         permissions.Add(new Permission(TrackEventName.TE_ShopOpen, "shop_open", (int)TrackerMask.AppsFlyer));
         permissions.Add(new Permission(TrackEventName.TE_ShopTryBuy, "shop_try_buy ", (int)TrackerMask.AppsFlyer));
-        permissions.Add(new Permission(TrackEventName.TE_ShopTryBuy, "shop_buy ", (int)TrackerMask.AppsFlyer));
+        permissions.Add(new Permission(TrackEventName.TE_ShopBuy, "shop_buy ", (int)TrackerMask.AppsFlyer));
     }
 
     public string GetTrackEventName(TrackEventName eventId)

@@ -21,6 +21,10 @@ namespace TestsB
 		{
 		}
 
+		class Solo : BehaviourSingleton<Solo>
+		{
+		}
+
 		[Fact]
 		public void Localizer_cuts_the_key_out_falls_back_to_English_then_the_key_and_refreshes_texts_on_a_switch()
 		{
@@ -67,6 +71,10 @@ namespace TestsB
 				Assert.Equal((float)data["modules"]["Ballistic1x2"]["rng"], gun.range);
 				Assert.Equal((int)data["blueprints"]["Frigate1"]["cst"], frigate.cost);
 				Assert.Equal(data["slotPrices"].ToObject<List<int>>(), Settings.Instance.slotPrices);
+				data["blueprints"].First.AddBeforeSelf(new JProperty("Gone", new JObject { ["name"] = "Gone" }));
+				data["modules"]["Ballistic1x2"]["dmg"] = 7;
+				ConfigLoader.ApplyConfig(data.ToString());
+				Assert.Equal(7f, gun.damage);
 			}
 		}
 
@@ -83,6 +91,7 @@ namespace TestsB
 			Assert.False(bp.IsValid(1, 1));
 			Assert.False(bp.IsValid(3, 0));
 			Assert.False(bp.IsValid(0, -1));
+			Assert.Equal(3, ArrayUtil.GetIndex(0.5f, 1.5f, 3f, 3f));
 			List<Vector2> outline = bp.BuildCollisionPointList();
 			var corners = new[] { new Vector2(0, 0), new Vector2(3, 0), new Vector2(3, 1), new Vector2(1, 1), new Vector2(1, 3), new Vector2(0, 3) };
 			// The outline's corners in turn; a point left on the last straight side adds no corner.
@@ -156,6 +165,16 @@ namespace TestsB
 			EngineLoop.Reset();
 			new GameObject("UnitTests").AddComponent<UnitTests>();
 			EngineLoop.Step();
+			EngineLoop.SceneBuilders["Twice"] = () =>
+			{
+				GameObject first = new GameObject("First");
+				new GameObject("Second").AddComponent<Solo>();
+				first.AddComponent<Solo>();
+			};
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Twice");
+			EngineLoop.Run(0.1f);
+			EngineLoop.SceneBuilders.Remove("Twice");
+			Assert.Equal("Second", Solo.Instance ? Solo.Instance.name : null);
 			EngineLoop.Reset();
 		}
 

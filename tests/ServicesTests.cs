@@ -201,6 +201,8 @@ namespace TestsB
 				Environment.SetEnvironmentVariable("PATH", tools + Path.PathSeparator + path);
 				Environment.SetEnvironmentVariable("GAME_RESOURCES", dir);
 				sync.SyncRemoteLocalization();
+				string en = Path.Combine(dir, "Localization", "en.xml");
+				File.WriteAllText(en, File.ReadAllText(en).Replace("<strings>", "<strings><!-- from the sheet -->"));
 				EngineLoop.Reset();
 				Localizer prefab = Build.Prefab<Localizer>();
 				Build.Set(prefab, "localizationsPath", "Localization");
@@ -211,6 +213,9 @@ namespace TestsB
 				Assert.Equal("Да", localizer.Convert("%YES%"));
 				Assert.Equal("Hello", localizer.Convert("%HELLO%"));
 				Assert.NotEqual("Never", sync.GetLastSyncDate());
+				File.WriteAllText(Path.Combine(dir, "warns.py"), "import sys\nsys.stderr.write('warning\\n' * 20000)\nprint('done')\n");
+				Build.Set(sync, "localizationUtilityScriptPath", Path.GetRelativePath(Application.dataPath, Path.Combine(dir, "warns.py")));
+				Assert.True(System.Threading.Tasks.Task.Run(sync.SyncRemoteLocalization).Wait(TimeSpan.FromSeconds(30)));
 			}
 			finally
 			{
@@ -239,6 +244,10 @@ namespace TestsB
 				Assert.Contains(calls, c => c.StartsWith("FB.LogAppEvent(BuySlot, null, {") && c.Contains("[Nickname, Nova]") && c.Contains("[League, " + league + "]"));
 				Assert.Contains(calls, c => c.StartsWith("Amplitude.logEvent(BuySlot, {") && c.Contains("[Level, 1]"));
 				Assert.Equal(3, calls.Count(c => c.Contains("BuySlot") || c.Contains("shop_open")));
+				host.Step(2);
+				mark = Plugins.CallLog.Lines.Count;
+				Play.All<ShopButton>().First().OnButton();
+				Assert.Contains(Play.Calls(mark), c => c.StartsWith("AppsFlyer.trackRichEvent(shop_try_buy"));
 			}
 		}
 
@@ -253,6 +262,10 @@ namespace TestsB
 				GamesServiceManager.Instance.ReportScore("level", 4, ok => reported = ok);
 				Assert.True(reported);
 				Assert.Equal(4, PlayGamesPlatform.Instance.Scores["level"]);
+				byte[] loaded = null;
+				GamesServiceManager.Instance.SaveGameProgress("progress", new byte[] { 7 }, (ok, error) => GamesServiceManager.Instance.LoadGameProgress("progress", (data, status) => loaded = data));
+				host.Step(3);
+				Assert.Equal(new byte[] { 7 }, loaded);
 				int mark = Plugins.CallLog.Lines.Count;
 				Assert.True(Play.Press(PlayerMenu.Instance, "m_leaderboardButton"));
 				Assert.Equal(new[] { "PlayGamesPlatform.ShowAchievementsUI()" }, Play.Calls(mark));

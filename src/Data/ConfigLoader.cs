@@ -226,7 +226,7 @@ namespace Data
 				foreach(KeyValuePair<string, ShipGridData> p in cdata.blueprints) 
 				{
 					ShipGridData shipdata = p.Value;
-					Blueprint bp = BehaviourSingleton<BlueprintDatabase>.Instance.GetBlueprint(shipdata.name);
+					Blueprint bp = BehaviourSingleton<BlueprintDatabase>.Instance.values.Find(b => b.name == shipdata.name);
 					if(bp){
 						bp.repairCost = shipdata.rc;
 						bp.name = shipdata.name;

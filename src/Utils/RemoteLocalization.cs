@@ -52,10 +52,13 @@ namespace Utils
             process.StartInfo.RedirectStandardError = true;
             process.Start();
 
-            // Blocks until the script closes stdout, then reads stderr; both end up in the Unity
-            // log.
+            // Reads stderr in the background while stdout is read here, so that neither pipe fills up
+            // and blocks the script; stdout, then stderr, end up in the Unity log.
+            System.Threading.Tasks.Task<string> errorText = process.StandardError.ReadToEndAsync();
             ReadOuputStream(process.StandardOutput);
-            ReadOuputStream(process.StandardError);
+            UnityEngine.Debug.Log(errorText.Result);
+            process.WaitForExit();
+            process.Dispose();
             
             // Stamped once the output has been read, whatever the script's exit status.
             lastSyncDate = System.DateTime.Now.ToString();
@@ -100,11 +103,11 @@ namespace Utils
         {
             StringBuilder builder = new StringBuilder();
 
-            foreach (var str in array)
+            for (int i = 0; i < array.Length; i++)
             {
                 // Joins items with '|': {"A1:B2","C1:D2"} gives "A1:B2|C1:D2". A null array
                 // throws.
-                builder.Append(str + (str != array[array.Length-1] ? "|" : string.Empty));
+                builder.Append(array[i] + (i != array.Length-1 ? "|" : string.Empty));
             }
 
             return builder.ToString();

@@ -174,10 +174,13 @@ namespace GooglePlayGames.BasicApi.SavedGame
 		internal byte[] m_data = new byte[0];
 	}
 
-	// Saved games by file name; opening a new name creates it empty.
+	// Saved games by file name; opening a new name creates it empty. An open answers on a later frame, on the game
+	// thread, as the plug-in's callbacks do.
 	internal class SavedGameClient : ISavedGameClient
 	{
 		private readonly Dictionary<string, SavedGameMetadata> m_games = new Dictionary<string, SavedGameMetadata>();
+		private static readonly List<Action> s_pending = new List<Action>();
+		private static Runner s_runner;
 
 		public void OpenWithAutomaticConflictResolution(string filename, DataSource source, ConflictResolutionStrategy resolutionStrategy, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
 		{
@@ -186,7 +189,25 @@ namespace GooglePlayGames.BasicApi.SavedGame
 			{
 				m_games[filename] = new SavedGameMetadata { m_filename = filename };
 			}
-			callback(SavedGameRequestStatus.Success, m_games[filename]);
+			if (s_runner == null)
+			{
+				s_pending.Clear();
+				UnityEngine.GameObject holder = new UnityEngine.GameObject("PlayGamesHelperObject");
+				UnityEngine.Object.DontDestroyOnLoad(holder);
+				s_runner = holder.AddComponent<Runner>();
+			}
+			SavedGameMetadata game = m_games[filename];
+			s_pending.Add(() => callback(SavedGameRequestStatus.Success, game));
+		}
+
+		private class Runner : UnityEngine.MonoBehaviour
+		{
+			private void Update()
+			{
+				Action[] due = s_pending.ToArray();
+				s_pending.Clear();
+				Array.ForEach(due, a => a());
+			}
 		}
 
 		public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)

@@ -104,7 +104,7 @@ namespace Utils.Localization
                 // skipped, and a repeated name keeps its last text.
                 XmlNode child = obj.ChildNodes[0];
 
-                if (obj.Attributes["name"] != null && obj.Attributes["name"].Value != null && child != null && child.Value != null)
+                if (obj.Attributes != null && obj.Attributes["name"] != null && obj.Attributes["name"].Value != null && child != null && child.Value != null)
                 {
                     mStrings[obj.Attributes["name"].Value] = child.Value;
                 }

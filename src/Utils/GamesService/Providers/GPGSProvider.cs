@@ -54,15 +54,16 @@ namespace Utils.GamesService.Providers
                 if (saveMeta == null)
                 {
                     Debug.Log("GamesService: Error while open game save : " + errorDesc);
+                    onLoadCallback.Invoke(null, errorDesc);
                     return;
                 }
 
                 meta                                    = saveMeta;
-            });
 
-            client.ReadBinaryData(meta, delegate(SavedGameRequestStatus status, byte[] data)
-            {
-                onLoadCallback.Invoke(data, Enum.GetName(typeof(SavedGameRequestStatus), status));
+                client.ReadBinaryData(meta, delegate(SavedGameRequestStatus status, byte[] data)
+                {
+                    onLoadCallback.Invoke(data, Enum.GetName(typeof(SavedGameRequestStatus), status));
+                });
             });
         }
 
@@ -76,30 +77,31 @@ namespace Utils.GamesService.Providers
                 if (saveMeta == null)
                 {
                     Debug.Log("GamesService: Error while open game save : " + errorDesc);
+                    onSaveCallback.Invoke(false, errorDesc);
                     return;
                 }
 
                 meta                                    = saveMeta;
-            });
 
-            if (meta == null)
-            {
-                return;
-            }
-
-            SavedGameMetadataUpdate.Builder builder     = new SavedGameMetadataUpdate.Builder();
-            builder                                     = builder.WithUpdatedPlayedTime(TimeSpan.FromSeconds(Time.time)).WithUpdatedDescription("Saved gate at " + DateTime.Now);
-
-            client.CommitUpdate(meta, builder.Build(), saveData, delegate(SavedGameRequestStatus status, ISavedGameMetadata saveMeta)
-            {
-                if (status == SavedGameRequestStatus.Success)
+                if (meta == null)
                 {
-                    onSaveCallback.Invoke(true, string.Empty);
+                    return;
                 }
-                else
+
+                SavedGameMetadataUpdate.Builder builder = new SavedGameMetadataUpdate.Builder();
+                builder                                 = builder.WithUpdatedPlayedTime(TimeSpan.FromSeconds(Time.time)).WithUpdatedDescription("Saved gate at " + DateTime.Now);
+
+                client.CommitUpdate(meta, builder.Build(), saveData, delegate(SavedGameRequestStatus status, ISavedGameMetadata commitMeta)
                 {
-                    onSaveCallback.Invoke(false, Enum.GetName(typeof(SavedGameRequestStatus), status));
-                }
+                    if (status == SavedGameRequestStatus.Success)
+                    {
+                        onSaveCallback.Invoke(true, string.Empty);
+                    }
+                    else
+                    {
+                        onSaveCallback.Invoke(false, Enum.GetName(typeof(SavedGameRequestStatus), status));
+                    }
+                });
             });
         }
 

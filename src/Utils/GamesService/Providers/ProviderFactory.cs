@@ -5,11 +5,16 @@ namespace Utils.GamesService.Providers
         public ProviderFactory() {}
 
         /// <summary>
-        /// Returns a new GPGSProvider on every call; the other providers are never chosen here.
+        /// Returns a new GPGSProvider on every call on Android, a new DummyProvider elsewhere; GCProvider
+        /// is never chosen here.
         /// </summary>
         public static IGamesService Instantiate ()
         {
+#if UNITY_ANDROID
             return new GPGSProvider();
+#else
+            return new DummyProvider();
+#endif
         }
     }
 }
