@@ -83,7 +83,7 @@ public class FriendsList : MonoBehaviour
 	{
 		if(x.rating > y.rating)		
 			return -1;
-		return 1;
+		return x.rating < y.rating ? 1 : 0;
 	}
 
 	/// <summary>

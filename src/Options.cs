@@ -119,7 +119,7 @@ public class Options : MonoBehaviour
 
     private void OnGamesServiceLogin(bool result)
     {
-        m_gamesServiceLabel.text = Localizer.Instance.Convert(locales.connectedId);
+        m_gamesServiceLabel.text = Localizer.Instance.Convert(result ? locales.connectedId : locales.connectId);
     }
 
     [Serializable]

@@ -123,6 +123,7 @@ public class ShipInfoPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
 
     private void SetTexts()
     {
+        m_shipClassText.text = m_shipDescription.text = string.Empty;
         if (m_isEmpty)
         {
             m_shipNameText.text = Localizer.Instance.Convert(locales.slotEmptyId);

@@ -372,9 +372,19 @@ namespace TestsA
 					Play.Until(host, () => GameHost.Find<TimeoutPopup>() != null, 10f);
 					Assert.False(GameHost.Press("okButton"));
 				}
+				Play.Until(host, () => GameHost.Find("okButton").GetComponent<Button>().interactable);
+				host.Step(30);
+				Image fill = (Image)Build.Get(Build.Get(popup, "m_experienceCounter"), "m_experienceCircleFill");
+				Assert.Equal((float)PlayerData.playerExperience / Play.Shipped["levelLimits"][PlayerData.playerLevel - 1].ToObject<long>(), fill.fillAmount, 3);
 				Play.Until(host, () => GameHost.Press("okButton"));
 				Play.Until(host, () => GameHost.Scene == "PlayerMenu" && GameHost.Find<ShipyardUI>() != null);
 				Assert.Equal(20 - (int)Play.Shipped[won ? "durabilityLossOnWin" : "durabilityLossOnLoss"], Shipyard.Instance.GetDurability(0));
+				// A new popup queue replaces one still showing: its popup closes and the rest stays hidden.
+				var queue = new List<Popup> { new GameObject("a").AddComponent<Popup>(), new GameObject("b").AddComponent<Popup>() };
+				PopupManager.Instance.ShowPopupQueue(queue);
+				PopupManager.Instance.ShowPopupQueue(new List<Popup> { new GameObject("c").AddComponent<Popup>() });
+				host.Step();
+				Assert.False(queue[0] || queue[1].gameObject.activeSelf);
 				EventManager.Detach(onReward);
 				EventManager.Detach(onRating);
 			}

@@ -62,7 +62,7 @@ namespace UI
 
             while (current < target)
             {
-                long amountLeft = m_experienceGained - (m_playerExperience - currentExperience);
+                long amountLeft = target - current;
                 long amountToFill = nextLevelExperience - currentExperience;
                 if (amountLeft < amountToFill)
                 {
@@ -76,17 +76,20 @@ namespace UI
                         current = target;
                     }
 
+                    currentExperience += increase;
                     m_experienceAmount.text = TextNumberDotDivider.Convert(current.ToString());
-                    float fillAmount = (float)(currentExperience + increase) / (float)nextLevelExperience;
+                    float fillAmount = (float)currentExperience / (float)nextLevelExperience;
                     Holoville.HOTween.HOTween.To(m_experienceCircleFill, 0.1f, "fillAmount", fillAmount);
                     yield return null;
                 }
                 else
                 {
-                    m_experienceAmount.text = TextNumberDotDivider.Convert((amountToFill + currentExperience).ToString());
+                    current += amountToFill;
+                    m_experienceAmount.text = TextNumberDotDivider.Convert(current.ToString());
                     Holoville.HOTween.HOTween.To(m_experienceCircleFill, 0.2f, "fillAmount", 1.0f);
                     
-                    nextLevel = currentLevel + 1;
+                    // The level after the one just reached; currentLevel goes up below.
+                    nextLevel = currentLevel + 2;
                     nextLevelExperience = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(nextLevel);
                     float leftOverPercentage = (amountLeft - amountToFill) / (float)nextLevelExperience;
                     Holoville.HOTween.HOTween.To(m_experienceCircleFill, 0.2f, "fillAmount", leftOverPercentage);

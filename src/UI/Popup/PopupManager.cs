@@ -85,7 +85,7 @@ namespace UI.Popup
             // Find if an existing warning popup exists
             for (int i = 0; i < m_warningPopups.Count; ++i)
             {
-                if (m_warningPopups[i] == null || m_warningPopups[i].title == title)
+                if (m_warningPopups[i] == null || m_warningPopups[i].title == BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert(title))
                 {
                     existingPopup = m_warningPopups[i];
                     break;
@@ -168,7 +168,11 @@ namespace UI.Popup
         public void ShowPopupQueue(List<Popup> popupQueue, System.Action onCompleteCallback = null)
         {
             if (m_queuePopup != null)
-                QueueClose(m_queuePopup);
+            {
+                // The old queue is dropped: its popup closes without showing the next one
+                m_queuePopup.isQueued = false;
+                m_queuePopup.Close();
+            }
 
             m_onQueueCompleteCallback = onCompleteCallback;
             m_popupQueue = popupQueue;
