@@ -112,13 +112,13 @@ namespace TestsA
 			host.Step();
 		}
 
-		// Holds the module on the cell until it comes loose and drops it off the ship.
-		public static void DragOut(GameHost host, int x, int y)
+		// Holds the module on the cell until it comes loose and drops it off the ship (or on the cell toX, toY).
+		public static void DragOut(GameHost host, int x, int y, int toX = -1, int toY = 0)
 		{
 			Input.SetMousePosition(At(x, y));
 			Input.SetMouseButton(0, true);
 			host.Step(30);
-			Input.SetMousePosition(At(x, y) + new Vector3(600f, 600f, 0f));
+			Input.SetMousePosition(toX < 0 ? At(x, y) + new Vector3(600f, 600f, 0f) : At(toX, toY));
 			host.Step();
 			Input.SetMouseButton(0, false);
 			host.Step();
@@ -181,6 +181,10 @@ namespace TestsA
 
 				Hand.Drag(host, "Ballistic1x1", 2, 0);
 				Assert.Equal(2, ship.moduleCount);
+				Pilot.Tap(host, "undoButton");
+				Assert.Equal(Pilot.Ship("Fighter1", "Ballistic1x1@0,0"), ship.GetShipSaveData());
+				Hand.DragOut(host, 0, 0, 2, 0);
+				Assert.Equal(Pilot.Ship("Fighter1", "Ballistic1x1@2,0"), ship.GetShipSaveData());
 				Pilot.Tap(host, "undoButton");
 				Assert.Equal(Pilot.Ship("Fighter1", "Ballistic1x1@0,0"), ship.GetShipSaveData());
 				Hand.Drag(host, "Ballistic1x1", 2, 1);

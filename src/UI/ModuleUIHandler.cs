@@ -123,6 +123,7 @@ public class ModuleUIHandler : NonPersistentSingleton<ModuleUIHandler> {
                     if(module != null) {
                         m_dragModule = module;
                         m_isDraggingModule = true;
+                        m_ship.AddCurrentToUndo();
                         m_ship.ClearModule(module);
                         m_ship.HighlightCells(m_dragModule);
                         BuildCamera.Instance.OnModuleDragStart(true);
@@ -189,11 +190,15 @@ public class ModuleUIHandler : NonPersistentSingleton<ModuleUIHandler> {
             Ship.ModulePlacement v = m_ship.CanPlace(upperLeft.x, upperLeft.y, size.x, size.y, m_dragModule);
             switch(v) {
                 case Ship.ModulePlacement.Valid:
-                    m_ship.AddCurrentToUndo();
+                    if(m_dragModule.ship != m_ship) {
+                        m_ship.AddCurrentToUndo();
+                    }
                     m_ship.PlaceModule(upperLeft.x, upperLeft.y, m_dragModule, true);
                     break;
                 case Ship.ModulePlacement.BlockedByOthers:
-                    m_ship.AddCurrentToUndo();
+                    if(m_dragModule.ship != m_ship) {
+                        m_ship.AddCurrentToUndo();
+                    }
                     m_ship.ClearModules(upperLeft.x, upperLeft.y, size.x, size.y);
                     m_ship.PlaceModule(upperLeft.x, upperLeft.y, m_dragModule, true);
                     break;
