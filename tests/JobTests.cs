@@ -279,6 +279,13 @@ namespace TestsA
 				Assert.True(marker());
 				Pilot.Tap(host, "teachTreeButton");
 				Assert.False(marker());
+				int buttons = Play.All<UI.TechTree.TechTreeButton>().Count;
+				EventManager.Send(new ServerManager.UnlockedTechsLoaded { unlockList = PlayerData.techUnlocks });
+				host.Step();
+				EventManager.Send(new ServerManager.UnlockedTechsLoaded { unlockList = PlayerData.techUnlocks });
+				Play.Until(host, () => !PopupManager.Instance.IsLoading());
+				host.Step();
+				Assert.Equal(buttons, Play.All<UI.TechTree.TechTreeButton>().Count);
 				Func<string, Button> tech = name => Play.All<UI.TechTree.TechTreeButton>().First(b => b.module?.name == name).button;
 				Pilot.Tap(host, tech("Laser1x1"));
 				Assert.False(GameHost.Press(Pilot.Popup<ModuleInfoPopup>().techYes));

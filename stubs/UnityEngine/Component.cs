@@ -54,6 +54,11 @@ namespace UnityEngine
 		{
 			return EngineLoop.StartCoroutine(this, routine);
 		}
+
+		public void StopAllCoroutines()
+		{
+			EngineLoop.StopCoroutines(this);
+		}
 	}
 
 	public class ScriptableObject : Object

@@ -372,7 +372,7 @@ namespace UnityEngine
 			}
 		}
 
-		static void StopCoroutines(MonoBehaviour mb)
+		internal static void StopCoroutines(MonoBehaviour mb)
 		{
 			foreach (Coroutine c in ms_coroutines.FindAll(c => ReferenceEquals(c.m_owner, mb)))
 			{

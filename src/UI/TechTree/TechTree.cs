@@ -72,6 +72,7 @@ namespace UI.TechTree
 
         private void ShowTechs()
         {
+            StopAllCoroutines();
             StartCoroutine(PopulateTechList());
         }
 
@@ -138,10 +139,10 @@ namespace UI.TechTree
                         if (m.requiredPlayerLevel <= PlayerData.playerLevel)
                         {
                             if(levelIndex == -1 && !unlockedList.Contains(m.name))
-                                levelIndex = i - 2;
+                                levelIndex = moduleCount - 3;
                         }else if(firstLockedIndex == -1)
                         {
-                            firstLockedIndex = i - 2;
+                            firstLockedIndex = moduleCount - 3;
                         }
 
 
@@ -267,7 +268,6 @@ namespace UI.TechTree
         {
             int cost = module.GetHardCost(PlayerData.softCurrency);
             int beforeSoft = PlayerData.softCurrency;
-            BehaviourSingleton<AnalyticsManager>.Instance.TrackCurrencyUse("TechPurchase", cost, beforeSoft, module.name);
 
             if (PlayerData.hardCurrency < cost)
             {
@@ -275,6 +275,7 @@ namespace UI.TechTree
             }
             else
             {
+                BehaviourSingleton<AnalyticsManager>.Instance.TrackCurrencyUse("TechPurchase", cost, beforeSoft, module.name);
                 m_modulePurchased = module;
 
                 EventManager.Attach<ServerManager.TechPurchaseEvent>(OnTechPurchase);
