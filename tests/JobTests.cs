@@ -267,6 +267,13 @@ namespace TestsA
 				Assert.Equal(10 - topUp, PlayerData.hardCurrency);
 				Assert.Equal("Fighter1", GameHost.Find<ShipyardUI>().GetShip(0).blueprintId);
 			}
+			using (GameHost host = Pilot.Returning(new { softCurrency = 0 }, new { }))
+			{
+				Pilot.Shop(host, "Fighter1");
+				GameHost.Find<ShipyardUI>().BuyShip(true);
+				Play.Until(host, () => !PopupManager.Instance.IsLoading());
+				Assert.Equal(30 - (int)Play.Shipped["blueprints"]["Fighter1"]["hc"], PlayerData.hardCurrency);
+			}
 		}
 
 		[Fact]

@@ -477,7 +477,7 @@ namespace UI
 			{
 				return -1;
 			}
-			return 1;
+			return x.requiredLevel > y.requiredLevel ? 1 : 0;
 		}
 
 		private static int m_currentShownSlot = 0;
@@ -855,6 +855,7 @@ namespace UI
 		private void ShipSoldError(string result)
 		{
 			EventManager.Detach<ServerManager.ShipSellEvent>(OnShipSold);
+			PopupManager.Instance.ShowOkPopup(BehaviourSingleton<Localizer>.Instance.Convert(locales.errorId), result, "OK", null);
 		}
 
 		private void OnShipSold(ServerManager.ShipSellEvent e)
@@ -927,7 +928,7 @@ namespace UI
 		{
 			if(m_buyShipName == null || (int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() <= (int)FirstTimeFlow.FlowState.BuyFree || spendHC)
 			{
-				ActuallyBuyShip();
+				ActuallyBuyShip(spendHC);
 				return;
 			}
 
@@ -976,7 +977,7 @@ namespace UI
 		private void OnShipPurchase(ServerManager.ShipPurchaseEvent e)
 		{
 			EventManager.Detach<ServerManager.ShipPurchaseEvent>(OnShipPurchase);
-			BehaviourSingleton<Shipyard>.Instance.ResetIterationCount(m_currentShownSlot);
+			BehaviourSingleton<Shipyard>.Instance.ResetIterationCount(m_buyIntoSlot);
 			PlayerData.softCurrency = e.newSoftValue;
 			PlayerData.hardCurrency = e.newHardValue;
 			PopupManager.Instance.HideLoadPopup();
@@ -1574,6 +1575,7 @@ namespace UI
                     else
                     {
 						ship.gameObject.SetActive(false);
+						Destroy(ship.gameObject);
 						GameObject emptySlot = Instantiate<GameObject>(m_emptySlotPrefab);
 						emptySlot.transform.SetParent(transform);
 						m_emptySlotGraphics.Add(i, emptySlot);
