@@ -112,13 +112,13 @@ namespace TestsA
 			host.Step();
 		}
 
-		// Holds the module on the cell until it comes loose and drops it off the ship.
-		public static void DragOut(GameHost host, int x, int y)
+		// Holds the module on the cell until it comes loose and drops it off the ship (or on the cell toX, toY).
+		public static void DragOut(GameHost host, int x, int y, int toX = -1, int toY = 0)
 		{
 			Input.SetMousePosition(At(x, y));
 			Input.SetMouseButton(0, true);
 			host.Step(30);
-			Input.SetMousePosition(At(x, y) + new Vector3(600f, 600f, 0f));
+			Input.SetMousePosition(toX < 0 ? At(x, y) + new Vector3(600f, 600f, 0f) : At(toX, toY));
 			host.Step();
 			Input.SetMouseButton(0, false);
 			host.Step();
@@ -181,6 +181,10 @@ namespace TestsA
 
 				Hand.Drag(host, "Ballistic1x1", 2, 0);
 				Assert.Equal(2, ship.moduleCount);
+				Pilot.Tap(host, "undoButton");
+				Assert.Equal(Pilot.Ship("Fighter1", "Ballistic1x1@0,0"), ship.GetShipSaveData());
+				Hand.DragOut(host, 0, 0, 2, 0);
+				Assert.Equal(Pilot.Ship("Fighter1", "Ballistic1x1@2,0"), ship.GetShipSaveData());
 				Pilot.Tap(host, "undoButton");
 				Assert.Equal(Pilot.Ship("Fighter1", "Ballistic1x1@0,0"), ship.GetShipSaveData());
 				Hand.Drag(host, "Ballistic1x1", 2, 1);
@@ -263,6 +267,13 @@ namespace TestsA
 				Assert.Equal(10 - topUp, PlayerData.hardCurrency);
 				Assert.Equal("Fighter1", GameHost.Find<ShipyardUI>().GetShip(0).blueprintId);
 			}
+			using (GameHost host = Pilot.Returning(new { softCurrency = 0 }, new { }))
+			{
+				Pilot.Shop(host, "Fighter1");
+				GameHost.Find<ShipyardUI>().BuyShip(true);
+				Play.Until(host, () => !PopupManager.Instance.IsLoading());
+				Assert.Equal(30 - (int)Play.Shipped["blueprints"]["Fighter1"]["hc"], PlayerData.hardCurrency);
+			}
 		}
 
 		[Fact]
@@ -275,6 +286,13 @@ namespace TestsA
 				Assert.True(marker());
 				Pilot.Tap(host, "teachTreeButton");
 				Assert.False(marker());
+				int buttons = Play.All<UI.TechTree.TechTreeButton>().Count;
+				EventManager.Send(new ServerManager.UnlockedTechsLoaded { unlockList = PlayerData.techUnlocks });
+				host.Step();
+				EventManager.Send(new ServerManager.UnlockedTechsLoaded { unlockList = PlayerData.techUnlocks });
+				Play.Until(host, () => !PopupManager.Instance.IsLoading());
+				host.Step();
+				Assert.Equal(buttons, Play.All<UI.TechTree.TechTreeButton>().Count);
 				Func<string, Button> tech = name => Play.All<UI.TechTree.TechTreeButton>().First(b => b.module?.name == name).button;
 				Pilot.Tap(host, tech("Laser1x1"));
 				Assert.False(GameHost.Press(Pilot.Popup<ModuleInfoPopup>().techYes));
