@@ -28,6 +28,6 @@ public class ArrayUtil
         if (a.distance < b.distance)
             return -1;
         else
-            return 1;
+            return a.distance == b.distance ? 0 : 1;
     }
 }

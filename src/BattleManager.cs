@@ -352,7 +352,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 
 	private void PlaceSupports(Ship mothership, List<Ship> supports)
 	{
-		int num = 0;
+		int num = 1;
 		float num2 = 5f;
 		for (int i = 1; i < supports.Count; i++)
 		{
@@ -731,6 +731,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		m_battleSlot = slot;
 		m_originalPlayerData = NonPersistentSingleton<UI.ShipyardUI>.Instance.GetShip(slot).GetOriginalData();
 		Ship support = NonPersistentSingleton<UI.ShipyardUI>.Instance.GetSupport(slot);
+		m_originalSupportData = null;
 		if (support != null)
 		{
 			m_originalSupportData = BehaviourSingleton<Shipyard>.Instance.GetSupportShipData(slot);

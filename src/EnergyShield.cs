@@ -28,6 +28,8 @@ public class EnergyShield : DestryoableObject {
 	private bool       m_battleStarted;
 	private bool       m_isActive;
 	private Material   m_material;
+	private Sprite     m_battleSprite;
+	private Color      m_battleColor;
 	private int        m_armor;
 	private float      m_explosiveDmgMultiplier;
 	private int        m_side;
@@ -47,6 +49,8 @@ public class EnergyShield : DestryoableObject {
 
 		m_renderer.material = Instantiate(m_renderer.material);
 		m_material          = m_renderer.material;
+		m_battleSprite      = m_renderer.sprite;
+		m_battleColor       = m_renderer.color;
 
 		Flash(FLASH_AMOUNT);
 	}
@@ -224,6 +228,9 @@ public class EnergyShield : DestryoableObject {
 
 	public void StartBattle() {
 		m_battleStarted        = true;
+		m_renderer.sprite      = m_battleSprite;
+		m_renderer.material    = m_material;
+		m_renderer.color       = m_battleColor;
 		Flash(0);
 	}
 

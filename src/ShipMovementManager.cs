@@ -81,9 +81,10 @@ public class ShipMovementManager
             }
             else
             {
-                // A chained next state is used directly, without Enter and without updating the
-                // history.
+                // A chained next state is switched to directly, without updating the history.
+                m_currentState.Exit();
                 m_currentState = m_currentState.nextState;
+                m_currentState.Enter();
             }
         }
 
@@ -91,7 +92,8 @@ public class ShipMovementManager
         {
             m_currentState.Update(owner, target, relativeAngleToEnemy, distanceToEnemy);
             // Checked again right after the update, so a replacement is picked in the same frame.
-            if(m_currentState.isComplete)
+            // A chained next state is switched to at the start of the next update.
+            if(m_currentState.isComplete && m_currentState.nextState == null)
             {
                 ChangeState(relativeAngleToEnemy, distanceToEnemy);
             }

@@ -174,6 +174,12 @@ namespace TestsB
 				var far = new List<Ship>();
 				Ship burner = Fighter(9, new Vector3(-100f, 0f, 0f), far, "Ballistic1x1@0,0", "Reactor1x1@1,1", "Engine1x1@1,2", "AfterBurner1x1@2,2");
 				far.Add(Fighter(8, new Vector3(-140f, 30f, 0f), new List<Ship> { burner }, "Armor1x1@0,0"));
+				// One of the point defence ship's own missiles, at rest in its range, does not keep it from the incoming ones.
+				var own = (ShipBuilding.Projectiles.Missile)ProjectileCache.Instance.Spawn((ShipBuilding.Projectiles.Projectile)Build.Get(ModuleDatabase.Instance.GetModulePrefab("Missile1x1"), "m_missilePrefab"));
+				own.SetSide(8);
+				own.SetTarget(burner);
+				own.aliveTime = 100f;
+				own.transform.position = new Vector3(60f, 8f, 0f);
 				float full = Health(targets[0]);
 				float last = Health(targets[2]);
 				bool healed = false, beamed = false, boosted = false;
@@ -190,6 +196,45 @@ namespace TestsB
 				Assert.True(beamed);
 				Assert.True(healed);
 				Assert.True(boosted);
+			}
+		}
+
+		// A shield that was shown (updated) before its battle starts flashes where it is hit in the battle.
+		[Fact]
+		public void A_shield_shown_before_the_battle_flashes_its_hits_in_it()
+		{
+			using (GameHost host = Arena())
+			{
+				Ship ship = UnityEngine.Object.Instantiate(Build.Prefab<Ship>());
+				ship.LoadData("{\"blueprint\":\"Fighter1\",\"modules\":[{\"name\":\"Shield1x1\",\"x\":1,\"y\":1}]}");
+				host.Step();
+				ship.SetEnemies(new List<Ship>());
+				ship.StartBattle(8);
+				EnergyShield shield = ship.GetComponentInChildren<EnergyShield>();
+				shield.FlashPosition(shield.transform.position);
+				Assert.Equal(0.9f, shield.GetComponent<SpriteRenderer>().material.GetFloat("_Point1R"));
+			}
+		}
+
+		// A piercing shot spent on one ship's armour stops there; a torpedo whose target is destroyed in flight goes off.
+		[Fact]
+		public void A_spent_piercing_shot_stops_and_a_torpedo_without_its_target_goes_off()
+		{
+			using (GameHost host = Arena())
+			{
+				var mine = new List<Ship>();
+				Ship front = Fighter(8, Vector3.zero, mine, "Armor1x1@0,1", "Armor1x1@1,1", "Armor1x1@2,1");
+				Ship behind = Fighter(8, new Vector3(6f, 0f, 0f), mine, "Reactor1x1@0,1", "Reactor1x1@1,1", "Reactor1x1@2,1");
+				mine.Add(Fighter(9, new Vector3(-10f, 0f, 0f), new List<Ship> { front }, "Piercing1x2@0,0", "Reactor1x1@1,1"));
+				mine[0].transform.rotation = Quaternion.Euler(0f, 0f, -90f);
+				Ship target = Fighter(8, new Vector3(0f, 40f, 0f), mine, "Armor1x1@1,1");
+				mine.Add(Fighter(9, new Vector3(0f, 24f, 0f), new List<Ship> { target }, "Torpedo1x2@0,0", "Reactor1x1@1,1"));
+				Play.Until(host, () => Play.All<ShipBuilding.Projectiles.Torpedo>().Any());
+				UnityEngine.Object.Destroy(target.gameObject);
+				host.Step(Mathf.RoundToInt(7f / EngineLoop.DeltaTime));
+				Assert.True(Health(front) < 3 * 80f);
+				Assert.Equal(3 * 30f, Health(behind));
+				Assert.Empty(Play.All<ShipBuilding.Projectiles.Torpedo>());
 			}
 		}
 	}

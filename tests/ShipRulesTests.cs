@@ -125,5 +125,23 @@ namespace TestsA
 				EventManager.Detach(onLost);
 			}
 		}
+
+		// A state that completes goes on to its chained state, which starts afresh each time it is chained to.
+		[Fact]
+		public void A_completed_movement_state_goes_on_to_its_chained_state_entered_afresh()
+		{
+			var chained = new ShipMovementState(null, d => d.time > 0.05f);
+			var movement = new ShipMovementManager();
+			movement.AddState(0f, 180f, 0f, 100f, new ShipMovementState(chained, d => true));
+			for (int frame = 1; frame <= 6; frame++)
+			{
+				movement.Update(null, null, 0f, 1f);
+				if (frame % 3 == 0)
+				{
+					Assert.Same(chained, Build.Get(movement, "m_currentState"));
+					Assert.False(chained.isComplete);
+				}
+			}
+		}
 	}
 }

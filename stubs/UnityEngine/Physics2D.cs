@@ -118,6 +118,8 @@ namespace UnityEngine
 
 		public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance, int layerMask) => First(Cast(origin, radius, direction, distance, layerMask));
 
+		public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance, int layerMask) => Cast(origin, radius, direction, distance, layerMask);
+
 		// The ray comes from the camera along its view, so it meets what lies under its start point.
 		public static RaycastHit2D[] GetRayIntersectionAll(Ray ray) => Cast(ray.origin, 0f, Vector2.zero, float.PositiveInfinity, DefaultRaycastLayers);
 

@@ -149,6 +149,11 @@ namespace ShipBuilding.Modules
                             }
                         }
                     }
+                    // Below 1 the shot stops, and nothing further along its line is hit.
+                    if (remainingDMG < 1)
+                    {
+                        break;
+                    }
                 }
 
             }
@@ -169,7 +174,7 @@ namespace ShipBuilding.Modules
 
         /// <summary>
         /// Orders modules nearest this gun first. Squared distances give the same order without
-        /// square roots. Equal distances return 1, never 0.
+        /// square roots. Equal distances return 0.
         /// </summary>
         private int DistanceSort(Module x, Module y)
         {
@@ -183,7 +188,7 @@ namespace ShipBuilding.Modules
             }
             else
             {
-                return 1;
+                return (pos - xPos).sqrMagnitude == (pos - yPos).sqrMagnitude ? 0 : 1;
             }
         }
     }

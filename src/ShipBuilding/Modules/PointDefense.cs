@@ -69,13 +69,13 @@ namespace ShipBuilding.Modules
             if(m_shootTimer < 0)
             {
                 m_hit = false;
-                // The tiny cast distance makes this a circle overlap test. CircleCast returns a
-                // single hit, so at most one projectile is handled per check.
-                RaycastHit2D hit = Physics2D.CircleCast(transform.position, m_radius, Vector2.up, .1f, LayerMask.GetMask("Projectile"));
+                // The tiny cast distance makes this a circle overlap test. The first hit that is not
+                // this ship's own projectile is taken, so at most one projectile is handled per check.
+                RaycastHit2D hit = System.Array.Find(Physics2D.CircleCastAll(transform.position, m_radius, Vector2.up, .1f, LayerMask.GetMask("Projectile")), h => h.collider.GetComponent<Projectiles.Projectile>() == null || h.collider.GetComponent<Projectiles.Projectile>().side != m_side);
 
                 if (hit)
                 {
-                    // Set for any projectile, including this ship's own.
+                    // Set for any projectile but this ship's own.
                     m_hit = true;
 
                     Collider2D collider = hit.collider;

@@ -60,14 +60,14 @@ namespace ShipBuilding.Modules
         {
             BehaviourSingleton<Audio.AudioManager>.Instance.Play(Audio.AudioManager.Channel.SoundEffectsShoot, m_shootSounds);
 
+            float aimAngle = absoluteAngle;
             for (int i = 0; i < m_torpedoCount; i++)
             {
+                // absoluteAngle is reset to the aim for each torpedo, so offsets do not add up.
+                absoluteAngle = aimAngle;
                 switch (m_shootType)
                 {
                     case ShootTypes.Random:
-                        // absoluteAngle is not reset per torpedo, so offsets add up. With a spread
-                        // of 10, the third torpedo of a Straight volley can be up to 30 degrees
-                        // off.
                         absoluteAngle += Random.Range(-180f, 180f);
                         break;
                     case ShootTypes.Straight:

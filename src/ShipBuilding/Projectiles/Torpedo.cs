@@ -60,6 +60,7 @@ namespace ShipBuilding.Projectiles
         {
             if (m_target == null)
             {
+                Explode();
                 return;
             }
             if (m_smokeEffect == null)
