@@ -330,7 +330,7 @@ public class FFABattle : MonoBehaviour
         }
         else
         {
-            return 1;
+            return BlueprintDatabase.Instance.GetBlueprint(x.ship).requiredLevel == BlueprintDatabase.Instance.GetBlueprint(y.ship).requiredLevel ? 0 : 1;
         }
     }
 
@@ -338,7 +338,7 @@ public class FFABattle : MonoBehaviour
     {
         if (x.nickname.Equals(PlayerData.nickname))
         {
-            return -1;
+            return y.nickname.Equals(PlayerData.nickname) ? 0 : -1;
         }
         else if (y.nickname.Equals(PlayerData.nickname))
         {

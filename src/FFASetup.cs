@@ -296,11 +296,11 @@ public class FFASetup : NonPersistentSingleton<FFASetup>
 
 	private int LowestLevelFirst(Blueprint x, Blueprint y)
 	{
-		return x.requiredLevel < y.requiredLevel ? -1 : 1;
+		return x.requiredLevel.CompareTo(y.requiredLevel);
 	}
 
 	private int HighestLevelFirst(Blueprint x, Blueprint y)
 	{
-		return x.requiredLevel > y.requiredLevel ? -1 : 1;
+		return y.requiredLevel.CompareTo(x.requiredLevel);
 	}
 }

@@ -477,7 +477,7 @@ namespace UI
 			{
 				return -1;
 			}
-			return 1;
+			return x.requiredLevel == y.requiredLevel ? 0 : 1;
 		}
 
 		private static int m_currentShownSlot = 0;
