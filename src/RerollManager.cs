@@ -234,5 +234,6 @@ public class RerollManager : NonPersistentSingleton<RerollManager>
     private void OnError(string result)
     {
         EventManager.Detach<ServerManager.EnemyShipLoaded>(OnEnemyShipLoaded);
+        BehaviourSingleton<UI.Doors>.Instance.CloseAndChangeScene("PlayerMenu");
     }
 }

@@ -299,6 +299,15 @@ namespace TestsA
 			int price = (int)Play.Shipped["blueprints"]["Fighter1"]["rrc"];
 			using (GameHost host = Pilot.Returning(new { hardCurrency = price }, new { modules = Play.FullFighter }))
 			{
+				// The server is out of reach when the enemy is asked for: back on the menu, battle can be pressed again.
+				string url = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+				Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9/");
+				Assert.True(GameHost.Press("battleButton"));
+				Play.Until(host, () => GameHost.Scene == "RerollScene");
+				host.Step(2);
+				Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+				Play.Until(host, () => GameHost.Scene == "PlayerMenu" && UI.Doors.Instance.IsOpen());
+				host.Step(30);
 				Assert.True(GameHost.Press("battleButton"));
 				Play.Until(host, () => GameHost.Find("FightButton") != null);
 				Assert.False(GameHost.Press("FightButton") || GameHost.Press("RerollButton"));
