@@ -83,11 +83,6 @@ namespace Utils.GamesService.Providers
 
                 meta                                    = saveMeta;
 
-                if (meta == null)
-                {
-                    return;
-                }
-
                 SavedGameMetadataUpdate.Builder builder = new SavedGameMetadataUpdate.Builder();
                 builder                                 = builder.WithUpdatedPlayedTime(TimeSpan.FromSeconds(Time.time)).WithUpdatedDescription("Saved gate at " + DateTime.Now);
 
