@@ -172,22 +172,22 @@ public class Shipyard : BehaviourSingleton<Shipyard>
         
     }
 
-	internal int GetMods(int i)
+	internal int GetMods(int slot)
 	{
-		return m_slotDatas [i].mods;
+		return m_slotDatas [slot].mods;
 	}
 
-	internal void SetSlotMask(int i, int mask)
+	internal void SetSlotMask(int slot, int mask)
 	{
-		m_slotDatas [i].mods = mask;
+		m_slotDatas [slot].mods = mask;
 	}
 
-    private void SaveShipOnServer(int i, bool battleReady)
+    private void SaveShipOnServer(int slot, bool battleReady)
     {
-        this.m_slotDatas[i].playerName = PlayerData.nickname;
-        string str = JsonConvert.SerializeObject(this.m_slotDatas[i]);
-        DebugWrapper.Log("SlotData: " + str);
-        BehaviourSingleton<ServerManager>.Instance.UploadShip(str, i, battleReady);
+        this.m_slotDatas[slot].playerName = PlayerData.nickname;
+        string json = JsonConvert.SerializeObject(this.m_slotDatas[slot]);
+        DebugWrapper.Log("SlotData: " + json);
+        BehaviourSingleton<ServerManager>.Instance.UploadShip(json, slot, battleReady);
     }
 
 	public void SaveShipToBulk(int i,int rating)
@@ -195,11 +195,11 @@ public class Shipyard : BehaviourSingleton<Shipyard>
         
 	}
     
-    public bool SetSlotMain(string data, int i)
+    public bool SetSlotMain(string data, int slot)
     {
-        bool flag = m_slotDatas[i].main != data;
-        m_slotDatas[i].main = data;
-        if (flag)
+        bool changed = m_slotDatas[slot].main != data;
+        m_slotDatas[slot].main = data;
+        if (changed)
         {
             EventManager.Send<ShipBuiltEvent>(new ShipBuiltEvent());
 
@@ -218,11 +218,11 @@ public class Shipyard : BehaviourSingleton<Shipyard>
 		m_slotDatas [slot].canSell = value;
 	}
 
-    public bool SetSlotSupport(string data, int i)
+    public bool SetSlotSupport(string data, int slot)
     {
-        bool flag = m_slotDatas[i].support != data;
-        m_slotDatas[i].support = data;
-        if (flag)
+        bool changed = m_slotDatas[slot].support != data;
+        m_slotDatas[slot].support = data;
+        if (changed)
         {
             EventManager.Send<ShipBuiltEvent>(new ShipBuiltEvent());
 
@@ -246,15 +246,15 @@ public class Shipyard : BehaviourSingleton<Shipyard>
     
     public int GetActualShipsCount()
     {
-        int num = 0;
+        int count = 0;
         foreach (var kvp in this.m_slotDatas)
         {
             if (!string.IsNullOrEmpty(kvp.Value.main))
             {
-                num++;
+                count++;
             }
         }
-        return num;
+        return count;
     }
 
     public string GetMainShipData(int slot)
