@@ -111,7 +111,7 @@ public class Shipyard : BehaviourSingleton<Shipyard>
 
 	public int slotsOpen { get { return m_slotsOpen; } }
 
-	public float GetTimeleftInSlot(int slot)
+	public float GetRepairEndTime(int slot)
 	{
 		if (m_timers.ContainsKey (slot))
 		{

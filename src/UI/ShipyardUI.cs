@@ -596,7 +596,7 @@ namespace UI
             if(m_yardUI.gameObject.activeSelf)
 			{
 				m_lastSlot = slot;
-				m_repairEndTime = BehaviourSingleton<Shipyard>.Instance.GetTimeleftInSlot(slot);
+				m_repairEndTime = BehaviourSingleton<Shipyard>.Instance.GetRepairEndTime(slot);
 			}
 			m_currentShownSlot = slot;
 
@@ -622,7 +622,7 @@ namespace UI
 			{
 				int dif = Mathf.Abs(i - m_currentShownSlot);
 
-				Color bubbleColor = (BehaviourSingleton<Shipyard>.Instance.GetTimeleftInSlot(i) > Time.realtimeSinceStartup) ? m_slotUnavailableColor : m_slotAvailableColor;
+				Color bubbleColor = (BehaviourSingleton<Shipyard>.Instance.GetRepairEndTime(i) > Time.realtimeSinceStartup) ? m_slotUnavailableColor : m_slotAvailableColor;
 				if(m_ships[i] == null)
 				{
 					bubbleColor = m_slotEmptyColor;
