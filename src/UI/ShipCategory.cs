@@ -68,7 +68,7 @@ namespace UI
         {
             NonPersistentSingleton<ShipyardUI>.Instance.ShowBuyUI();
             NonPersistentSingleton<ShipyardUI>.Instance.UpdateShips(true, m_list);
-            NonPersistentSingleton<ShipyardUI>.Instance.ShopSlotWithShip(m_shipToGoTo);
+            NonPersistentSingleton<ShipyardUI>.Instance.ShowSlotWithShip(m_shipToGoTo);
             NonPersistentSingleton<ShipPurchaseCategorySelector>.Instance.HideInstant();
         }
     }

@@ -1320,7 +1320,7 @@ namespace UI
             return NonPersistentSingleton<BuildCamera>.Instance.transform.position;
         }
 
-		internal void ShopSlotWithShip(string shipBpName)
+		internal void ShowSlotWithShip(string shipBpName)
 		{
 			DebugWrapper.Log("newShip "+ shipBpName);
 			for(var x = 0; x < m_ships.Count; x++)
