@@ -455,7 +455,7 @@ namespace UI
             interpolationList.Add(0);
             for (i = 1; i < m_shipPositions.Count; i++)
             {
-                interpolationList.Add((float)i / (float)(m_shipPositions.Count - 1));
+                interpolationList.Add((float)i / (m_shipPositions.Count - 1));
             }
 			interpolationList[interpolationList.Count - 1] = 1f;
 
@@ -552,7 +552,7 @@ namespace UI
 				m_sellIndicator.SetActive(false);
 			}
 
-			if((int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= (int)FirstTimeFlow.FlowState.BuyOwn)
+			if(BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.BuyOwn)
 			{
 				m_yardLeftButton.interactable = slot > 0;
 				m_yardRightButton.interactable = slot < m_ships.Count - 1;
@@ -677,8 +677,8 @@ namespace UI
 				bool supportFilled = !m_supportShips.ContainsKey(m_currentShownSlot) || m_supportShips[m_currentShownSlot].isValid;
 				m_canGoToCombat = ship.isValid && supportFilled;
 				m_battleButton.interactable = m_canGoToCombat;
-				(m_buyLock as Image).gameObject.SetActive(ship.requiredLevel > PlayerData.playerLevel);
-				(m_buyLockText as Text).gameObject.SetActive(ship.requiredLevel > PlayerData.playerLevel);
+				m_buyLock.gameObject.SetActive(ship.requiredLevel > PlayerData.playerLevel);
+				m_buyLockText.gameObject.SetActive(ship.requiredLevel > PlayerData.playerLevel);
 
 				m_buyLockText.text = string.Format(buyLockTextStringFormat, Utils.Localization.Localizer.Instance.Convert(locales.buyRequireLevelId), ship.requiredLevel, Localizer.Instance.Convert(locales.buyOrId));
 				m_buyLockCost.text = ship.hardCost.ToString();
@@ -926,7 +926,7 @@ namespace UI
 
 		public void BuyShip(bool spendHC = false)
 		{
-			if(m_buyShipName == null || (int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() <= (int)FirstTimeFlow.FlowState.BuyFree || spendHC)
+			if(m_buyShipName == null || BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() <= FirstTimeFlow.FlowState.BuyFree || spendHC)
 			{
 				ActuallyBuyShip(spendHC);
 				return;
@@ -1120,7 +1120,7 @@ namespace UI
 			m_modsUI.gameObject.SetActive(false);
 			m_yardUI.gameObject.SetActive(true);
 			m_buyUI.gameObject.SetActive(false);
-			m_shipInfoPanel.gameObject.SetActive((int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= (int)FirstTimeFlow.FlowState.BuyOwn);
+			m_shipInfoPanel.gameObject.SetActive(BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.BuyOwn);
 			NonPersistentSingleton<BuildCamera>.Instance.ZoomOutToShip(0);
 			PlayerMenu.Instance.ShowMenuBar();
 			m_shipInfoPanel.MoveDown();
@@ -1135,7 +1135,7 @@ namespace UI
 
 			PositionShips(0.5f);
 
-			m_modsButton.gameObject.SetActive((int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= (int)FirstTimeFlow.FlowState.Mods0);
+			m_modsButton.gameObject.SetActive(BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.Mods0);
 
 			FirstTimeFlow.FlowData data = BehaviourSingleton<FirstTimeFlow>.Instance.data;
 
@@ -1359,7 +1359,7 @@ namespace UI
 
 		public void GoBackToYard()
 		{
-			if((int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= (int)FirstTimeFlow.FlowState.Mods0)
+			if(BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.Mods0)
 			{
 				m_shipNotificationSprite.SetActive(BehaviourSingleton<Achievements>.Instance.HasNewShip());
 			}
@@ -1371,7 +1371,7 @@ namespace UI
 
             ShowSlot(m_lastSlot);
             DebugWrapper.Log("slot shown");
-			if((int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= (int)FirstTimeFlow.FlowState.BuyOwn)
+			if(BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.BuyOwn)
 			{
 				m_techNotificiationSprite.SetActive(BehaviourSingleton<Data.ModuleDatabase>.Instance.HasNewTechAvailable());
 			}
@@ -1477,7 +1477,7 @@ namespace UI
 				}
 			}
 
-			if((int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= (int)FirstTimeFlow.FlowState.EditOwn)
+			if(BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.EditOwn)
 			{
 				if(m_buildUI.gameObject.activeSelf)
 				{
@@ -1616,7 +1616,7 @@ namespace UI
                     }
                 }
 
-				if((int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() == (int)FirstTimeFlow.FlowState.Buy2)
+				if(BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() == FirstTimeFlow.FlowState.Buy2)
 				{
 					selectedIndex = 1;
 				}
@@ -1682,7 +1682,7 @@ namespace UI
 				}
                 for(int i = 0; i < blueprintList.Count; i ++)
                 {
-                    Data.Blueprint blueprint = blueprintList[i] as Data.Blueprint;
+                    Data.Blueprint blueprint = blueprintList[i];
                     Ship ship = Instantiate<Ship>(m_shipPrefab);
                     ship.LoadBlueprint(blueprint);
 					ship.LoadGraphics();
@@ -1829,7 +1829,7 @@ namespace UI
 				Dictionary<string, string> toSend = new Dictionary<string, string>();
 				foreach(KeyValuePair<ModuleCategories, int> pair in counts)
 				{
-					toSend.Add(((ModuleCategories)pair.Key).ToString(), pair.Value.ToString());
+					toSend.Add(pair.Key.ToString(), pair.Value.ToString());
 				}
 				toSend.Add("ModuleCount", ship.moduleCount.ToString());
 				toSend.Add("BlueprintId", ship.blueprintId);
