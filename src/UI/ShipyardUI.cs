@@ -661,9 +661,7 @@ namespace UI
 				}
 			}
 
-			Color chosenColor = m_chosenSlotColor;
-
-			m_pageBubbles[m_currentShownSlot].color = chosenColor;
+			m_pageBubbles[m_currentShownSlot].color = m_chosenSlotColor;
 
 			Ship ship = m_ships[m_currentShownSlot];
 			if (ship != null)
@@ -1753,7 +1751,6 @@ namespace UI
             bool supportFilled = !m_supportShips.ContainsKey(m_currentShownSlot) || m_supportShips[m_currentShownSlot].isValid;
 			if(buildFaults.Count > 0 || !supportFilled)
 			{
-				string errors = string.Empty;
                 StringBuilder errorBuilder = new StringBuilder();
                 if(buildFaults.Contains(Ship.BuildFaults.NoGuns))
 				{
