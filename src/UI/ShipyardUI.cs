@@ -1212,9 +1212,9 @@ namespace UI
 			}
 			return list[Random.Range(0, list.Count)];
 		}
-		public Ship GetShip(int p)
+		public Ship GetShip(int slot)
 		{
-			return m_ships[p];
+			return m_ships[slot];
 		}
 
         public Ship GetSupport(int slot)
