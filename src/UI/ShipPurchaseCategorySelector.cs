@@ -37,7 +37,7 @@ namespace UI
 
             int count = 0;
             bool hasFoundShipNotAvailable = false;
-            Data.Blueprint.ShipCategory k = Data.Blueprint.ShipCategory.Supercarrier;
+            Data.Blueprint.ShipCategory lastOpenCategory = Data.Blueprint.ShipCategory.Supercarrier;
             float numberOfCats = 1e-05f;
             string shipToGoTo = PlayerPrefs.GetString("NewShip");
             DebugWrapper.Log("newship" + shipToGoTo);
@@ -55,7 +55,7 @@ namespace UI
                         {
                             numberOfCats = count;
                             hasFoundShipNotAvailable = true;
-                            k = group.Key;
+                            lastOpenCategory = group.Key;
                             break;
                         }
                     }
@@ -74,7 +74,7 @@ namespace UI
                     }
                 }
 
-                CreateCategory(group.Key, group.ToList(), k >= group.Key, (int)k + 1 >= (int)group.Key, showNewFlap, shipToGoTo);
+                CreateCategory(group.Key, group.ToList(), lastOpenCategory >= group.Key, (int)lastOpenCategory + 1 >= (int)group.Key, showNewFlap, shipToGoTo);
             }
 
             m_categoryTemplate.gameObject.SetActive(false);
@@ -85,7 +85,7 @@ namespace UI
             m_scrollRect.verticalNormalizedPosition = count / numberOfCats;
 
             //Skip category selection if only fighter is unlocked.
-            m_skipSelection = k == Data.Blueprint.ShipCategory.Fighter;
+            m_skipSelection = lastOpenCategory == Data.Blueprint.ShipCategory.Fighter;
 
             HideInstant();
         }
