@@ -83,11 +83,11 @@ public class ModuleUIHandler : NonPersistentSingleton<ModuleUIHandler> {
         } else if(m_ship == null || !m_ship.isGridVisible || !Input.GetMouseButton(0)) {
             m_holdCircleImage.fillAmount = 0;
         } else {
-            float fa = m_mouseDownTimer / m_mouseHoldDownTime;
+            float fill = m_mouseDownTimer / m_mouseHoldDownTime;
             if(buttonDownAmount > 0) {
-                fa = buttonDownAmount;
+                fill = buttonDownAmount;
             }
-            m_holdCircleImage.fillAmount = fa;
+            m_holdCircleImage.fillAmount = fill;
         }
 
         var flow = BehaviourSingleton<FirstTimeFlow>.Instance.data;
@@ -187,8 +187,8 @@ public class ModuleUIHandler : NonPersistentSingleton<ModuleUIHandler> {
         if(cell) {
             IntVector2 upperLeft = cell.GridPosition;
             IntVector2 size = m_dragModule.GetSize();
-            Ship.ModulePlacement v = m_ship.CanPlace(upperLeft.x, upperLeft.y, size.x, size.y, m_dragModule);
-            switch(v) {
+            Ship.ModulePlacement placement = m_ship.CanPlace(upperLeft.x, upperLeft.y, size.x, size.y, m_dragModule);
+            switch(placement) {
                 case Ship.ModulePlacement.Valid:
                     if(m_dragModule.ship != m_ship) {
                         m_ship.AddCurrentToUndo();
@@ -226,8 +226,8 @@ public class ModuleUIHandler : NonPersistentSingleton<ModuleUIHandler> {
             if(cell.GetModuleFlags() > 0) {
                 worldP = cell.transform.position + (Vector3)moduleSize;
             }
-            Ship.ModulePlacement v = m_ship.CanPlace(cell.GridPosition.x, cell.GridPosition.y, m_dragModule.GetSize().x, m_dragModule.GetSize().y, m_dragModule);
-            switch(v) {
+            Ship.ModulePlacement placement = m_ship.CanPlace(cell.GridPosition.x, cell.GridPosition.y, m_dragModule.GetSize().x, m_dragModule.GetSize().y, m_dragModule);
+            switch(placement) {
                 case Ship.ModulePlacement.Valid:
                     m_dragModule.SetColor(Color.green);
                     break;
