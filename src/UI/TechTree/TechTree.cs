@@ -117,8 +117,8 @@ namespace UI.TechTree
 
             yield return null;
 
-            int moduleCount = 1;
-            int levelIndex = -1;
+            int rowCount = 1;
+            int firstUnlockableIndex = -1;
 
             int firstLockedIndex = -1;
 
@@ -128,7 +128,7 @@ namespace UI.TechTree
 
                 if (modulesOnLevel.Count > 0)
                 {
-                    moduleCount++;
+                    rowCount++;
 
                     bool weaponsPut = false;
                     bool defensePut = false;
@@ -138,11 +138,11 @@ namespace UI.TechTree
                     {
                         if (m.requiredPlayerLevel <= PlayerData.playerLevel)
                         {
-                            if(levelIndex == -1 && !unlockedList.Contains(m.name))
-                                levelIndex = moduleCount - 3;
+                            if(firstUnlockableIndex == -1 && !unlockedList.Contains(m.name))
+                                firstUnlockableIndex = rowCount - 3;
                         }else if(firstLockedIndex == -1)
                         {
-                            firstLockedIndex = moduleCount - 3;
+                            firstLockedIndex = rowCount - 3;
                         }
 
 
@@ -194,13 +194,13 @@ namespace UI.TechTree
 
             yield return null;
 
-            int p = levelIndex;
-            if(p < 0)
+            int scrollIndex = firstUnlockableIndex;
+            if(scrollIndex < 0)
             {
-                p = firstLockedIndex;
+                scrollIndex = firstLockedIndex;
             }
 
-            float pos = 1.0f - ((float)p / (float)moduleCount);
+            float pos = 1.0f - ((float)scrollIndex / rowCount);
             pos = Mathf.Clamp01(pos);
 
             PopupManager.Instance.HideLoadPopup();
