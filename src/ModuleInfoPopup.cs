@@ -229,7 +229,7 @@ public class ModuleInfoPopup : UI.Popup.Popup
             m_powerGenDots[i].color = ((int)m.powerGenStat < i) ? Color.gray : Color.white;
         }
 
-        if (((int)m.category & 7) > 0)
+        if ((m.category & ModuleCategories.Weapons) > 0)
         {
             m_weaponContainer.SetActive(true);
             m_weaponArmor.text = BehaviourSingleton<Localizer>.Instance.Convert(string.Format(moduleStatsStringFormat, m.weaponArmorStat.ToString().ToUpper()));
