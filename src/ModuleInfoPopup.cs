@@ -250,7 +250,7 @@ public class ModuleInfoPopup : UI.Popup.Popup
 
         // Force layout update
         Canvas.ForceUpdateCanvases();
-        m_sizeGrid.SetSize((int)m.GetSize().x, (int)m.GetSize().y);
+        m_sizeGrid.SetSize(m.GetSize().x, m.GetSize().y);
     }
 
     private Color GetColor(ModuleStats moduleStats)
