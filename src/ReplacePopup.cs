@@ -15,9 +15,9 @@ public class ReplacePopup : Popup
 
 
 	#region Functions
-	public void		SetHardUsageAndName(bool usage, string name, bool lockedBuy = false)
+	public void		SetHardUsageAndName(bool useHard, string name, bool lockedBuy = false)
 	{
-		m_useHard = usage;
+		m_useHard = useHard;
 		m_text.text = BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert(m_text.text) + name + "?";
 		m_lockedBuy = lockedBuy;
 	}
