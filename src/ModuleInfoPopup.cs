@@ -229,7 +229,7 @@ public class ModuleInfoPopup : UI.Popup.Popup
             m_powerGenDots[i].color = ((int)m.powerGenStat < i) ? Color.gray : Color.white;
         }
 
-        if (((int)m.category & 7) > 0)
+        if ((m.category & ModuleCategories.Weapons) > 0)
         {
             m_weaponContainer.SetActive(true);
             m_weaponArmor.text = BehaviourSingleton<Localizer>.Instance.Convert(string.Format(moduleStatsStringFormat, m.weaponArmorStat.ToString().ToUpper()));
@@ -250,7 +250,7 @@ public class ModuleInfoPopup : UI.Popup.Popup
 
         // Force layout update
         Canvas.ForceUpdateCanvases();
-        m_sizeGrid.SetSize((int)m.GetSize().x, (int)m.GetSize().y);
+        m_sizeGrid.SetSize(m.GetSize().x, m.GetSize().y);
     }
 
     private Color GetColor(ModuleStats moduleStats)
