@@ -36,14 +36,14 @@ public class AnalyticsManager : BehaviourSingleton<AnalyticsManager>
 
 	public void TrackBattleEnd(string shipName, bool win, int rerolls)
 	{
-		int num = BehaviourSingleton<Achievements>.Instance.Get("BattlesWon");
-		int num2 = BehaviourSingleton<Achievements>.Instance.Get("BattlesLost");
-		int num3 = num + num2;
+		int battlesWon = BehaviourSingleton<Achievements>.Instance.Get("BattlesWon");
+		int battlesLost = BehaviourSingleton<Achievements>.Instance.Get("BattlesLost");
+		int battlesTotal = battlesWon + battlesLost;
 		DebugWrapper.Log("rerolls were " + rerolls);
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("Victory", win ? "1" : "0");
 		dictionary.Add("ShipsDestroyed", BehaviourSingleton<Achievements>.Instance.Get("ShipsDestroyed").ToString());
-		dictionary.Add("BattlesTotal", num3.ToString());
+		dictionary.Add("BattlesTotal", battlesTotal.ToString());
 		dictionary.Add("ShipName", shipName);
 		dictionary.Add("PlayerLevel", PlayerData.playerLevel.ToString());
 		dictionary.Add("Rerolls", rerolls.ToString());
@@ -54,12 +54,12 @@ public class AnalyticsManager : BehaviourSingleton<AnalyticsManager>
 		BehaviourSingleton<TrackerManager>.Instance.SendEvent(TrackEventName.TE_LevelUp);
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("TimeFromStart", Singleton<TimeCounter>.Instance.timeFromStart.ToString());
-		int num = BehaviourSingleton<Achievements>.Instance.Get("BattlesWon");
-		int num2 = BehaviourSingleton<Achievements>.Instance.Get("BattlesLost");
-		int num3 = num + num2;
-		dictionary.Add("BattlesTotal", num3.ToString());
-		dictionary.Add("BattlesWon", num.ToString());
-		dictionary.Add("BattlesLost", num2.ToString());
+		int battlesWon = BehaviourSingleton<Achievements>.Instance.Get("BattlesWon");
+		int battlesLost = BehaviourSingleton<Achievements>.Instance.Get("BattlesLost");
+		int battlesTotal = battlesWon + battlesLost;
+		dictionary.Add("BattlesTotal", battlesTotal.ToString());
+		dictionary.Add("BattlesWon", battlesWon.ToString());
+		dictionary.Add("BattlesLost", battlesLost.ToString());
 		dictionary.Add("ShipSlots", BehaviourSingleton<Shipyard>.Instance.slotsOpen.ToString());
 		dictionary.Add("HardCurrency", PlayerData.hardCurrency.ToString());
 		dictionary.Add("SoftCurrency", PlayerData.softCurrency.ToString());
@@ -133,12 +133,12 @@ public class AnalyticsManager : BehaviourSingleton<AnalyticsManager>
 	public void TrackLeagueIncrease(string league)
 	{
 		BehaviourSingleton<TrackerManager>.Instance.SendEvent(TrackEventName.TE_LeagueUp);
-		int num = BehaviourSingleton<Achievements>.Instance.Get("BattlesWon");
-		int num2 = BehaviourSingleton<Achievements>.Instance.Get("BattlesLost");
-		int num3 = num + num2;
+		int battlesWon = BehaviourSingleton<Achievements>.Instance.Get("BattlesWon");
+		int battlesLost = BehaviourSingleton<Achievements>.Instance.Get("BattlesLost");
+		int battlesTotal = battlesWon + battlesLost;
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("PlayerLevel", PlayerData.playerLevel.ToString());
-		dictionary.Add("BattlesTotal", num3.ToString());
+		dictionary.Add("BattlesTotal", battlesTotal.ToString());
 		dictionary.Add("League", league.Replace(" ", string.Empty));
 	}
 
