@@ -67,25 +67,25 @@ public class BaseTracker : MonoBehaviour
 
     protected float GetPriceBySKU(string sku)
     {
-        float val = 0.0f;
+        float price = 0.0f;
         foreach (var p_tuple in Settings.Instance.iap_prices)
         {
             if (p_tuple.Key == sku)
             {
-                val = p_tuple.Value;
+                price = p_tuple.Value;
             }
         }
-        return val;
+        return price;
     }
 
     protected int RoundTo(int value, int base_value)
     {
-        int firsr_rounding = value / base_value;
-        if (firsr_rounding * base_value < value)
+        int multiples = value / base_value;
+        if (multiples * base_value < value)
         {
-            firsr_rounding++;
+            multiples++;
         }
-        return (int)firsr_rounding * base_value;
+        return multiples * base_value;
     }
 
     protected bool Granted(TrackEventName eventId)
