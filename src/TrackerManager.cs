@@ -25,13 +25,13 @@ public class TrackerManager : BehaviourSingleton<TrackerManager>
         reqDict.Add("Credits", new TrackValue(PlayerData.softCurrency));
         reqDict.Add("Celestium", new TrackValue(PlayerData.hardCurrency));
         reqDict.Add("Ships", new TrackValue(Shipyard.Instance.GetActualShipsCount()));
-        string lang = "error language";
+        string league = "error language";
         var leagueData = PlayerData.GetLeagueForRating(PlayerData.rating);
         if(leagueData != null)
         {
-            lang = Utils.Localization.Localizer.Instance.ConvertLang(leagueData.name, "english");
+            league = Utils.Localization.Localizer.Instance.ConvertLang(leagueData.name, "english");
         }
-        reqDict.Add("League", new TrackValue(lang));
+        reqDict.Add("League", new TrackValue(league));
         reqDict.Add("Techs", new TrackValue(PlayerData.techUnlocks.Count));
         reqDict.Add("Nickname", new TrackValue(PlayerData.nickname));
     }
