@@ -32,13 +32,13 @@ public class LocalNotificationWrapper : Singleton<LocalNotificationWrapper>
 
     public void CreateComebackNotifications()
     {
-        int timeSeconds = 1 * 24 * 60 * 60;
-        int timeSeconds2 = timeSeconds * 2;
-        int timeSeconds3 = timeSeconds * 7;
-        int timeSeconds4 = timeSeconds * 14;
-        UTNotifications.Manager.Instance.ScheduleNotification(timeSeconds2, Application.productName, Localizer.Instance.Convert("%COMEBACK_NOTIFICATION_1%"), COME_BACK_ID_START, null, "starside");
-        UTNotifications.Manager.Instance.ScheduleNotification(timeSeconds3, Application.productName, Localizer.Instance.Convert("%COMEBACK_NOTIFICATION_2%"), COME_BACK_ID_START + 1, null, "starside");
-        UTNotifications.Manager.Instance.ScheduleNotification(timeSeconds4, Application.productName, Localizer.Instance.Convert("%COMEBACK_NOTIFICATION_3%"), COME_BACK_ID_START + 2, null, "starside");
+        int oneDay = 1 * 24 * 60 * 60;
+        int twoDays = oneDay * 2;
+        int oneWeek = oneDay * 7;
+        int twoWeeks = oneDay * 14;
+        UTNotifications.Manager.Instance.ScheduleNotification(twoDays, Application.productName, Localizer.Instance.Convert("%COMEBACK_NOTIFICATION_1%"), COME_BACK_ID_START, null, "starside");
+        UTNotifications.Manager.Instance.ScheduleNotification(oneWeek, Application.productName, Localizer.Instance.Convert("%COMEBACK_NOTIFICATION_2%"), COME_BACK_ID_START + 1, null, "starside");
+        UTNotifications.Manager.Instance.ScheduleNotification(twoWeeks, Application.productName, Localizer.Instance.Convert("%COMEBACK_NOTIFICATION_3%"), COME_BACK_ID_START + 2, null, "starside");
     }
 
     public void CreateFFANotification()
