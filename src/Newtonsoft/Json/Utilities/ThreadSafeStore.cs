@@ -52,15 +52,14 @@ namespace Newtonsoft.Json.Utilities
 	            }
 	            else
 	            {
-	                TValue val2;
-	                if (_store.TryGetValue(key, out val2))
+	                TValue storedValue;
+	                if (_store.TryGetValue(key, out storedValue))
 	                {
-	                    return val2;
+	                    return storedValue;
 	                }
 
 	                // Copy then swap, so lock-free readers never see a dictionary mid-change.
-	                var dictionary = new Dictionary<TKey, TValue>(_store) {[key] = value};
-	                _store = dictionary;
+	                _store = new Dictionary<TKey, TValue>(_store) {[key] = value};
 	            }
 
 	            return value;
