@@ -97,16 +97,16 @@ namespace Utils.Localization
             doc.XmlResolver = null;
             doc.LoadXml(xmlString);
 
-            foreach (XmlNode obj in doc.DocumentElement.ChildNodes)
+            foreach (XmlNode node in doc.DocumentElement.ChildNodes)
             {
                 // Each element's first child node supplies the text. Elements with no name
                 // attribute, or whose first child carries no value (such as a nested element), are
                 // skipped, and a repeated name keeps its last text.
-                XmlNode child = obj.ChildNodes[0];
+                XmlNode child = node.ChildNodes[0];
 
-                if (obj.Attributes != null && obj.Attributes["name"] != null && obj.Attributes["name"].Value != null && child != null && child.Value != null)
+                if (node.Attributes != null && node.Attributes["name"] != null && node.Attributes["name"].Value != null && child != null && child.Value != null)
                 {
-                    mStrings[obj.Attributes["name"].Value] = child.Value;
+                    mStrings[node.Attributes["name"].Value] = child.Value;
                 }
             }
 
