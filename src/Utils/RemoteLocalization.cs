@@ -55,7 +55,7 @@ namespace Utils
             // Reads stderr in the background while stdout is read here, so that neither pipe fills up
             // and blocks the script; stdout, then stderr, end up in the Unity log.
             System.Threading.Tasks.Task<string> errorText = process.StandardError.ReadToEndAsync();
-            ReadOuputStream(process.StandardOutput);
+            ReadOutputStream(process.StandardOutput);
             UnityEngine.Debug.Log(errorText.Result);
             process.WaitForExit();
             process.Dispose();
@@ -64,12 +64,12 @@ namespace Utils
             lastSyncDate = System.DateTime.Now.ToString();
         }
 
-        private void ReadOuputStream(StreamReader stream)
+        private void ReadOutputStream(StreamReader stream)
         {
             // Disposes the reader that is passed in, closing the process stream.
-            using (StreamReader renderErrorReader = stream)
+            using (StreamReader reader = stream)
             {
-                UnityEngine.Debug.Log(renderErrorReader.ReadToEnd());
+                UnityEngine.Debug.Log(reader.ReadToEnd());
             }
         }
 
