@@ -266,9 +266,9 @@ namespace Audio
             }
         }
 
-        internal void SetSoundEnabled(bool p)
+        internal void SetSoundEnabled(bool soundEnabled)
         {
-            m_masterMixer.SetFloat("masterVolume", p ? 0.0f : -80.0f);
+            m_masterMixer.SetFloat("masterVolume", soundEnabled ? 0.0f : -80.0f);
         }
     }
 }
