@@ -20,7 +20,7 @@ public class ArrayUtil
             return -1;
         }
 
-        return (int)(((x)) + ((y)) * width);
+        return x + y * width;
     }
 
     public static int HitDistanceSort(RaycastHit2D a, RaycastHit2D b)
