@@ -1,7 +1,7 @@
 public class ErrorCodeData
 {
 	public const int SESSION_NOT_FOUND_CODE = -1;
-	public const int INVALID_PARAMETES = 1;
+	public const int INVALID_PARAMETERS = 1;
 	public const int NOT_ENOUGH_CURRENCY = 2;
 	public const int UNEXPECTED_SERVER_ERROR = 3;
 	public const int REQUIREMENTS_NOT_MET = 4;
