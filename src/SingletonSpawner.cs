@@ -16,7 +16,7 @@ public class SingletonSpawner : MonoBehaviour
         TimeCounter tc = Singleton<TimeCounter>.Instance;
         for (int i = 0; i < m_singletons.Count; ++i )
         {
-            GameObject newInstance = Instantiate(m_singletons[i]) as GameObject;
+            GameObject newInstance = Instantiate(m_singletons[i]);
             newInstance.transform.SetParent(transform);
         }
     }
