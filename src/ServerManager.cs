@@ -211,17 +211,17 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 		Login();
 	}
 
-	private void OnLogin(JObject a)
+	private void OnLogin(JObject answer)
 	{
-		SetPlayerId((string)a["id"]);
-		JObject config = (JObject)a["config"];
+		SetPlayerId((string)answer["id"]);
+		JObject config = (JObject)answer["config"];
 		ConfigLoader.ApplyConfig(config.ToString());
 		if (ConfigLoader.UpdateNeeded(Settings.Instance.applicationVersionHACK, (string)config["minimumVersion"]))
 		{
 			return;
 		}
 		PlayerData.leagueData = config["leagues"].ToObject<List<PlayerData.LeagueData>>();
-		JToken player = a["player"];
+		JToken player = answer["player"];
 		PlayerData.nickname = (string)player["nickname"];
 		PlayerData.playerLevel = (int)player["playerLevel"];
 		PlayerData.playerExperience = (long)player["playerExperience"];
@@ -231,8 +231,8 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 		PlayerData.techUnlocks = player["techUnlocks"].ToObject<List<string>>();
 		PlayerData.FFAShips = player["FFAShips"].ToObject<List<string>>();
 		PlayerData.FFATimer = (float)player["FFATimer"];
-		retentionBattles = a["retention"].ToObject<List<RetentionBattleData>>();
-		Achievements.Instance.DeserializeData((string)a["achievements"] ?? "{}");
+		retentionBattles = answer["retention"].ToObject<List<RetentionBattleData>>();
+		Achievements.Instance.DeserializeData((string)answer["achievements"] ?? "{}");
 		EventManager.Send(new UnlockedTechsLoaded { unlockList = PlayerData.techUnlocks });
 		if (PlayerData.nickname == "default")
 		{
@@ -252,7 +252,7 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 
 	public void SetNickname(string nickname)
 	{
-		Post("nickname", new { nickname }, a =>
+		Post("nickname", new { nickname }, answer =>
 		{
 			PlayerData.nickname = nickname;
 			LoadShips();
@@ -265,28 +265,28 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 
 	public void LoadShips()
 	{
-		Post("ships", null, a =>
+		Post("ships", null, answer =>
 		{
-			SetTimers(a);
-			EventManager.Send(new ShipsLoadedEvent { ships = a["ships"].ToObject<string[]>() });
+			SetTimers(answer);
+			EventManager.Send(new ShipsLoadedEvent { ships = answer["ships"].ToObject<string[]>() });
 		}, LoginFailed);
 	}
 
 	public void FetchTimers()
 	{
-		Post("ships", null, a =>
+		Post("ships", null, answer =>
 		{
-			if ((bool)a["success"])
+			if ((bool)answer["success"])
 			{
-				SetTimers(a);
+				SetTimers(answer);
 			}
 			EventManager.Send(new TimersLoadedEvent());
 		});
 	}
 
-	private static void SetTimers(JObject a)
+	private static void SetTimers(JObject answer)
 	{
-		Shipyard.Instance.SetTimerAndDurabilities(a["timers"].ToObject<Dictionary<int, float>>(), a["durabilities"].ToObject<Dictionary<int, int>>());
+		Shipyard.Instance.SetTimerAndDurabilities(answer["timers"].ToObject<Dictionary<int, float>>(), answer["durabilities"].ToObject<Dictionary<int, int>>());
 	}
 
 	public void UploadShip(string slotData, int slot, bool battleReady)
@@ -297,10 +297,10 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 	// lockedBuy: a ship above the player's level, bought for its hard price; else its soft price, topped up with hard.
 	public void PurchaseShip(string blueprintId, int slot, bool lockedBuy)
 	{
-		Post("buyship", new { blueprint = blueprintId, slot, locked = lockedBuy }, a =>
+		Post("buyship", new { blueprint = blueprintId, slot, locked = lockedBuy }, answer =>
 		{
-			Raise<ShipPurchaseEvent>(a);
-			if ((bool)a["success"])
+			Raise<ShipPurchaseEvent>(answer);
+			if ((bool)answer["success"])
 			{
 				LoadShips();
 			}
@@ -324,10 +324,10 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 
 	public void UnlockTech(string moduleName)
 	{
-		Post("tech", new { tech = moduleName }, a =>
+		Post("tech", new { tech = moduleName }, answer =>
 		{
-			Raise<TechPurchaseEvent>(a);
-			if ((bool)a["success"])
+			Raise<TechPurchaseEvent>(answer);
+			if ((bool)answer["success"])
 			{
 				EventManager.Send(new UnlockedTechsLoaded { unlockList = PlayerData.techUnlocks });
 			}
@@ -342,10 +342,10 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 			Queue(Time.time, () => EventManager.Send(new EnemyShipLoaded { enemyJSON = JsonConvert.SerializeObject(Shipyard.Instance.GetSlotData(slot)) }));
 			return;
 		}
-		Post("battle", new { slot, practice = isPracticeMatch, reroll = isReroll }, a =>
+		Post("battle", new { slot, practice = isPracticeMatch, reroll = isReroll }, answer =>
 		{
-			PlayerData.hardCurrency = (int)a["newHardValue"];
-			Raise<EnemyShipLoaded>(a);
+			PlayerData.hardCurrency = (int)answer["newHardValue"];
+			Raise<EnemyShipLoaded>(answer);
 		}, onError);
 	}
 
@@ -368,10 +368,10 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 	public void EnterFFABattle()
 	{
 		ffaBattleResultsReceived = false;
-		Post("ffa", null, a =>
+		Post("ffa", null, answer =>
 		{
-			ffaBattleResultData = a.ToObject<FFADataTorlevik>();
-			PlayerData.FFATimer = (float)a["FFATimer"];
+			ffaBattleResultData = answer.ToObject<FFADataTorlevik>();
+			PlayerData.FFATimer = (float)answer["FFATimer"];
 			ffaBattleResultsReceived = true;
 		}, Debug.LogWarning);
 	}
@@ -389,9 +389,9 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 
 	public void LoadLeaderboard()
 	{
-		Post("leaderboard", null, a =>
+		Post("leaderboard", null, answer =>
 		{
-			leaderboard = a["leaderboard"].ToObject<List<FriendData>>();
+			leaderboard = answer["leaderboard"].ToObject<List<FriendData>>();
 			EventManager.Send(new LeaderboardLoadedEvent());
 		}, Debug.LogWarning);
 	}
@@ -441,13 +441,13 @@ public class ServerManager : BehaviourSingleton<ServerManager>
 			return;
 		}
 		List<object> friends = (List<object>)result.ResultDictionary["data"];
-		Post("fblogin", new { fbId = AccessToken.CurrentAccessToken.UserId, friends = friends.Select(f => ((Dictionary<string, object>)f)["id"]) }, a =>
+		Post("fblogin", new { fbId = AccessToken.CurrentAccessToken.UserId, friends = friends.Select(f => ((Dictionary<string, object>)f)["id"]) }, answer =>
 		{
-			bool success = (bool)a["success"];
+			bool success = (bool)answer["success"];
 			if (success)
 			{
-				SetPlayerId((string)a["id"]);
-				friendData = a["friends"].ToObject<List<FriendData>>();
+				SetPlayerId((string)answer["id"]);
+				friendData = answer["friends"].ToObject<List<FriendData>>();
 			}
 			FBLoginDone(success);
 		});
