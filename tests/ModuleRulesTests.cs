@@ -8,7 +8,7 @@ using ShipBuilding.Modules;
 using UnityEngine;
 using Xunit;
 
-namespace TestsB
+namespace Tests
 {
 	public class ModuleRulesTests
 	{

@@ -8,7 +8,7 @@ using Plugins;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace TestsB
+namespace Tests
 {
 	// Starts the game through the host as the program does, as a player would reach each screen.
 	static class Play

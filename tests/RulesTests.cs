@@ -13,7 +13,7 @@ using Utils;
 using Utils.Localization;
 using Xunit;
 
-namespace TestsB
+namespace Tests
 {
 	public class RulesTests
 	{

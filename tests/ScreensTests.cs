@@ -9,7 +9,7 @@ using Utils.Localization;
 using Xunit;
 using FlowState = FirstTimeFlow.FlowState;
 
-namespace TestsB
+namespace Tests
 {
 	public class ScreensTests
 	{
@@ -52,12 +52,12 @@ namespace TestsB
 				FirstTimeFlow flow = FirstTimeFlow.Instance;
 				Assert.Equal(FlowState.Tech1, flow.GetCurrentState());
 				Assert.False(Play.Press(PlayerMenu.Instance, "m_profileButton"));
-				TestsA.Pilot.Tap(host, "teachTreeButton");
-				TestsA.Pilot.Tap(host, Play.All<UI.TechTree.TechTreeButton>().First(b => b.module?.name == "Ballistic1x2").button);
-				TestsA.Pilot.Tap(host, TestsA.Pilot.Popup<ModuleInfoPopup>().techYes);
+				Pilot.Tap(host, "teachTreeButton");
+				Pilot.Tap(host, Play.All<UI.TechTree.TechTreeButton>().First(b => b.module?.name == "Ballistic1x2").button);
+				Pilot.Tap(host, Pilot.Popup<ModuleInfoPopup>().techYes);
 				Assert.Equal(FlowState.Build3, flow.GetCurrentState());
-				TestsA.Pilot.Tap(host, "shipyardButton");
-				TestsA.Pilot.Tap(host, "editButton");
+				Pilot.Tap(host, "shipyardButton");
+				Pilot.Tap(host, "editButton");
 				HelpModuleDrag hand = HelpModuleDrag.Instance;
 				Assert.True(((GameObject)Build.Get(hand, "m_gameObject")).activeSelf);
 				Assert.False(hand.IsPlaying());
@@ -72,26 +72,26 @@ namespace TestsB
 					Input.SetMouseButton(0, false);
 					host.Step(2);
 				}
-				Assert.Equal(gun.GetModulePrefab(), Build.Get(TestsA.Pilot.Popup<ModuleInfoPopup>(), "m_module"));
+				Assert.Equal(gun.GetModulePrefab(), Build.Get(Pilot.Popup<ModuleInfoPopup>(), "m_module"));
 				Assert.False(flow.ForcedTap);
 				Assert.False(((GameObject)Build.Get(hand, "m_gameObject")).activeSelf);
-				TestsA.Pilot.Answer<ModuleInfoPopup>(host, "Close");
-				TestsA.Hand.Drag(host, "Ballistic1x2", 0, 0);
-				TestsA.Pilot.Tap(host, "acceptButton");
+				Pilot.Answer<ModuleInfoPopup>(host, "Close");
+				Hand.Drag(host, "Ballistic1x2", 0, 0);
+				Pilot.Tap(host, "acceptButton");
 				Assert.Equal(FlowState.Battle2, flow.GetCurrentState());
 				Fight(host, false);
 				Assert.Equal(FlowState.Buy2, flow.GetCurrentState());
-				TestsA.Pilot.ToSlot(host, 1);
-				TestsA.Pilot.Tap(host, "unlockSlotButton", true);
-				TestsA.Pilot.Shop(host, "Fighter1");
-				TestsA.Pilot.Tap(host, "buyButton", true);
+				Pilot.ToSlot(host, 1);
+				Pilot.Tap(host, "unlockSlotButton", true);
+				Pilot.Shop(host, "Fighter1");
+				Pilot.Tap(host, "buyButton", true);
 				Assert.Equal(FlowState.BuyOwn, flow.GetCurrentState());
-				TestsA.Pilot.Tap(host, "editButton");
+				Pilot.Tap(host, "editButton");
 				Play.Place(GameHost.Find<ShipyardUI>().GetCurrentShip(), Play.FullFighter);
-				TestsA.Pilot.Tap(host, "acceptButton");
+				Pilot.Tap(host, "acceptButton");
 				Assert.Equal(FlowState.EditOwn, flow.GetCurrentState());
 				// The first ship fights on (the yard's shown slot outlives a session, as statics do).
-				TestsA.Pilot.ToSlot(host, 0);
+				Pilot.ToSlot(host, 0);
 				Fight(host, false, () => GameHost.Press(GameHost.Find<HealthToggle>()?.GetComponent<Button>()));
 				Assert.Equal(FlowState.Mods0, flow.GetCurrentState());
 				Fight(host, false);

@@ -16,10 +16,9 @@ using Utils.GamesService;
 using Utils.Localization;
 using Xunit;
 
-namespace TestsB
+namespace Tests
 {
-	// One run of each job of the game's services and side screens (jobs 8-11, 13-18 and 20; the shop and the
-	// first-time flow are in ScreensTests).
+	// One run of each of the game's services and side screens (the shop and the first-time flow are in ScreensTests).
 	public class ServicesTests
 	{
 		static string Text(object screen, string field)

@@ -4,12 +4,11 @@ using System.Linq;
 using Data;
 using Host;
 using ShipBuilding.Modules;
-using TestsB;
 using UI;
 using UnityEngine;
 using Xunit;
 
-namespace TestsA
+namespace Tests
 {
 	// The rules of Ship as the shipyard's handlers and BattleManager drive it.
 	public class ShipRulesTests

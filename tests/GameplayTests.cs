@@ -4,14 +4,13 @@ using System.IO;
 using System.Linq;
 using Host;
 using Newtonsoft.Json.Linq;
-using TestsB;
 using UI;
 using UI.Popup;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-namespace TestsA
+namespace Tests
 {
 	// The taps a returning pilot ("ace" of Play.Ace, past the first-time flow) makes on the menu's screens.
 	static class Pilot
@@ -125,10 +124,10 @@ namespace TestsA
 		}
 	}
 
-	public class JobTests
+	public class GameplayTests
 	{
 		[Fact]
-		public void Job1_a_new_guest_names_the_pilot_and_comes_back_as_a_returning_player()
+		public void a_new_guest_names_the_pilot_and_comes_back_as_a_returning_player()
 		{
 			string dir;
 			JObject data = Play.Shipped;
@@ -162,7 +161,7 @@ namespace TestsA
 		}
 
 		[Fact]
-		public void Job2_a_ship_built_in_the_shipyard_shows_its_faults_undoes_cancels_and_loads_back_after_a_new_login()
+		public void a_ship_built_in_the_shipyard_shows_its_faults_undoes_cancels_and_loads_back_after_a_new_login()
 		{
 			string saved;
 			string dir;
@@ -217,7 +216,7 @@ namespace TestsA
 		}
 
 		[Fact]
-		public void Job3_repair_trade_a_slot_and_ships_for_soft_or_topped_up_with_hard_and_refused_when_short()
+		public void repair_trade_a_slot_and_ships_for_soft_or_topped_up_with_hard_and_refused_when_short()
 		{
 			using (GameHost host = Pilot.Returning(new { softCurrency = 600 }, new { modules = Play.FullFighter, durability = 0, repairEnd = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 110, canSell = true }))
 			{
@@ -277,7 +276,7 @@ namespace TestsA
 		}
 
 		[Fact]
-		public void Job4_a_module_of_the_players_level_is_unlocked_through_the_server_and_the_new_tech_marker_goes()
+		public void a_module_of_the_players_level_is_unlocked_through_the_server_and_the_new_tech_marker_goes()
 		{
 			using (GameHost host = Pilot.Returning(null, new { }))
 			{
@@ -312,7 +311,7 @@ namespace TestsA
 		}
 
 		[Fact]
-		public void Job5_an_enemy_is_fetched_rerolled_for_hard_currency_refused_without_it_and_the_countdown_starts_the_battle()
+		public void an_enemy_is_fetched_rerolled_for_hard_currency_refused_without_it_and_the_countdown_starts_the_battle()
 		{
 			int price = (int)Play.Shipped["blueprints"]["Fighter1"]["rrc"];
 			using (GameHost host = Pilot.Returning(new { hardCurrency = price }, new { modules = Play.FullFighter }))
@@ -357,7 +356,7 @@ namespace TestsA
 		}
 
 		[Fact]
-		public void Job6_two_ships_fight_until_a_winner_and_the_servers_reward_levels_up_shows_and_returns_to_the_menu()
+		public void two_ships_fight_until_a_winner_and_the_servers_reward_levels_up_shows_and_returns_to_the_menu()
 		{
 			long limit = Play.Shipped["levelLimits"][0].ToObject<long>();
 			using (GameHost host = Pilot.Returning(new { playerExperience = limit - 1 }, new { modules = new[] { "Ballistic1x2@0,0", "Ballistic1x2@2,0", "Reactor1x1@1,1", "Reactor1x1@0,2", "Engine1x1@1,2", "Armor1x1@2,2" } }))
@@ -419,7 +418,7 @@ namespace TestsA
 
 		// A win over "Dummy" (rerolled for until met) takes the pilot from Iron into Bronze and wears the corvette out for the last time.
 		[Fact]
-		public void Job6_a_win_into_a_new_league_unlocks_it_plays_victory_shares_the_replay_and_the_yard_empties_the_worn_ship_keeping_its_hull()
+		public void a_win_into_a_new_league_unlocks_it_plays_victory_shares_the_replay_and_the_yard_empties_the_worn_ship_keeping_its_hull()
 		{
 			JObject players = Play.Ace(new { rating = 1099 }, new { blueprint = "Corvette1", durability = 1, wornOut = (int)Play.Shipped["countToRecycle"] - 1 });
 			players["ace"]["slots"][0]["main"] = Pilot.Ship("Corvette1", "Ballistic1x1@1,0", "Ballistic1x1@2,0", "Armor1x1@0,1", "Armor1x1@1,1", "Armor1x1@2,1", "Armor1x1@3,1",
@@ -474,7 +473,7 @@ namespace TestsA
 		}
 
 		[Fact]
-		public void Job7_ffa_ships_are_bought_from_the_required_level_up_to_nine_and_the_servers_battle_result_is_shown()
+		public void ffa_ships_are_bought_from_the_required_level_up_to_nine_and_the_servers_battle_result_is_shown()
 		{
 			using (GameHost host = Pilot.Returning(new { playerLevel = 4 }))
 			{
