@@ -1,5 +1,5 @@
 // The objects each scene holds, as its scene file would: made here, their empty references filled by Build;
-// only the values a job needs are set by hand.
+// only the values the game needs to run are set by hand.
 using System;
 using System.Collections.Generic;
 using System.IO;
