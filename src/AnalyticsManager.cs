@@ -144,8 +144,8 @@ public class AnalyticsManager : BehaviourSingleton<AnalyticsManager>
 
 	public void TrackAchievement(string achievement)
 	{
-		string value = BehaviourSingleton<Localizer>.Instance.ConvertLang(achievement, "english");
-		BehaviourSingleton<TrackerManager>.Instance.SendEvent(TrackEventName.TE_AchievementUnlock, "Achievement", value);
+		string englishName = BehaviourSingleton<Localizer>.Instance.ConvertLang(achievement, "english");
+		BehaviourSingleton<TrackerManager>.Instance.SendEvent(TrackEventName.TE_AchievementUnlock, "Achievement", englishName);
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("TimeFromStart", Singleton<TimeCounter>.Instance.timeFromStart.ToString());
 		dictionary.Add("Achievement", achievement);
