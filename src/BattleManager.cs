@@ -320,7 +320,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		{
 			Ship ship2 = m_allies[i];
 			ship2.SetEnemies(m_enemies);
-			ship2.StartBattle(9);
+			ship2.StartBattle(FRIEND_SIDE);
 			playerDPS += ship2.GetDPS();
 			playerSpeed += ship2.GetSpeed();
 			playerMass += ship2.GetMass();
@@ -335,7 +335,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		{
 			Ship ship3 = m_enemies[j];
 			ship3.SetEnemies(m_allies);
-			ship3.StartBattle(8);
+			ship3.StartBattle(ENEMY_SIDE);
 			enemyDPS += ship3.GetDPS();
 			enemySpeed += ship3.GetSpeed();
 			enemyMass += ship3.GetMass();
@@ -400,7 +400,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 	{
 		Ship ship = UnityEngine.Object.Instantiate(m_shipPrefab);
 		ship.isSupport = isSupport;
-		ship.side = ((!enemySide) ? 9 : 8);
+		ship.side = ((!enemySide) ? FRIEND_SIDE : ENEMY_SIDE);
 		ship.mods = mods;
 		ship.LoadData(dataString, true, false);
 		m_allShips.Add(ship);
@@ -425,7 +425,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 	{
 		m_killingBlowName = "Forfeit";
 		m_killingModuleCategory = ModuleCategories.Engine;
-		GameOver(9);
+		GameOver(FRIEND_SIDE);
 	}
 
 	private ModuleCategories GetFavoriteWeapon(Ship ship)
@@ -453,10 +453,10 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 			favoriteWeapon = GetFavoriteWeapon(ship2);
 			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("WeaponsEnemy", favoriteWeapon.ToString());
 			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("ShipEnemy", ship2.blueprintId);
-			string eventParam = (losingSide != 8) ? "Lose" : "Win";
+			string eventParam = (losingSide != ENEMY_SIDE) ? "Lose" : "Win";
 			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("Result", eventParam);
 			BehaviourSingleton<TrackerManager>.Instance.FlushPreparedEvent();
-			BehaviourSingleton<AnalyticsManager>.Instance.TrackBattleEnd(m_playerShipName, losingSide == 8, m_rerolls);
+			BehaviourSingleton<AnalyticsManager>.Instance.TrackBattleEnd(m_playerShipName, losingSide == ENEMY_SIDE, m_rerolls);
 		}
 		GameObject.Find("UI").GetComponent<Animator>().Play("HideBattleMeters");
 		if (reason != null)
@@ -466,7 +466,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		}
 		m_isGameOver = true;
 		m_losingSide = losingSide;
-		if (losingSide == 8)
+		if (losingSide == ENEMY_SIDE)
 		{
 			EventManager.Send(new BattleWonEvent
 			{
@@ -482,7 +482,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 				shipDiff = m_levelDiff
 			});
 		}
-		if (losingSide == 8)
+		if (losingSide == ENEMY_SIDE)
 		{
 			Utils.GamesService.GamesServiceManager.Instance.ReportScore("rating", PlayerData.rating, delegate (bool result)
 			{
@@ -490,7 +490,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 			});
 		}
 		m_recorder.DetachEventListeners();
-		m_recorder.GameEnd(losingSide != 9);
+		m_recorder.GameEnd(losingSide != FRIEND_SIDE);
 		string replay = m_recorder.GetReplay();
 		if (!BehaviourSingleton<ServerManager>.Instance.UseLocalEnemies && !BehaviourSingleton<FirstTimeFlow>.Instance.fakeStatistics)
 		{
@@ -549,20 +549,20 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 			result = "Cheater";
 		}
 		string text = NonPersistentSingleton<TipManager>.Instance.GetTip(m_killingModuleCategory);
-		if (m_losingSide != 9)
+		if (m_losingSide != FRIEND_SIDE)
 		{
 			text = string.Empty;
 		}
 		FirstTimeFlow.FlowData data = BehaviourSingleton<FirstTimeFlow>.Instance.data;
 		if (data.fakeBattleResults)
 		{
-			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != 9, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, data.battleExpGain, PlayerData.softCurrency, PlayerData.hardCurrency, data.battleSoftGain, data.battleHardGain, PlayerData.rating, e.rating, e.enemyRating, text);
+			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != FRIEND_SIDE, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, data.battleExpGain, PlayerData.softCurrency, PlayerData.hardCurrency, data.battleSoftGain, data.battleHardGain, PlayerData.rating, e.rating, e.enemyRating, text);
 			BehaviourSingleton<FirstTimeFlow>.Instance.fakeHard += data.battleHardGain;
 			BehaviourSingleton<FirstTimeFlow>.Instance.fakeSoft += data.battleSoftGain;
 		}
 		else
 		{
-			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != 9, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, e.experienceGain, PlayerData.softCurrency, PlayerData.hardCurrency, e.softGain, e.hardGain, PlayerData.rating, e.rating, e.enemyRating, text);
+			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != FRIEND_SIDE, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, e.experienceGain, PlayerData.softCurrency, PlayerData.hardCurrency, e.softGain, e.hardGain, PlayerData.rating, e.rating, e.enemyRating, text);
 		}
 		if (e.rating != PlayerData.rating)
 		{
@@ -670,11 +670,11 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 
 	public void ShipDestroyed(Ship ship)
 	{
-		if (ship.side == 8)
+		if (ship.side == ENEMY_SIDE)
 		{
 			EventManager.Send(new ShipDestroyedEvent());
 		}
-		else if (ship.side == 9)
+		else if (ship.side == FRIEND_SIDE)
 		{
 			EventManager.Send(new ShipLostEvent());
 		}
@@ -698,12 +698,12 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 	{
 		if (!m_isGameOver)
 		{
-			if (ship.side == 8)
+			if (ship.side == ENEMY_SIDE)
 			{
 				m_gunnedEnemyShips--;
 				if (m_gunnedEnemyShips == 0)
 				{
-					GameOver(8, "Guns destroyed");
+					GameOver(ENEMY_SIDE, "Guns destroyed");
 					for (int i = 0; i < m_enemies.Count; i++)
 					{
 						m_enemies[i].ImminentExplode();
@@ -715,7 +715,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 				m_gunnedPlayerShips--;
 				if (m_gunnedPlayerShips == 0)
 				{
-					GameOver(9, "Guns destroyed");
+					GameOver(FRIEND_SIDE, "Guns destroyed");
 					for (int j = 0; j < m_allies.Count; j++)
 					{
 						m_allies[j].ImminentExplode();
@@ -770,7 +770,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 	{
 		get
 		{
-			return m_losingSide == 8;
+			return m_losingSide == ENEMY_SIDE;
 		}
 	}
 

@@ -20,7 +20,7 @@ public class BattleRecorder
 
 	private void OnModuleDestroyed(ModuleDestroyedEvent e)
 	{
-		if (e.module.ship.side == 9)
+		if (e.module.ship.side == BattleManager.FRIEND_SIDE)
 		{
 			m_data.modulesLost++;
 		}
