@@ -318,74 +318,74 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		long enemyHp = 0L;
 		for (int i = 0; i < m_allies.Count; i++)
 		{
-			Ship ship2 = m_allies[i];
-			ship2.SetEnemies(m_enemies);
-			ship2.StartBattle(FRIEND_SIDE);
-			playerDPS += ship2.GetDPS();
-			playerSpeed += ship2.GetSpeed();
-			playerMass += ship2.GetMass();
-			playerHp += ship2.GetHP();
-			if (ship2.HasGuns())
+			Ship ally = m_allies[i];
+			ally.SetEnemies(m_enemies);
+			ally.StartBattle(FRIEND_SIDE);
+			playerDPS += ally.GetDPS();
+			playerSpeed += ally.GetSpeed();
+			playerMass += ally.GetMass();
+			playerHp += ally.GetHP();
+			if (ally.HasGuns())
 			{
 				m_gunnedPlayerShips++;
 			}
 		}
-		int tp = 0;
+		int enemyCellCount = 0;
 		for (int j = 0; j < m_enemies.Count; j++)
 		{
-			Ship ship3 = m_enemies[j];
-			ship3.SetEnemies(m_allies);
-			ship3.StartBattle(ENEMY_SIDE);
-			enemyDPS += ship3.GetDPS();
-			enemySpeed += ship3.GetSpeed();
-			enemyMass += ship3.GetMass();
-			enemyHp += ship3.GetHP();
-			tp += ship3.GetRealCellCount;
-			if (ship3.HasGuns())
+			Ship enemy = m_enemies[j];
+			enemy.SetEnemies(m_allies);
+			enemy.StartBattle(ENEMY_SIDE);
+			enemyDPS += enemy.GetDPS();
+			enemySpeed += enemy.GetSpeed();
+			enemyMass += enemy.GetMass();
+			enemyHp += enemy.GetHP();
+			enemyCellCount += enemy.GetRealCellCount;
+			if (enemy.HasGuns())
 			{
 				m_gunnedEnemyShips++;
 			}
 		}
 		m_playerShipName = m_allies[0].blueprintId;
-		m_recorder.SetStartValues(playerDPS, enemyDPS, playerSpeed, enemySpeed, playerMass, enemyMass, playerHp, enemyHp, tp);
+		m_recorder.SetStartValues(playerDPS, enemyDPS, playerSpeed, enemySpeed, playerMass, enemyMass, playerHp, enemyHp, enemyCellCount);
 	}
 
 	private void PlaceSupports(Ship mothership, List<Ship> supports)
 	{
-		int num = 1;
-		float num2 = 5f;
+		int supportNumber = 1;
+		float spacing = 5f;
 		for (int i = 1; i < supports.Count; i++)
 		{
 			Ship ship = supports[i];
-			float num3 = (num % 2 == 0) ? (-1f) : 1f;
-			ship.transform.position = mothership.transform.position + new Vector3((float)num * num2 * num3, 0f, 0f);
+			float direction = (supportNumber % 2 == 0) ? (-1f) : 1f;
+			ship.transform.position = mothership.transform.position + new Vector3(supportNumber * spacing * direction, 0f, 0f);
 			ship.transform.rotation = mothership.transform.rotation;
-			num++;
+			supportNumber++;
 		}
 	}
 
 	private void CreateVersusIntro(string enemyData, string playerData, string enemyName, string playerName)
 	{
-		Dictionary<string, object> dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(playerData, new JsonSerializerSettings
+		Dictionary<string, object> playerShipData = JsonConvert.DeserializeObject<Dictionary<string, object>>(playerData, new JsonSerializerSettings
 		{
 			TypeNameHandling = TypeNameHandling.None
 		});
-		Dictionary<string, object> dictionary2 = JsonConvert.DeserializeObject<Dictionary<string, object>>(enemyData, new JsonSerializerSettings
+		Dictionary<string, object> enemyShipData = JsonConvert.DeserializeObject<Dictionary<string, object>>(enemyData, new JsonSerializerSettings
 		{
 			TypeNameHandling = TypeNameHandling.None
 		});
-		Data.Blueprint blueprint = BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint((string)dictionary["blueprint"]);
-		Data.Blueprint blueprint2 = BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint((string)dictionary2["blueprint"]);
-		NonPersistentSingleton<BattleIntro>.Instance.Init(blueprint2.name, blueprint2.name, blueprint.name, blueprint.name, enemyName, playerName);
+		Data.Blueprint playerBlueprint = BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint((string)playerShipData["blueprint"]);
+		Data.Blueprint enemyBlueprint = BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint((string)enemyShipData["blueprint"]);
+		NonPersistentSingleton<BattleIntro>.Instance.Init(enemyBlueprint.name, enemyBlueprint.name, playerBlueprint.name, playerBlueprint.name, enemyName, playerName);
 	}
 
 	private void InstantiateShips(bool enemySide, Shipyard.SlotData data)
 	{
-		Dictionary<string, object> dictionary = JsonConvert.DeserializeObject<Dictionary<string, object>>(data.main, new JsonSerializerSettings
+		Dictionary<string, object> shipData = JsonConvert.DeserializeObject<Dictionary<string, object>>(data.main, new JsonSerializerSettings
 		{
 			TypeNameHandling = TypeNameHandling.None
 		});
-		int supportShipCount = BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint((string)dictionary["blueprint"]).supportShipCount;
+		int supportShipCount = BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint((string)shipData["blueprint"]).supportShipCount;
 		InstantiateShip(data.main, enemySide, false, data.mods);
 		if (data.support != string.Empty)
 		{
@@ -431,11 +431,11 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 	private ModuleCategories GetFavoriteWeapon(Ship ship)
 	{
 		Dictionary<ModuleCategories, int> moduleDistributionData = ship.GetModuleDistributionData();
-		int num = moduleDistributionData[ModuleCategories.Energy];
-		int num2 = moduleDistributionData[ModuleCategories.Missile];
-		int num3 = moduleDistributionData[ModuleCategories.Ballistic];
+		int energyCount = moduleDistributionData[ModuleCategories.Energy];
+		int missileCount = moduleDistributionData[ModuleCategories.Missile];
+		int ballisticCount = moduleDistributionData[ModuleCategories.Ballistic];
 		ModuleCategories result = ModuleCategories.All;
-		result = ((num > num2) ? ((num > num3) ? ModuleCategories.Energy : ModuleCategories.Ballistic) : ((num2 > num3) ? ModuleCategories.Missile : ModuleCategories.Ballistic));
+		result = ((energyCount > missileCount) ? ((energyCount > ballisticCount) ? ModuleCategories.Energy : ModuleCategories.Ballistic) : ((missileCount > ballisticCount) ? ModuleCategories.Missile : ModuleCategories.Ballistic));
 		return result;
 	}
 
@@ -445,14 +445,14 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		if (!m_isPracticeMatch)
 		{
 			BehaviourSingleton<TrackerManager>.Instance.PrepareEvent(TrackEventName.TE_BattleArena);
-			Ship ship = m_alliesStartup[0];
-			ModuleCategories favoriteWeapon = GetFavoriteWeapon(ship);
+			Ship playerShip = m_alliesStartup[0];
+			ModuleCategories favoriteWeapon = GetFavoriteWeapon(playerShip);
 			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("WeaponsMy", favoriteWeapon.ToString());
-			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("ShipMy", ship.blueprintId);
-			Ship ship2 = m_enemiesStartup[0];
-			favoriteWeapon = GetFavoriteWeapon(ship2);
+			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("ShipMy", playerShip.blueprintId);
+			Ship enemyShip = m_enemiesStartup[0];
+			favoriteWeapon = GetFavoriteWeapon(enemyShip);
 			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("WeaponsEnemy", favoriteWeapon.ToString());
-			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("ShipEnemy", ship2.blueprintId);
+			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("ShipEnemy", enemyShip.blueprintId);
 			string eventParam = (losingSide != ENEMY_SIDE) ? "Lose" : "Win";
 			BehaviourSingleton<TrackerManager>.Instance.AddEventAttribute("Result", eventParam);
 			BehaviourSingleton<TrackerManager>.Instance.FlushPreparedEvent();
@@ -548,21 +548,21 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		{
 			result = "Cheater";
 		}
-		string text = NonPersistentSingleton<TipManager>.Instance.GetTip(m_killingModuleCategory);
+		string tip = NonPersistentSingleton<TipManager>.Instance.GetTip(m_killingModuleCategory);
 		if (m_losingSide != FRIEND_SIDE)
 		{
-			text = string.Empty;
+			tip = string.Empty;
 		}
 		FirstTimeFlow.FlowData data = BehaviourSingleton<FirstTimeFlow>.Instance.data;
 		if (data.fakeBattleResults)
 		{
-			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != FRIEND_SIDE, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, data.battleExpGain, PlayerData.softCurrency, PlayerData.hardCurrency, data.battleSoftGain, data.battleHardGain, PlayerData.rating, e.rating, e.enemyRating, text);
+			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != FRIEND_SIDE, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, data.battleExpGain, PlayerData.softCurrency, PlayerData.hardCurrency, data.battleSoftGain, data.battleHardGain, PlayerData.rating, e.rating, e.enemyRating, tip);
 			BehaviourSingleton<FirstTimeFlow>.Instance.fakeHard += data.battleHardGain;
 			BehaviourSingleton<FirstTimeFlow>.Instance.fakeSoft += data.battleSoftGain;
 		}
 		else
 		{
-			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != FRIEND_SIDE, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, e.experienceGain, PlayerData.softCurrency, PlayerData.hardCurrency, e.softGain, e.hardGain, PlayerData.rating, e.rating, e.enemyRating, text);
+			NonPersistentSingleton<BattleResultPopup>.Instance.SetStats(m_losingSide != FRIEND_SIDE, m_enemyName, result, PlayerData.playerLevel, PlayerData.playerExperience, e.experienceGain, PlayerData.softCurrency, PlayerData.hardCurrency, e.softGain, e.hardGain, PlayerData.rating, e.rating, e.enemyRating, tip);
 		}
 		if (e.rating != PlayerData.rating)
 		{
@@ -574,13 +574,13 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		}
 		PlayerData.softCurrency += e.softGain;
 		PlayerData.hardCurrency += e.hardGain;
-		long num = PlayerData.playerExperience + e.experienceGain;
+		long newExperience = PlayerData.playerExperience + e.experienceGain;
 		if (data.fakeBattleResults)
 		{
-			num = PlayerData.playerExperience + data.battleExpGain;
+			newExperience = PlayerData.playerExperience + data.battleExpGain;
 		}
 		long xPRequirementForLevel = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(PlayerData.playerLevel + 1);
-		if (num >= xPRequirementForLevel)
+		if (newExperience >= xPRequirementForLevel)
 		{
 			if (data.fakeBattleResults)
 			{
@@ -590,7 +590,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 			else
 			{
 				PlayerData.playerLevel++;
-				PlayerData.playerExperience = num - xPRequirementForLevel;
+				PlayerData.playerExperience = newExperience - xPRequirementForLevel;
 				BehaviourSingleton<AnalyticsManager>.Instance.TrackLevelUp();
 				if (PlayerData.playerLevel == 9)
 				{
@@ -684,9 +684,9 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		{
 			enemy.SetEnemies(m_allies);
 		}
-		foreach (Ship allly in m_allies)
+		foreach (Ship ally in m_allies)
 		{
-			allly.SetEnemies(m_enemies);
+			ally.SetEnemies(m_enemies);
 		}
 		if (!ship.isSupport && !m_isGameOver)
 		{
