@@ -26,8 +26,7 @@ public class BattleRecorder
 		}
 		else
 		{
-			int num = e.module.GetSize().x * e.module.GetSize().y;
-			m_data.slotsDestroyed += num;
+			m_data.slotsDestroyed += e.module.GetSize().x * e.module.GetSize().y;
 			m_data.modulesKilled++;
 		}
 	}
