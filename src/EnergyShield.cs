@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class EnergyShield : DestryoableObject {
+public class EnergyShield : DestroyableObject {
 	const int   SHADER_POINTS	= 4;
 	const float FLASH_AMOUNT	= 1.0f;
 	const float HIT_FLASH_AMOUNT= 0.9f;

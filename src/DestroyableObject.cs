@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class DestryoableObject : MonoBehaviour
+public class DestroyableObject : MonoBehaviour
 {
     public virtual void TakeDamage(float dmg, bool armorFromDPS = false, float dps = 0, bool isLaser = false, bool isExplosive = false)
     {
