@@ -221,9 +221,9 @@ public class FFABattle : MonoBehaviour
         {
             view.Clear();
         }
-        foreach (var doms in m_fleetIconContainers)
+        foreach (var container in m_fleetIconContainers)
         {
-            foreach (RectTransform tform in doms)
+            foreach (RectTransform tform in container)
             {
                 if (!tform.name.Equals("Flag"))
                 {
@@ -278,13 +278,13 @@ public class FFABattle : MonoBehaviour
         }
 
         // Show loss icons by enemy
-        foreach (var player in m_playerLosses)
+        foreach (var lostShip in m_playerLosses)
         {
             var slot = Instantiate<GameObject>(m_slotTemplate);
-            slot.transform.FindChild("Icon").GetComponent<Image>().sprite = BlueprintDatabase.Instance.GetBlueprint(player).icon;
+            slot.transform.FindChild("Icon").GetComponent<Image>().sprite = BlueprintDatabase.Instance.GetBlueprint(lostShip).icon;
             slot.transform.SetParent(m_lossesContainer, false);
             slot.gameObject.SetActive(true);
-            PlayerData.FFAShips.Remove(player);
+            PlayerData.FFAShips.Remove(lostShip);
             yield return new WaitForSeconds(0.3f);
         }
         yield return new WaitForSeconds(0.5f);
