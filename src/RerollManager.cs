@@ -86,17 +86,17 @@ public class RerollManager : NonPersistentSingleton<RerollManager>
         EventManager.Detach<ServerManager.EnemyShipLoaded>(OnEnemyShipLoaded);
         m_countingDown = true;
         m_loadingGraphic.SetActive(false);
-        int enemySlot = BattleManager.Instance.battleSlot;
-        m_playerData = Shipyard.Instance.GetSlotData(enemySlot);
+        int battleSlot = BattleManager.Instance.battleSlot;
+        m_playerData = Shipyard.Instance.GetSlotData(battleSlot);
         m_enemyData = JsonConvert.DeserializeObject<Shipyard.SlotData>(e.enemyJSON);
         m_rerollPrice = e.rerollPrice;
         m_rerollCostText.text = e.rerollPrice.ToString();
 
-        Dictionary<string, object> settings = JsonConvert.DeserializeObject<Dictionary<string, object>>(m_enemyData.main, new JsonSerializerSettings
+        Dictionary<string, object> enemyShipData = JsonConvert.DeserializeObject<Dictionary<string, object>>(m_enemyData.main, new JsonSerializerSettings
         {
             TypeNameHandling = TypeNameHandling.None
         });
-        Data.Blueprint blueprint = Data.BlueprintDatabase.Instance.GetBlueprint((string)settings["blueprint"]);
+        Data.Blueprint blueprint = Data.BlueprintDatabase.Instance.GetBlueprint((string)enemyShipData["blueprint"]);
 
         int supportShips = blueprint.supportShipCount;
 
