@@ -35,23 +35,23 @@ namespace ShipBuilding.Modules
             LayerMask hitLayer = enemy.mask;
             hitLayer = (LayerMask)hitLayer | (LayerMask)(enemy.mask << 2);
             RaycastHit2D[] points = Physics2D.RaycastAll(gameObject.transform.position, shootDirection, m_range, hitLayer);
-            List<RaycastHit2D> collidedX = points.ToList();
+            List<RaycastHit2D> hits = points.ToList();
             // RaycastAll returns hits in no guaranteed order. This sort fixes the order in which
             // remainingDMG is spent across them.
-            collidedX.Sort(ArrayUtil.HitDistanceSort);
+            hits.Sort(ArrayUtil.HitDistanceSort);
 
             // Recoil is applied once per shot, whether or not anything was hit.
             Vector3 force = -shootDirection.normalized * m_recoilForce;
             Vector3 recoilPush = -shootDirection.normalized * m_recoilPush;
             m_ship.Impact(force, recoilPush, transform.position);
 
-            if (collidedX.Count > 0)
+            if (hits.Count > 0)
             {
                 // One damage pool is carried across every hit. A shield or scrap in front reduces
                 // what reaches the ship modules behind it.
                 float remainingDMG = m_dmg;
 
-                foreach (RaycastHit2D point in collidedX)
+                foreach (RaycastHit2D point in hits)
                 {
                     NonPersistentSingleton<EffectManager>.Instance.SpawnProjectile(m_projectilePrefab, this.transform.position, point.point);
 
@@ -70,14 +70,14 @@ namespace ShipBuilding.Modules
 
                             Debug.DrawLine(transform.position, point.point, Color.red, 0.5f);
 
-                            IntVector2 firstCellpos = ship.GetCellPos(point.point);
+                            IntVector2 firstCellPos = ship.GetCellPos(point.point);
                             IntVector2 lastCellPos = new IntVector2();
 
                             // Casts back toward the gun from a point one grid diagonal past the
                             // entry point. The first hit on this ship marks the cell where the ray
                             // leaves it. If no hit matches, lastCellPos keeps its default value.
-                            RaycastHit2D[] pointsX = Physics2D.RaycastAll(point.point + (Vector2)shootDirection * ship.gridSize.magnitude, -shootDirection);
-                            foreach(RaycastHit2D hit in pointsX)
+                            RaycastHit2D[] exitHits = Physics2D.RaycastAll(point.point + (Vector2)shootDirection * ship.gridSize.magnitude, -shootDirection);
+                            foreach(RaycastHit2D hit in exitHits)
                             {
                                 if (hit.collider != null && (hit.collider.gameObject == ship.gameObject))
                                 {
@@ -88,20 +88,20 @@ namespace ShipBuilding.Modules
                             }
 
 
-                            Vector2 start = new Vector2(firstCellpos.x, firstCellpos.y);
-                            Vector2 lnd = new Vector2(lastCellPos.x, lastCellPos.y);
+                            Vector2 start = new Vector2(firstCellPos.x, firstCellPos.y);
+                            Vector2 end = new Vector2(lastCellPos.x, lastCellPos.y);
 
                     
 
                             Debug.DrawLine(transform.position, point.point, Color.red, 0.5f);
 
-                            List<Module> coll = ship.GetModulesOnLine(start, lnd);
+                            List<Module> modulesOnLine = ship.GetModulesOnLine(start, end);
 
                             // Modules nearest the gun come first, so their armor reduces the
                             // damage that reaches the ones behind them.
-                            coll.Sort(DistanceSort);
+                            modulesOnLine.Sort(DistanceSort);
 
-                            foreach (Module m in coll)
+                            foreach (Module m in modulesOnLine)
                             {
                                 if (m)
                                 {

@@ -23,12 +23,12 @@ namespace ShipBuilding.Modules
 
                 LayerMask hitLayer = enemy.mask;
                 hitLayer = (LayerMask)hitLayer | (LayerMask)(enemy.mask << 2);
-                RaycastHit2D point = Physics2D.Raycast(gameObject.transform.position, shootDirection, m_range, hitLayer);
-                if (point.collider != null)
+                RaycastHit2D hit = Physics2D.Raycast(gameObject.transform.position, shootDirection, m_range, hitLayer);
+                if (hit.collider != null)
                 {
-                    NonPersistentSingleton<EffectManager>.Instance.SpawnProjectile(m_projectilePrefab, this.transform.position, point.point);
+                    NonPersistentSingleton<EffectManager>.Instance.SpawnProjectile(m_projectilePrefab, this.transform.position, hit.point);
 
-                    Ship ship = point.collider.gameObject.GetComponent<Ship>();
+                    Ship ship = hit.collider.gameObject.GetComponent<Ship>();
 
                     if(ship != null)
                     {
@@ -36,9 +36,9 @@ namespace ShipBuilding.Modules
                         {
                             // Distance from the gun to the hit, passed along with the direction so
                             // the ship can resolve which cell was struck.
-                            float distance = (point.point - (Vector2)transform.position).magnitude;
+                            float distance = (hit.point - (Vector2)transform.position).magnitude;
 
-                            IntVector2 pos = ship.GetCellPos(shootDirection, point.point, distance);
+                            IntVector2 pos = ship.GetCellPos(shootDirection, hit.point, distance);
 
                             BehaviourSingleton<BattleManager>.Instance.LastDamageDone(this);
                             // Each pellet damages only the single cell it resolved to.
@@ -47,17 +47,17 @@ namespace ShipBuilding.Modules
                     }
                     else
                     {
-                        EnergyShield shield = point.collider.GetComponent<EnergyShield>();
+                        EnergyShield shield = hit.collider.GetComponent<EnergyShield>();
                         if (shield != null)
                         {
                             if (shield.side != m_side)
                             {
-                                shield.FlashPosition(point.point);
+                                shield.FlashPosition(hit.point);
                                 shield.TakeDamage(m_dmg);
                             }
                         }
 
-                        Scrap scrap = point.collider.GetComponent<Scrap>();
+                        Scrap scrap = hit.collider.GetComponent<Scrap>();
                         if(scrap != null)
                         {
                             if(scrap.side != m_side)
