@@ -33,7 +33,7 @@ namespace ShipBuilding.Modules
 
 
             LayerMask hitLayer = enemy.mask;
-            hitLayer = (LayerMask)hitLayer | (LayerMask)(enemy.mask << 2);
+            hitLayer = hitLayer | (enemy.mask << 2);
             RaycastHit2D[] points = Physics2D.RaycastAll(gameObject.transform.position, shootDirection, m_range, hitLayer);
             List<RaycastHit2D> hits = points.ToList();
             // RaycastAll returns hits in no guaranteed order. This sort fixes the order in which

@@ -22,7 +22,7 @@ namespace ShipBuilding.Modules
                 shootDirection = Quaternion.Euler(0, 0, aimAngle) * shootDirection;
 
                 LayerMask hitLayer = enemy.mask;
-                hitLayer = (LayerMask)hitLayer | (LayerMask)(enemy.mask << 2);
+                hitLayer = hitLayer | (enemy.mask << 2);
                 RaycastHit2D hit = Physics2D.Raycast(gameObject.transform.position, shootDirection, m_range, hitLayer);
                 if (hit.collider != null)
                 {
