@@ -83,8 +83,8 @@ namespace ShipBuilding.Projectiles
                 return;
             }
             targetVelocity = Quaternion.Euler(0, 0, Random.Range(-m_flightJitter, m_flightJitter)) * targetVelocity;
-            var m_additionalForce = targetVelocity.normalized * m_acceleration * Time.deltaTime;
-            m_rigidbody.velocity += m_additionalForce;
+            var additionalForce = targetVelocity.normalized * m_acceleration * Time.deltaTime;
+            m_rigidbody.velocity += additionalForce;
             var currentForce = GetComponent<Rigidbody2D>().velocity;
             Quaternion newRotation = Quaternion.Euler(0, 0, Mathf.Atan2(currentForce.y, currentForce.x) * Mathf.Rad2Deg - 90);
             transform.rotation = newRotation;
