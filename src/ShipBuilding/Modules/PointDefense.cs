@@ -115,10 +115,10 @@ namespace ShipBuilding.Modules
                             {
                                 if (Random.value < m_shootDownChanceMine)
                                 {
-                                    Projectiles.Mine t = collider.gameObject.GetComponent<Projectiles.Mine>();
-                                    Debug.DrawLine(transform.position, t.transform.position, Color.blue, 1);
-                                    ShootBeam(transform.position, t.transform.position);
-                                    t.Explode();
+                                    Projectiles.Mine mine = collider.gameObject.GetComponent<Projectiles.Mine>();
+                                    Debug.DrawLine(transform.position, mine.transform.position, Color.blue, 1);
+                                    ShootBeam(transform.position, mine.transform.position);
+                                    mine.Explode();
                                 }
                                 m_shootTimer = m_shootDelay;
                             }
