@@ -3,12 +3,12 @@ using UnityEngine;
 
 public class TurnToEnemyWaitForward : ShipMovementState
 {
-    bool m_breaking;
+    bool m_braking;
 
-    public TurnToEnemyWaitForward(bool breaking, ShipMovementState nextState, Func<CompletionEvalData, bool> completionDelegate)
+    public TurnToEnemyWaitForward(bool braking, ShipMovementState nextState, Func<CompletionEvalData, bool> completionDelegate)
         : base(nextState, completionDelegate)
     {
-        m_breaking = breaking;
+        m_braking = braking;
     }
 
     public override void Update(Ship owner, Ship target, float relativeAngleToEnemy, float distanceToEnemy)
@@ -19,7 +19,7 @@ public class TurnToEnemyWaitForward : ShipMovementState
         }
         else
         {
-            if (m_breaking)
+            if (m_braking)
             {
                 m_relativeDirection = InverseVelocityVector(owner);
             }
