@@ -15,12 +15,12 @@ namespace Telbevex.SpriteDeformerTools
         {
             // Projects the point onto the segment with the parameter clamped to [0,1]. For
             // example, ends (0,0) and (4,0) with point (6,3) give (4,0).
-            Vector2 realtivePoint1 = point2.spritePosition - point1.spritePosition;
-            float sqrMagnitude = (realtivePoint1.x * realtivePoint1.x + realtivePoint1.y * realtivePoint1.y);
+            Vector2 relativePoint1 = point2.spritePosition - point1.spritePosition;
+            float sqrMagnitude = (relativePoint1.x * relativePoint1.x + relativePoint1.y * relativePoint1.y);
             float k = Mathf.Clamp01((
-                (point.x - point1.spritePosition.x) * realtivePoint1.x + (point.y - point1.spritePosition.y) * realtivePoint1.y
+                (point.x - point1.spritePosition.x) * relativePoint1.x + (point.y - point1.spritePosition.y) * relativePoint1.y
                 ) / sqrMagnitude);
-            return point1.spritePosition + k * realtivePoint1;
+            return point1.spritePosition + k * relativePoint1;
         }
         public bool ContainsPoint(SpritePoint p)
         {

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Telbevex.GeometryMath
 {
-	public static class Vector2Utillites
+	public static class Vector2Utilities
 	{
 		/// <summary>
 		/// Returns an angle in [0,360): Vector2.Angle gives 0 to 180, and a positive cross z maps
