@@ -98,7 +98,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 
 	private int m_canSellSlot;
 
-	private bool m_newCanSellSlot;
+	private bool m_newCanSellShip;
 
 	private int m_rerolls;
 
@@ -213,11 +213,11 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 	{
 		get
 		{
-			return m_newCanSellSlot;
+			return m_newCanSellShip;
 		}
 		set
 		{
-			m_newCanSellSlot = value;
+			m_newCanSellShip = value;
 		}
 	}
 
@@ -617,8 +617,8 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		}
 		m_canSellSlot = m_battleSlot;
 		m_canSellLastShip = e.canSellShip;
-		m_newCanSellSlot = e.sellOk;
-		if (m_newCanSellSlot)
+		m_newCanSellShip = e.sellOk;
+		if (m_newCanSellShip)
 		{
 			BehaviourSingleton<Shipyard>.Instance.SetSlotSell(true, m_battleSlot);
 		}
