@@ -20,14 +20,13 @@ public class BattleRecorder
 
 	private void OnModuleDestroyed(ModuleDestroyedEvent e)
 	{
-		if (e.module.ship.side == 9)
+		if (e.module.ship.side == BattleManager.FRIEND_SIDE)
 		{
 			m_data.modulesLost++;
 		}
 		else
 		{
-			int num = e.module.GetSize().x * e.module.GetSize().y;
-			m_data.slotsDestroyed += num;
+			m_data.slotsDestroyed += e.module.GetSize().x * e.module.GetSize().y;
 			m_data.modulesKilled++;
 		}
 	}
