@@ -290,25 +290,25 @@ public class Achievements : BehaviourSingleton<Achievements>
 
 	private void OnTechsLoaded(ServerManager.UnlockedTechsLoaded e)
 	{
-		int num = e.unlockList.Count;
-		Set("TechsUnlocked", num);
-		if (num >= 10)
+		int techsUnlocked = e.unlockList.Count;
+		Set("TechsUnlocked", techsUnlocked);
+		if (techsUnlocked >= 10)
 		{
 			UnlockAchievement("tu10");
 		}
-		if (num >= 20)
+		if (techsUnlocked >= 20)
 		{
 			UnlockAchievement("tu20");
 		}
-		if (num >= 30)
+		if (techsUnlocked >= 30)
 		{
 			UnlockAchievement("tu30");
 		}
-		if (num >= 40)
+		if (techsUnlocked >= 40)
 		{
 			UnlockAchievement("tu40");
 		}
-		if (num >= 50)
+		if (techsUnlocked >= 50)
 		{
 			UnlockAchievement("tu50");
 		}
@@ -321,28 +321,28 @@ public class Achievements : BehaviourSingleton<Achievements>
 
 	private void OnShipDestroyed(BattleManager.ShipDestroyedEvent e)
 	{
-		int num = Add("ShipsDestroyed");
-		if (num >= 50)
+		int shipsDestroyed = Add("ShipsDestroyed");
+		if (shipsDestroyed >= 50)
 		{
 			UnlockAchievement("sbu50");
 		}
-		if (num >= 100)
+		if (shipsDestroyed >= 100)
 		{
 			UnlockAchievement("sbu100");
 		}
-		if (num >= 250)
+		if (shipsDestroyed >= 250)
 		{
 			UnlockAchievement("sbu250");
 		}
-		if (num >= 1000)
+		if (shipsDestroyed >= 1000)
 		{
 			UnlockAchievement("sbu1000");
 		}
-		if (num >= 5000)
+		if (shipsDestroyed >= 5000)
 		{
 			UnlockAchievement("sbu5000");
 		}
-		if (num >= 10000)
+		if (shipsDestroyed >= 10000)
 		{
 			UnlockAchievement("sbu10000");
 		}
@@ -363,28 +363,28 @@ public class Achievements : BehaviourSingleton<Achievements>
 			UnlockAchievement("bsws");
 		}
 		Add("BattlesWon");
-		int num = Add("WinStreak");
-		if (num >= 1)
+		int winStreak = Add("WinStreak");
+		if (winStreak >= 1)
 		{
 			UnlockAchievement("ws1");
 		}
-		if (num >= 3)
+		if (winStreak >= 3)
 		{
 			UnlockAchievement("ws3");
 		}
-		if (num >= 5)
+		if (winStreak >= 5)
 		{
 			UnlockAchievement("ws5");
 		}
-		if (num >= 10)
+		if (winStreak >= 10)
 		{
 			UnlockAchievement("ws10");
 		}
-		if (num >= 15)
+		if (winStreak >= 15)
 		{
 			UnlockAchievement("ws15");
 		}
-		if (num >= 25)
+		if (winStreak >= 25)
 		{
 			UnlockAchievement("ws25");
 		}
