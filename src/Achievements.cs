@@ -489,9 +489,9 @@ public class Achievements : BehaviourSingleton<Achievements>
 
 	public bool LoadFile()
 	{
-		if (File.Exists(Application.persistentDataPath + "/stats.json"))
+		if (File.Exists(Application.persistentDataPath + FILENAME))
 		{
-			string data = File.ReadAllText(Application.persistentDataPath + "/stats.json");
+			string data = File.ReadAllText(Application.persistentDataPath + FILENAME);
 			m_data = JsonConvert.DeserializeObject<AchievementData>(data);
 			return true;
 		}
@@ -503,7 +503,7 @@ public class Achievements : BehaviourSingleton<Achievements>
 		m_data.nickname = PlayerData.nickname;
 		m_data.time = UnixTimeNow();
 		string value = JsonConvert.SerializeObject(m_data);
-		File.WriteAllText(Application.persistentDataPath + "/stats.json", value);
+		File.WriteAllText(Application.persistentDataPath + FILENAME, value);
 	}
 
 	public long UnixTimeNow()
@@ -545,7 +545,7 @@ public class Achievements : BehaviourSingleton<Achievements>
 	internal void Clear()
 	{
 		m_data = new AchievementData();
-		File.Delete(Application.persistentDataPath + "/stats.json");
+		File.Delete(Application.persistentDataPath + FILENAME);
 		EventManager.Send(new AchievementsLoadedEvent());
 	}
 }
