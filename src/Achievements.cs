@@ -417,9 +417,9 @@ public class Achievements : BehaviourSingleton<Achievements>
 		}
 	}
 
-	public void UnlockLeagueAchi(string league)
+	public void UnlockLeagueAchievement(string achievementId)
 	{
-		UnlockAchievement(league);
+		UnlockAchievement(achievementId);
 	}
 
 	private void UnlockAchievement(string achievementId)

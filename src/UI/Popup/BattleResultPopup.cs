@@ -82,7 +82,7 @@ namespace UI.Popup
 				LeagueUp leagueUp = Instantiate(m_leagueUpPrefab);
 				leagueUp.EnterLeague(Localizer.Instance.Convert(league.name), Settings.Instance.leagueIcons[PlayerData.leagueData.IndexOf(league)], league);
 				m_experienceCounter.popupQueue.Add(leagueUp);
-				BehaviourSingleton<Achievements>.Instance.UnlockLeagueAchi(Achievements.achievements.Find(a => a.title == league.name).id);
+				BehaviourSingleton<Achievements>.Instance.UnlockLeagueAchievement(Achievements.achievements.Find(a => a.title == league.name).id);
 				BehaviourSingleton<AnalyticsManager>.Instance.TrackLeagueIncrease(Localizer.Instance.ConvertLang(league.name, "English"));
 			}
 			StartCoroutine(WaitForCounter());
