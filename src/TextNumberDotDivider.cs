@@ -24,15 +24,15 @@ public class TextNumberDotDivider : MonoBehaviour
     public static string Convert(string str)
     {
         string res = string.Empty;
-        int num = 1;
+        int groupPosition = 1;
         for (int i = str.Length-1; i >= 0; i--)
         {
-            res = str.Substring(i, 1) + (num == 4 ? "," : string.Empty) + res;
-            if (num == 4)
+            res = str.Substring(i, 1) + (groupPosition == 4 ? "," : string.Empty) + res;
+            if (groupPosition == 4)
             {
-                num = 1;
+                groupPosition = 1;
             }
-            num++;
+            groupPosition++;
         }
         return res;
     }
