@@ -74,11 +74,11 @@ public class ProfileFormExt : MonoBehaviour
         m_playerTitle.text = PlayerData.title;
         m_playerName.text = PlayerData.nickname;
 
-        PlayerData.LeagueData lastLeagueData = null, currentLeagueData = null;
+        PlayerData.LeagueData nextLeagueData = null, currentLeagueData = null;
 
         int leagueLogoIndex = -1;
         // Walks from the highest league down, so leagueData must be in ascending minRating;
-        // lastLeagueData ends as the league just above the current one.
+        // nextLeagueData ends as the league just above the current one.
         for (int i = PlayerData.leagueData.Count - 1; i >= 0; i--)
         {
             if (PlayerData.leagueData[i].minRating <= PlayerData.rating)
@@ -89,7 +89,7 @@ public class ProfileFormExt : MonoBehaviour
                 break;
             }
 
-            lastLeagueData = PlayerData.leagueData[i];
+            nextLeagueData = PlayerData.leagueData[i];
         }
 
         m_leagueName.text = Utils.Localization.Localizer.Instance.Convert(currentLeagueData.name);
@@ -102,7 +102,7 @@ public class ProfileFormExt : MonoBehaviour
         }
 
         // No league above means the top league, so the bar stays empty.
-        if(lastLeagueData == null)
+        if(nextLeagueData == null)
         {
             m_leagueProgress.fillAmount = 0f;
         }
@@ -110,7 +110,7 @@ public class ProfileFormExt : MonoBehaviour
         {
             // Share of the way to the next league, e.g. minRating 1000, next 1500, rating 1250
             // gives 250 / 500 = 0.5.
-            float currentLeagueProgress = (float)(PlayerData.rating - currentLeagueData.minRating) / (float)(lastLeagueData.minRating - currentLeagueData.minRating);
+            float currentLeagueProgress = (float)(PlayerData.rating - currentLeagueData.minRating) / (float)(nextLeagueData.minRating - currentLeagueData.minRating);
             m_leagueProgress.fillAmount = currentLeagueProgress;
         }
 
