@@ -105,11 +105,11 @@ namespace UI
                     {
                         if (blueprint.requiredLevel == currentLevel)
                         {
-                            Popup.BlueprintUnlockPopup levelupPopup = Instantiate(m_blueprintUnlockPopupPrefab);
-                            m_popupQueue.Add(levelupPopup);
-                            levelupPopup.blueprint = blueprint;
-                            levelupPopup.IconImage.sprite = blueprint.icon;
-                            levelupPopup.TitleText.text = UI.Popup.BlueprintUnlockPopup.UNLOCKED_MESSAGE + blueprint.name;
+                            Popup.BlueprintUnlockPopup blueprintPopup = Instantiate(m_blueprintUnlockPopupPrefab);
+                            m_popupQueue.Add(blueprintPopup);
+                            blueprintPopup.blueprint = blueprint;
+                            blueprintPopup.IconImage.sprite = blueprint.icon;
+                            blueprintPopup.TitleText.text = UI.Popup.BlueprintUnlockPopup.UNLOCKED_MESSAGE + blueprint.name;
                         }
                     }
 
