@@ -110,7 +110,7 @@ public class ProfileFormExt : MonoBehaviour
         {
             // Share of the way to the next league, e.g. minRating 1000, next 1500, rating 1250
             // gives 250 / 500 = 0.5.
-            float currentLeagueProgress = (float)(PlayerData.rating - currentLeagueData.minRating) / (float)(nextLeagueData.minRating - currentLeagueData.minRating);
+            float currentLeagueProgress = (float)(PlayerData.rating - currentLeagueData.minRating) / (nextLeagueData.minRating - currentLeagueData.minRating);
             m_leagueProgress.fillAmount = currentLeagueProgress;
         }
 

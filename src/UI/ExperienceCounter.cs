@@ -37,7 +37,7 @@ namespace UI
             m_playerExperience = playerExperience;
             m_playerLevel = playerLevel;
 
-            float progress = (float)m_playerExperience / (float)BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(m_playerLevel+1);
+            float progress = (float)m_playerExperience / BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(m_playerLevel+1);
 
             m_experienceCircleFill.fillAmount = progress;
             experienceAmount.text = "0";
@@ -57,7 +57,7 @@ namespace UI
             long currentExperience = m_playerExperience;
             int nextLevel = m_playerLevel + 1;
             long nextLevelExperience = BehaviourSingleton<Settings>.Instance.GetXPRequirementForLevel(nextLevel);
-            float experiencePercentage = (float)m_playerExperience / (float)nextLevelExperience;
+            float experiencePercentage = (float)m_playerExperience / nextLevelExperience;
             TimeoutPopup levelUpPopup = m_levelUpPopup;
 
             while (current < target)
@@ -69,7 +69,7 @@ namespace UI
                     long increase = (long)(amountLeft / 100F);
                     increase = Mathf.Clamp((int)increase, 1, 100);
                     
-                    current += (int)increase;
+                    current += increase;
                     if (current > target)
                     {
                         increase = current - target;
@@ -78,7 +78,7 @@ namespace UI
 
                     currentExperience += increase;
                     m_experienceAmount.text = TextNumberDotDivider.Convert(current.ToString());
-                    float fillAmount = (float)currentExperience / (float)nextLevelExperience;
+                    float fillAmount = (float)currentExperience / nextLevelExperience;
                     Holoville.HOTween.HOTween.To(m_experienceCircleFill, 0.1f, "fillAmount", fillAmount);
                     yield return null;
                 }
