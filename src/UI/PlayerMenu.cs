@@ -97,22 +97,22 @@ namespace UI {
 			int retentionLosses = 0;
 			long retentionReward = 0;
 			long retentionXP = 0;
-			foreach( RetentionBattleData retetion in BehaviourSingleton<ServerManager>.Instance.retentionBattles ) {
-				if( retetion.result ) {
+			foreach( RetentionBattleData battle in BehaviourSingleton<ServerManager>.Instance.retentionBattles ) {
+				if( battle.result ) {
 					retentionWins++;
 				} else {
 					retentionLosses++;
 				}
-				retentionReward += retetion.rewardMoney;
-				retentionXP += retetion.rewardXP;
+				retentionReward += battle.rewardMoney;
+				retentionXP += battle.rewardXP;
 			}
 
 			if( retentionWins > 0 || retentionLosses > 0 ) {
-				var retetionPopup = Instantiate( m_retentionPopupPrefab );
-				retetionPopup.wins = retentionWins;
-				retetionPopup.losses = retentionLosses;
-				retetionPopup.softCount = retentionReward;
-				BehaviourSingleton<PopupManager>.Instance.ShowCustomPopup( retetionPopup, false );
+				var retentionPopup = Instantiate( m_retentionPopupPrefab );
+				retentionPopup.wins = retentionWins;
+				retentionPopup.losses = retentionLosses;
+				retentionPopup.softCount = retentionReward;
+				BehaviourSingleton<PopupManager>.Instance.ShowCustomPopup( retentionPopup, false );
 			}
 
 			if(PlayerData.playerLevel >= 9){
