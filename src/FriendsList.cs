@@ -44,31 +44,31 @@ public class FriendsList : MonoBehaviour
 			{
 				// The "you" template is picked by nickname, so a friend with the same nickname
 				// gets it too.
-				GameObject FriendObj = Instantiate(data.nickname.Equals(PlayerData.nickname)? m_youTemplate : m_friendTemplate) as GameObject;
-				FriendObj.transform.FindChild("Rating").GetComponent<UnityEngine.UI.Text>().text = data.rating.ToString();
-				FriendObj.transform.FindChild("Name").GetComponent<UnityEngine.UI.Text>().text = data.nickname;
-				FriendObj.transform.SetParent(m_friendsContainer, false);
+				GameObject friendRow = Instantiate(data.nickname.Equals(PlayerData.nickname)? m_youTemplate : m_friendTemplate) as GameObject;
+				friendRow.transform.FindChild("Rating").GetComponent<UnityEngine.UI.Text>().text = data.rating.ToString();
+				friendRow.transform.FindChild("Name").GetComponent<UnityEngine.UI.Text>().text = data.nickname;
+				friendRow.transform.SetParent(m_friendsContainer, false);
 				
-				FriendObj.gameObject.SetActive(true);
+				friendRow.gameObject.SetActive(true);
 			}
 
-			GameObject InviteMoreObj = Instantiate(m_inviteMore) as GameObject;
-			InviteMoreObj.transform.SetParent(m_friendsContainer, false);
-			InviteMoreObj.gameObject.SetActive(true);
+			GameObject inviteMoreRow = Instantiate(m_inviteMore) as GameObject;
+			inviteMoreRow.transform.SetParent(m_friendsContainer, false);
+			inviteMoreRow.gameObject.SetActive(true);
 			
 			// Height covers the friends plus the player's row. The invite row is not counted.
-			int rowSize = ServerManager.Instance.friendData.Count + 1;
-			float maxHeight = rowSize * ((RectTransform)m_friendTemplate.transform).sizeDelta.y;
+			int rowCount = ServerManager.Instance.friendData.Count + 1;
+			float maxHeight = rowCount * ((RectTransform)m_friendTemplate.transform).sizeDelta.y;
 			m_friendsContainer.sizeDelta = new Vector2(m_friendsContainer.sizeDelta.x, maxHeight);
 		}
 		else
 		{
 			DebugWrapper.Log("ServerManager.Instance.friendData: NULL");
-			GameObject FBConnectObj = Instantiate(m_fbConnect) as GameObject;
-			FBConnectObj.transform.SetParent(m_friendsContainer, false);
+			GameObject fbConnectRow = Instantiate(m_fbConnect) as GameObject;
+			fbConnectRow.transform.SetParent(m_friendsContainer, false);
 			// The connect entry is switched on only while not logged in.
 			if(!Facebook.Unity.FB.IsLoggedIn)
-				FBConnectObj.gameObject.SetActive(true);
+				fbConnectRow.gameObject.SetActive(true);
 			
 			float maxHeight = ((RectTransform)m_friendTemplate.transform).sizeDelta.y;
 			m_friendsContainer.sizeDelta = new Vector2(m_friendsContainer.sizeDelta.x, maxHeight);
