@@ -7,7 +7,7 @@ public class AchievementPopupper : BehaviourSingleton<AchievementPopupper>
 
 	public void ShowPopup(string title)
 	{
-		var popup = Instantiate (m_popupPrefab) as AchievementPopup;
+		var popup = Instantiate (m_popupPrefab);
 		popup.transform.SetParent (transform, false);
 		popup.title = title;
 	}

@@ -44,7 +44,7 @@ public class FriendsList : MonoBehaviour
 			{
 				// The "you" template is picked by nickname, so a friend with the same nickname
 				// gets it too.
-				GameObject friendRow = Instantiate(data.nickname.Equals(PlayerData.nickname)? m_youTemplate : m_friendTemplate) as GameObject;
+				GameObject friendRow = Instantiate(data.nickname.Equals(PlayerData.nickname)? m_youTemplate : m_friendTemplate);
 				friendRow.transform.FindChild("Rating").GetComponent<UnityEngine.UI.Text>().text = data.rating.ToString();
 				friendRow.transform.FindChild("Name").GetComponent<UnityEngine.UI.Text>().text = data.nickname;
 				friendRow.transform.SetParent(m_friendsContainer, false);
@@ -52,7 +52,7 @@ public class FriendsList : MonoBehaviour
 				friendRow.gameObject.SetActive(true);
 			}
 
-			GameObject inviteMoreRow = Instantiate(m_inviteMore) as GameObject;
+			GameObject inviteMoreRow = Instantiate(m_inviteMore);
 			inviteMoreRow.transform.SetParent(m_friendsContainer, false);
 			inviteMoreRow.gameObject.SetActive(true);
 			
@@ -64,7 +64,7 @@ public class FriendsList : MonoBehaviour
 		else
 		{
 			DebugWrapper.Log("ServerManager.Instance.friendData: NULL");
-			GameObject fbConnectRow = Instantiate(m_fbConnect) as GameObject;
+			GameObject fbConnectRow = Instantiate(m_fbConnect);
 			fbConnectRow.transform.SetParent(m_friendsContainer, false);
 			// The connect entry is switched on only while not logged in.
 			if(!Facebook.Unity.FB.IsLoggedIn)

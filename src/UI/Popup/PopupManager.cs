@@ -103,7 +103,7 @@ namespace UI.Popup
             popup.buttonText = BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert(buttonText);
             popup.transform.SetParent(transform, false);
             popup.callback = callback;
-            m_warningPopups.Add(popup as GenericPopup);
+            m_warningPopups.Add(popup);
         }
 
         /// <summary>
