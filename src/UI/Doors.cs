@@ -134,10 +134,10 @@ namespace UI
             }
         }
 
-        private IEnumerator ChangeSceneRoutine(string m_newScene)
+        private IEnumerator ChangeSceneRoutine(string scene)
         {
-            yield return Application.LoadLevelAsync(m_newScene);
-            EventManager.Send(new SceneChangedEvent() { scene = m_newScene });
+            yield return Application.LoadLevelAsync(scene);
+            EventManager.Send(new SceneChangedEvent() { scene = scene });
         }
 
         public int TryToOpenSlot()
