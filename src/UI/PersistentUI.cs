@@ -17,13 +17,13 @@ namespace UI
             // Each prefab gets one instance under the first child Canvas.
             foreach (GameObject currentComponent in _dinamicComponents)
             {
-                GameObject tmp = Instantiate(currentComponent);
+                GameObject instance = Instantiate(currentComponent);
 
-                tmp.transform.SetParent(_canvas.transform);
+                instance.transform.SetParent(_canvas.transform);
                 // SetParent keeps the world transform, so scale is reset here; position is world
                 // zero.
-                tmp.transform.localScale = Vector3.one;
-                tmp.transform.position = Vector3.zero;
+                instance.transform.localScale = Vector3.one;
+                instance.transform.position = Vector3.zero;
             }
 
         }
