@@ -105,14 +105,14 @@ namespace Host
 			Build.Set(popups, "m_moduleInfoPopup", info);
 			ShopPopup shop = Build.Prefab<ShopPopup>("ShopPopup");
 			Build.Set(popups, "m_shopPopupPrefab", shop);
-			var bundles = new List<ShopPopup.BandlePicPair>();
+			var bundles = new List<ShopPopup.BundlePicPair>();
 			foreach (JProperty iap in ((JObject)data["iaps"]).Properties())
 			{
 				ShopButton button = Build.Child<ShopButton>(shop.transform, iap.Name);
 				Build.Wire(button.gameObject, button, "OnButton");
 				Build.Set(button, "m_bonusTextFormat", "+{0}% {1}");
 				Build.Set(button, "m_bonusTextLocaleId", "%BONUS%");
-				bundles.Add(new ShopPopup.BandlePicPair { bundle = iap.Name, picture = new Sprite() });
+				bundles.Add(new ShopPopup.BundlePicPair { bundle = iap.Name, picture = new Sprite() });
 			}
 			Build.Set(shop, "m_bundlePicPair", bundles);
 			list.Add(popups);

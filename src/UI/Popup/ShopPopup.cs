@@ -9,7 +9,7 @@ namespace UI.Popup
 	{
 		#region Variables
 		[System.Serializable]
-		public class BandlePicPair
+		public class BundlePicPair
 		{
 			[SerializeField]
 			public string	bundle;
@@ -17,7 +17,7 @@ namespace UI.Popup
 			public	Sprite	picture;
 		}
 		[SerializeField]
-		private	List<BandlePicPair>	m_bundlePicPair;
+		private	List<BundlePicPair>	m_bundlePicPair;
 		[SerializeField]
 		private	ScrollRect	m_scrollRect;
 		[SerializeField]
