@@ -31,20 +31,20 @@ namespace UI.Popup
 			// We need to show a row for every battle
 			foreach (RetentionBattleData battle in BehaviourSingleton<ServerManager>.Instance.retentionBattles)
 			{
-				GameObject obj = Instantiate(m_element);
-				Animator animator = obj.GetComponent<Animator>();
-				obj.transform.SetParent(m_container, false);
-				obj.GetComponent<Image>().color = battle.result ? m_winColor : m_loseColor;
+				GameObject row = Instantiate(m_element);
+				Animator animator = row.GetComponent<Animator>();
+				row.transform.SetParent(m_container, false);
+				row.GetComponent<Image>().color = battle.result ? m_winColor : m_loseColor;
 
 				// We'll need to set up some values so that the animation shows correctly
-				obj.transform.FindChild("EnemyName").GetComponent<Text>().text = PlayerData.GetEnemyName();
-				obj.transform.FindChild("EnemyShip").GetComponent<Text>().text = BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert(BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint(battle.blueprint).bpName);
-				obj.transform.FindChild("PlayerName").GetComponent<Text>().text = PlayerData.nickname;
-				obj.transform.FindChild("PlayerShip").GetComponent<Text>().text = BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert(NonPersistentSingleton<ShipyardUI>.Instance.GetShip(battle.slot).GetName());
+				row.transform.FindChild("EnemyName").GetComponent<Text>().text = PlayerData.GetEnemyName();
+				row.transform.FindChild("EnemyShip").GetComponent<Text>().text = BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert(BehaviourSingleton<Data.BlueprintDatabase>.Instance.GetBlueprint(battle.blueprint).bpName);
+				row.transform.FindChild("PlayerName").GetComponent<Text>().text = PlayerData.nickname;
+				row.transform.FindChild("PlayerShip").GetComponent<Text>().text = BehaviourSingleton<Utils.Localization.Localizer>.Instance.Convert(NonPersistentSingleton<ShipyardUI>.Instance.GetShip(battle.slot).GetName());
 				if (battle.result)
 				{
 					StartCoroutine(AnimateElement(animator, "BattleDetailBoxWin", delay));
-					obj.transform.FindChild("Win/SoftGain").GetComponent<Text>().text = battle.rewardMoney.ToString();
+					row.transform.FindChild("Win/SoftGain").GetComponent<Text>().text = battle.rewardMoney.ToString();
 				}
 				else
 					StartCoroutine(AnimateElement(animator, "BattleDetailBoxLose", delay));
