@@ -258,7 +258,7 @@ namespace UI.Popup
             m_closablePopups.Add(popup);
         }
 
-        public void ShowModuleInfo(ShipBuilding.Modules.Module m, System.Action onBuyCallback = null, long price = -1)
+        public void ShowModuleInfo(ShipBuilding.Modules.Module module, System.Action onBuyCallback = null, long price = -1)
         {
             ModuleInfoPopup popup = Instantiate(m_moduleInfoPopup);           
 
@@ -277,7 +277,7 @@ namespace UI.Popup
 
             popup.transform.SetParent(transform, false);
 
-            popup.module = m;       
+            popup.module = module;       
         }
 
         internal void ShowShipEmptiedPopup(int hardReward, int slot)
