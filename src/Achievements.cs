@@ -436,8 +436,8 @@ public class Achievements : BehaviourSingleton<Achievements>
 		Achievement achievement = achievements.Find((Achievement e) => e.id == achievementId);
 		if (achievement != null)
 		{
-			string achiev = achievement.title.Replace(" ", string.Empty);
-			BehaviourSingleton<AnalyticsManager>.Instance.TrackAchievement(achiev);
+			string titleKey = achievement.title.Replace(" ", string.Empty);
+			BehaviourSingleton<AnalyticsManager>.Instance.TrackAchievement(titleKey);
 			BehaviourSingleton<AchievementPopupper>.Instance.ShowPopup(achievement.title);
 		    UnityEngine.Debug.Log("Reporting Achievement Complete : " + achievementId);
 
