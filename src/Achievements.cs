@@ -290,25 +290,25 @@ public class Achievements : BehaviourSingleton<Achievements>
 
 	private void OnTechsLoaded(ServerManager.UnlockedTechsLoaded e)
 	{
-		int num = e.unlockList.Count;
-		Set("TechsUnlocked", num);
-		if (num >= 10)
+		int techsUnlocked = e.unlockList.Count;
+		Set("TechsUnlocked", techsUnlocked);
+		if (techsUnlocked >= 10)
 		{
 			UnlockAchievement("tu10");
 		}
-		if (num >= 20)
+		if (techsUnlocked >= 20)
 		{
 			UnlockAchievement("tu20");
 		}
-		if (num >= 30)
+		if (techsUnlocked >= 30)
 		{
 			UnlockAchievement("tu30");
 		}
-		if (num >= 40)
+		if (techsUnlocked >= 40)
 		{
 			UnlockAchievement("tu40");
 		}
-		if (num >= 50)
+		if (techsUnlocked >= 50)
 		{
 			UnlockAchievement("tu50");
 		}
@@ -321,28 +321,28 @@ public class Achievements : BehaviourSingleton<Achievements>
 
 	private void OnShipDestroyed(BattleManager.ShipDestroyedEvent e)
 	{
-		int num = Add("ShipsDestroyed");
-		if (num >= 50)
+		int shipsDestroyed = Add("ShipsDestroyed");
+		if (shipsDestroyed >= 50)
 		{
 			UnlockAchievement("sbu50");
 		}
-		if (num >= 100)
+		if (shipsDestroyed >= 100)
 		{
 			UnlockAchievement("sbu100");
 		}
-		if (num >= 250)
+		if (shipsDestroyed >= 250)
 		{
 			UnlockAchievement("sbu250");
 		}
-		if (num >= 1000)
+		if (shipsDestroyed >= 1000)
 		{
 			UnlockAchievement("sbu1000");
 		}
-		if (num >= 5000)
+		if (shipsDestroyed >= 5000)
 		{
 			UnlockAchievement("sbu5000");
 		}
-		if (num >= 10000)
+		if (shipsDestroyed >= 10000)
 		{
 			UnlockAchievement("sbu10000");
 		}
@@ -363,28 +363,28 @@ public class Achievements : BehaviourSingleton<Achievements>
 			UnlockAchievement("bsws");
 		}
 		Add("BattlesWon");
-		int num = Add("WinStreak");
-		if (num >= 1)
+		int winStreak = Add("WinStreak");
+		if (winStreak >= 1)
 		{
 			UnlockAchievement("ws1");
 		}
-		if (num >= 3)
+		if (winStreak >= 3)
 		{
 			UnlockAchievement("ws3");
 		}
-		if (num >= 5)
+		if (winStreak >= 5)
 		{
 			UnlockAchievement("ws5");
 		}
-		if (num >= 10)
+		if (winStreak >= 10)
 		{
 			UnlockAchievement("ws10");
 		}
-		if (num >= 15)
+		if (winStreak >= 15)
 		{
 			UnlockAchievement("ws15");
 		}
-		if (num >= 25)
+		if (winStreak >= 25)
 		{
 			UnlockAchievement("ws25");
 		}
@@ -417,9 +417,9 @@ public class Achievements : BehaviourSingleton<Achievements>
 		}
 	}
 
-	public void UnlockLeagueAchi(string league)
+	public void UnlockLeagueAchievement(string achievementId)
 	{
-		UnlockAchievement(league);
+		UnlockAchievement(achievementId);
 	}
 
 	private void UnlockAchievement(string achievementId)
@@ -436,8 +436,8 @@ public class Achievements : BehaviourSingleton<Achievements>
 		Achievement achievement = achievements.Find((Achievement e) => e.id == achievementId);
 		if (achievement != null)
 		{
-			string achiev = achievement.title.Replace(" ", string.Empty);
-			BehaviourSingleton<AnalyticsManager>.Instance.TrackAchievement(achiev);
+			string titleKey = achievement.title.Replace(" ", string.Empty);
+			BehaviourSingleton<AnalyticsManager>.Instance.TrackAchievement(titleKey);
 			BehaviourSingleton<AchievementPopupper>.Instance.ShowPopup(achievement.title);
 		    UnityEngine.Debug.Log("Reporting Achievement Complete : " + achievementId);
 
@@ -489,9 +489,9 @@ public class Achievements : BehaviourSingleton<Achievements>
 
 	public bool LoadFile()
 	{
-		if (File.Exists(Application.persistentDataPath + "/stats.json"))
+		if (File.Exists(Application.persistentDataPath + FILENAME))
 		{
-			string data = File.ReadAllText(Application.persistentDataPath + "/stats.json");
+			string data = File.ReadAllText(Application.persistentDataPath + FILENAME);
 			m_data = JsonConvert.DeserializeObject<AchievementData>(data);
 			return true;
 		}
@@ -503,7 +503,7 @@ public class Achievements : BehaviourSingleton<Achievements>
 		m_data.nickname = PlayerData.nickname;
 		m_data.time = UnixTimeNow();
 		string value = JsonConvert.SerializeObject(m_data);
-		File.WriteAllText(Application.persistentDataPath + "/stats.json", value);
+		File.WriteAllText(Application.persistentDataPath + FILENAME, value);
 	}
 
 	public long UnixTimeNow()
@@ -545,7 +545,7 @@ public class Achievements : BehaviourSingleton<Achievements>
 	internal void Clear()
 	{
 		m_data = new AchievementData();
-		File.Delete(Application.persistentDataPath + "/stats.json");
+		File.Delete(Application.persistentDataPath + FILENAME);
 		EventManager.Send(new AchievementsLoadedEvent());
 	}
 }
