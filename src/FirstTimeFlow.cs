@@ -11,7 +11,7 @@ using Utils.Localization;
 public class FirstTimeFlow : BehaviourSingleton<FirstTimeFlow>
 {
 	// Ordered, callers compare states. Up to Mods0 battles and techs are faked locally; from Battle5 on
-	// ((int)state >= 10) the server counts them again, so PlayerMenu may log in anew on resume.
+	// the server counts them again, so PlayerMenu may log in anew on resume.
 	public enum FlowState
 	{
 		BuyFree,

@@ -159,7 +159,7 @@ namespace UI {
 		}
 
 		void OnApplicationPause (bool pauseStatus) {
-			if ((int)BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= (int)FirstTimeFlow.FlowState.Battle5) {
+			if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.Battle5) {
 			    if (m_shipyard == null || !m_shipyard.gameObject.activeSelf || m_shipyard.isBuildDeactive())
 			    {
 			        if (!pauseStatus) {
