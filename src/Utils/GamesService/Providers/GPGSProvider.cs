@@ -48,7 +48,6 @@ namespace Utils.GamesService.Providers
         {
             ISavedGameClient client                     = PlayGamesPlatform.Instance.SavedGame;
             
-            ISavedGameMetadata meta                     = null;
             OpenSavedGame(saveName, delegate(ISavedGameMetadata saveMeta, String errorDesc)
             {
                 if (saveMeta == null)
@@ -58,9 +57,7 @@ namespace Utils.GamesService.Providers
                     return;
                 }
 
-                meta                                    = saveMeta;
-
-                client.ReadBinaryData(meta, delegate(SavedGameRequestStatus status, byte[] data)
+                client.ReadBinaryData(saveMeta, delegate(SavedGameRequestStatus status, byte[] data)
                 {
                     onLoadCallback.Invoke(data, Enum.GetName(typeof(SavedGameRequestStatus), status));
                 });
@@ -71,7 +68,6 @@ namespace Utils.GamesService.Providers
         {
             ISavedGameClient client                     = PlayGamesPlatform.Instance.SavedGame;
 
-            ISavedGameMetadata meta                     = null;
             OpenSavedGame(saveName, delegate(ISavedGameMetadata saveMeta, String errorDesc)
             {
                 if (saveMeta == null)
@@ -81,12 +77,10 @@ namespace Utils.GamesService.Providers
                     return;
                 }
 
-                meta                                    = saveMeta;
-
                 SavedGameMetadataUpdate.Builder builder = new SavedGameMetadataUpdate.Builder();
                 builder                                 = builder.WithUpdatedPlayedTime(TimeSpan.FromSeconds(Time.time)).WithUpdatedDescription("Saved gate at " + DateTime.Now);
 
-                client.CommitUpdate(meta, builder.Build(), saveData, delegate(SavedGameRequestStatus status, ISavedGameMetadata commitMeta)
+                client.CommitUpdate(saveMeta, builder.Build(), saveData, delegate(SavedGameRequestStatus status, ISavedGameMetadata commitMeta)
                 {
                     if (status == SavedGameRequestStatus.Success)
                     {
